@@ -1,0 +1,3 @@
+namespace BELTETO.MelleLio.DB
+{
+}

@@ -1,0 +1,93 @@
+using BELTETO.MelleLio.DB.ParseEngine;
+using System.Collections.Generic;
+using System.IO;
+
+namespace BELTETO.MelleLio.DB.FileParse
+{
+    public class MakeHistoryTrigg
+    {
+        public Workspace w { get; set; }
+
+        public MakeHistoryTrigg(Workspace w)
+        {
+            this.w = w;
+        }
+
+        public string getMakeHistoryTriggSQLFileNm(string projID, string subProjID)
+        {
+            return Path.Combine(w.GetSubProjDBFolder(projID, subProjID)
+                + @"\make\makeHistoryTrigg_" + subProjID + ".sql");
+        }
+
+        /// <summary>
+        /// Splits the history trigger script into one file per trigger, named after tri_r_nm.
+        /// </summary>
+        public int Parse(string projID, string subProjID, ParseMCWsDir.ParseType ptype)
+        {
+            string sqlFileNm = getMakeHistoryTriggSQLFileNm(projID, subProjID);
+
+            int cnt = 0;
+            FileInfo fi = new FileInfo(sqlFileNm);
+            // In Changed mode an existing file returns 1 without being read.
+            if (ptype == ParseMCWsDir.ParseType.Changed)
+            {
+                if (fi.Exists)
+                {
+                    return 1;
+                }
+            }
+            if (!fi.Exists)
+            {
+                Log.WriteLine(string.Format("File is not exits. [SubProj={0}][FileName:{1}]", subProjID, fi.FullName), Log.MessageType_INFO);
+                return 0; // skip
+            }
+
+            string msg = string.Format("Parsing HistorylTrigg File : [{0}][{1}]", subProjID, fi.Name);
+            w.ShowStatus(msg);
+            Log.WriteLine(msg, Log.MessageType_INFO);
+            HistoryTrigg htParser = new HistoryTrigg(w);
+
+            TableInfo tInfo = null;
+            TableInfo nInfo = null;
+            List<string> sourcecList = new List<string>();
+
+            string line;
+            using (StreamReader sr = new StreamReader(sqlFileNm, w.MCFileEncode))
+            {
+                while ((line = sr.ReadLine()) != null)
+                {
+                    // Every recognised line starts a new block, even if it names the same table,
+                    // unlike the constraint split.
+                    nInfo = htParser.Parse (line);
+                    if (nInfo != null)
+                    {
+                        nInfo.projID = projID;
+                        nInfo.subProjID = subProjID;
+                        // Only blocks whose table passes IsTargetTable are written and counted;
+                        // lines before the first header are dropped.
+                        if (tInfo != null && w.IsTargetTable(tInfo))
+                        {
+                            cnt++;
+                            w.WriteFile(tInfo, tInfo.tri_r_nm + ".sql", sourcecList, false);
+                        }
+                        tInfo = nInfo;
+                        sourcecList.Clear();
+                        sourcecList.Add(line);
+                    } else if (tInfo != null)
+                    {
+                        sourcecList.Add(line);
+                    }
+
+                }
+                // The final block is written with the last flag true, the earlier ones with false.
+                if (tInfo != null && w.IsTargetTable(tInfo))
+                {
+                    cnt++;
+                    w.WriteFile(tInfo, tInfo.tri_r_nm + ".sql", sourcecList, true);
+                }
+            }
+            return cnt;
+        }
+
+    }
+}
