@@ -1,8 +1,5 @@
-using MC7_DB_ASST.localdb;
 using BELTETO.MelleLio.DB;
 using BELTETO.TALNORIO;
-using System.Buffers;
-using System.Data.Entity;
 using System.Runtime.ExceptionServices;
 using System.Windows;
 

@@ -3,16 +3,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using BELTETO.MelleLio.DB.CG_Tools;
-using MC7_DB_ASST.Dialog.CG_Tools;
+using static BELTETO.MelleLio.DB.CG_Tools;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.IO;
 using System.Diagnostics;
 using BELTETO.MelleLio.DB;
-using BELTETO.MelleLio.DB.GCG_Xls_Rpt;
-using BELTETO.MelleLio.DB.AIAPI_AsyncClient;
+using static BELTETO.MelleLio.DB.GCG_Xls_Rpt;
 using BELTETO.TALNORIO.AIAPI;
 namespace MC7_DB_ASST
 {

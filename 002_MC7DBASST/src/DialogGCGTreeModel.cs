@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using BELTETO.MelleLio.DB;
-using BELTETO.MelleLio.DB.CG_Tools;
+using static BELTETO.MelleLio.DB.CG_Tools;
 
 namespace MC7_DB_ASST
 {

@@ -22,6 +22,7 @@ namespace MC7_DB_ASST
         public enum IptTyp
         {
             Keyword = 0,
+            Key = Keyword,   //通常入力
             Table = 1,
             PanelId = 2,
             LogicId = 3,

@@ -10,7 +10,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 
-using GForm3_2;
 using BELTETO.TALNORIO.AIAPI;
 using AI = BELTETO.TALNORIO.AIAPI.A0100;
 
@@ -417,7 +416,7 @@ namespace MC7_DB_ASST {
                                 oTreeItem.CodeTmplt.remark,
                         };
                     }
-                    if (Tools.compareVal(true, srckKey, null, valuesDetail, false)) {
+                    if (BELTETO.MelleLio.DB.Tools.compareVal(true, srckKey, null, valuesDetail, false)) {
                         oTreeItem.IsVisible = true;
                     } else {
                         oTreeItem.IsVisible = false;

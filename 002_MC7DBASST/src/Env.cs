@@ -404,6 +404,8 @@ namespace MC7_DB_ASST
             Clipboard = 1   //クリップボードを使用する
             ,
             Selection = 2   //選択したセルを使用する
+            ,
+            List = Sheet, Excel_Sheet = Sheet, Active = Sheet   //シート（一覧・アクティブ範囲）を使用する
         }
         public static TransNmTyp transNmTyp = TransNmTyp.Sheet;
         #endregion
@@ -634,7 +636,7 @@ namespace MC7_DB_ASST
         /// エラーメッセーを表示
         /// </summary>
         /// <param name="msg"></param>
-        public static void ShowErr(string msg, Range rgn, string funNm)
+        public static void ShowErr(string msg, Range rgn = null, string title = null)
         {
             // When a range is given, its sheet is activated before the range is selected.
             // Selecting a range on an inactive sheet fails in Excel.
@@ -643,14 +645,14 @@ namespace MC7_DB_ASST
                 rgn.Worksheet.Select(Type.Missing);
                 rgn.Select();
             }
-            System.Windows.Forms.MessageBox.Show(msg, funNm, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            System.Windows.Forms.MessageBox.Show(msg, title, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         /// <summary>
         /// 情報のメッセーを表示
         /// </summary>
         /// <param name="msg"></param>
-        public static void ShowInfo(string msg, Range rgn, string funNm)
+        public static void ShowInfo(string msg, Range rgn = null, string funNm = null)
         {
             if (rgn != null)
             {

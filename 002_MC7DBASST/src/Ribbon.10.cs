@@ -128,7 +128,7 @@ namespace MC7_DB_ASST
                                     lstRow.Add(thisCell.get_Address(Type.Missing, Type.Missing, Excel.XlReferenceStyle.xlA1).ToString());
                                     // Each reported cell is one CSV line holding the sheet name
                                     // and an A1 address, both double-quoted.
-                                    sw.WriteLine(string.Join(",", lstRow.DoubleQuote()));
+                                    sw.WriteLine(string.Join(",", StringTools.DoubleQuote(lstRow)));
                                 }
                             }
                         }
@@ -263,14 +263,14 @@ namespace MC7_DB_ASST
                             // column order must stay in step.
                             if(BasyoMrkFlg)
                             {
-                                sw.WriteLine(string.Join(",", tool.GetCsvTitleLst().DoubleQuote()));
+                                sw.WriteLine(string.Join(",", StringTools.DoubleQuote(tool.GetCsvTitleLst())));
                             }
 
                             foreach (Excel.Worksheet sheet in wb.Worksheets)
                             {
                                 if (sheet.Visible == Excel.XlSheetVisibility.xlSheetVisible)
                                 {
-                                    sw.WriteLine(string.Join(",", tool.GetCsvDataLst(sheet).DoubleQuote()));
+                                    sw.WriteLine(string.Join(",", StringTools.DoubleQuote(tool.GetCsvDataLst(sheet))));
                                 }
                             }
 

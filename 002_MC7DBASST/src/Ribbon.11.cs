@@ -9,7 +9,7 @@ using Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Core;
 using Office = Microsoft.Office.Core;
 using System.Collections.Generic;
-using BELTETO.MelleLio.DB.AlterTblScript;
+using static BELTETO.MelleLio.DB.AlterTblScript;
 
 namespace MC7_DB_ASST {
     public partial class Ribbon : Office.IRibbonExtensibility {
@@ -200,7 +200,7 @@ namespace MC7_DB_ASST {
                 }
                 // Anything other than direct execution sends the SQL to the clipboard instead.
                 bool sqlToClipbord = true;
-                if (dlgDBUpdateReserveViewModel.sqlOutputTyp == DialogDBUpdateReserveViewModel.SQLOutputTyp.SQLExec) {
+                if (dlgDBUpdateReserveViewModel.sqlOutputTyp == DBUpdateReserve_SQLOutputTyp.Exec) {
                     sqlToClipbord = false;
                 }
 
@@ -370,7 +370,7 @@ namespace MC7_DB_ASST {
                                 , dlgDBUpdateReserveViewModel.ignoreExCtrlFlg,isCo
                                 , histTbl.lstCLOBColNm
                                 , mkTransInsTyp
-                                , ref errMsg);
+                                , out errMsg);
                                 if (curSQL != null && curSQL.Count > 0) {
                                     lstSQL.AddRange(curSQL);
                                 }
@@ -408,7 +408,7 @@ namespace MC7_DB_ASST {
                                 foreach (string curUpdSQL in lstSQL) {
                                     if (!String.IsNullOrEmpty(curUpdSQL)) {
                                         // クリップボードに出力
-                                        if (dlgDBUpdateReserveViewModel.sqlOutputTyp == DialogDBUpdateReserveViewModel.SQLOutputTyp.SQLExec) {
+                                        if (dlgDBUpdateReserveViewModel.sqlOutputTyp == DBUpdateReserve_SQLOutputTyp.Exec) {
                                             // In execute mode statements run one by one as they
                                             // are built; the total is the sum of rows each
                                             // reports.

@@ -1,6 +1,6 @@
 using BELTETO.MelleLio.DB;
 using BELTETO.MelleLio.DB.DBO;
-using BELTETO.MelleLio.DB.GCG_Xls_Rpt;
+using static BELTETO.MelleLio.DB.GCG_Xls_Rpt;
 using BELTETO.MelleLio.DB.KnowHow;
 using BELTETO.MelleLio.DB.Models;
 using System;

@@ -563,7 +563,7 @@ namespace MC7_DB_ASST
                                             // The split returns the screen ID. An empty screen ID
                                             // means the reference is in the same panel, so its row
                                             // is copied from this sheet.
-                                            screenID = ParseSpecDir.GetPanelOrLogicIDReverse(eleDef.refEleNm, ref screenID, ref blkNm, ref eleNm);
+                                            screenID = ParseSpecDir.GetPanelOrLogicIDReverse(eleDef.refEleNm, out screenID, out blkNm, out eleNm);
 
                                             // seqの記載コピーIDの指定が検索対象シートと同一の場合
                                             // 各項目を検索対象シートから検索し、見つかったらそこの行位置とする
@@ -641,7 +641,7 @@ namespace MC7_DB_ASST
                                         string screenIDMine = null;
                                         string strDummySuffix = null;
                                         string strEleNameMine = PanelSpecEleInfo.ParseVarName(rngVarNm.Value as string
-                                            , ref strDummyPrefix, ref screenIDMine, ref strDummySuffix);
+                                            , out strDummyPrefix, out screenIDMine, out strDummySuffix);
                                         // The inserted name keeps the copied row's prefix and
                                         // suffix. When the copied name ends in "_p", the new
                                         // lower-case name is also kept as the screen part for the

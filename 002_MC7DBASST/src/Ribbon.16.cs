@@ -6,8 +6,6 @@ namespace MC7_DB_ASST
     using Newtonsoft.Json;
     using BELTETO.MelleLio.DB;
     using BELTETO.TALNORIO.AIAPI;
-    using BELTETO.TALNORIO.AIAPI.OpenAI.Chat;
-    using BELTETO.TALNORIO.APIConnectProvider;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
@@ -27,7 +25,6 @@ namespace MC7_DB_ASST
     using System.Windows.Controls;
     using System.Windows.Forms;
     using System.Windows.Input;
-    using static BELTETO.MelleLio.DB.AIAccessUtil;
 
     public partial class Ribbon : IRibbonExtensibility
     {
@@ -52,7 +49,7 @@ namespace MC7_DB_ASST
             {
                 xlApp = new Microsoft.Office.Interop.Excel.Application();
             }
-            Workbook oWorkbook = ExcelTools.GetWorkBook(xlApp, xlsFNm, rdOnly: true);
+            Workbook oWorkbook = ExcelTools.GetWorkBook(xlApp, xlsFNm, false, true);
 
             checkXlApp(oWorkbook);
 
@@ -68,7 +65,7 @@ namespace MC7_DB_ASST
                 if (dlgChooseGCGModel == null)
                 {
                     dlgChooseGCGModel = new DialogChooseGCGModel();
-                    dlgChooseGCGModel.baseDi = GCG_Tools.GetCodeTemplateDir();
+                    dlgChooseGCGModel.baseDi = GCG_Tools.GetCodeTemplateDir(null);
                 }
                 string suffix = "CodeTemplate";
                 // Only top-level folders whose names end in the suffix are offered. For example,
@@ -294,7 +291,7 @@ namespace MC7_DB_ASST
                     };
                 }
 
-                DialogGCGTreeRoot dialogGCGTreeRoot = new DialogGCGTreeRoot();
+                DialogGCGTreeRoot dialogGCGTreeRoot = new DialogGCGTreeRoot(MCVerTools.GetVerNum(Env.w.MCVer, true));
                 // Templates and form definitions are reloaded on every open, so edits to template
                 // files show up without restarting.
                 dialogGCGTreeRoot.LoadTmpltAll(dialogGCGTreeModel.srcGCGType);
@@ -420,7 +417,7 @@ namespace MC7_DB_ASST
                         {
                             if (apendFlg == false)
                             {
-                                csvStream.WriteLine(String.Join(",", SvnTools.GetLstTtl().DoubleQuote()));
+                                csvStream.WriteLine(String.Join(",", StringTools.DoubleQuote(SvnTools.GetLstTtl())));
                             }
                             int cnt = 0;
                             foreach (var log in dlgSvnLogExportOptionsViewModel.lstLog)
@@ -430,7 +427,7 @@ namespace MC7_DB_ASST
                                     // Counts path rows rather than log entries. A revision with no
                                     // paths writes nothing and counts zero.
                                     cnt++;
-                                    csvStream.WriteLine(String.Join(",", SvnTools.GetLstStr(dlgSvnLogExportOptionsViewModel.SearchString, log, p).DoubleQuote()));
+                                    csvStream.WriteLine(String.Join(",", StringTools.DoubleQuote(SvnTools.GetLstStr(dlgSvnLogExportOptionsViewModel.SearchString, log, p))));
                                 }
                             }
                             csvStream.Flush();

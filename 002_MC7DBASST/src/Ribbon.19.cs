@@ -9,7 +9,6 @@ using Task = System.Threading.Tasks.Task;
 using System.Security.Cryptography;
 using BELTETO.TALNORIO.AIAPI;
 using Newtonsoft.Json;
-using BELTETO.MCFrame.DB;
 namespace MC7_DB_ASST
 {
     public partial class Ribbon : IRibbonExtensibility

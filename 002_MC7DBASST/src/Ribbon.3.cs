@@ -86,7 +86,7 @@ namespace MC7_DB_ASST
                 Globals.ThisWorkbook.Application.ScreenUpdating = false;
 
                 var ws = Env.w;
-                ws.oEntity.ReadTabInfosFromJSON(ws);
+                ws.oEntity.ReadTabInfosFromJSON(ws, false);
 
                 List<TableInfo> lstTableInfo = ws.GetUserTables(blnUserOnly, tableInfoKeyName);
 
@@ -304,8 +304,8 @@ namespace MC7_DB_ASST
 
                 // Table and column data are reloaded from JSON on every search before the
                 // dictionaries below are read.
-                ws.oEntity.ReadTabInfosFromJSON(ws);
-                ws.ReadTabColumnInfosFromJSON();
+                ws.oEntity.ReadTabInfosFromJSON(ws, false);
+                ws.ReadTabColumnInfosFromJSON(false);
 
                 if (blnHistory) { AddHistoryTable(ws, tableNm); }
 
@@ -313,7 +313,7 @@ namespace MC7_DB_ASST
                 ((Range)tbl.DataBodyRange).ClearContents();
                 var intRow = 0;
                 var lstTableInfo = new List<TableInfo>();
-                TableInfo tableInfo = null;
+                TableInfo curTableInfo = null;
                 if (!string.IsNullOrEmpty(tableNm))
                 {
                     // When both search options are set and a column name is given, every table
@@ -398,10 +398,10 @@ namespace MC7_DB_ASST
                             }
                         }
 
-                        tableInfo = (TableInfo)ws.oEntity.dictTableInfo[tblItem.Key];
+                        curTableInfo = (TableInfo)ws.oEntity.dictTableInfo[tblItem.Key];
                         // When the table has an auxiliary master table, its column list is loaded
                         // so columns that also exist there can be flagged.
-                        var mstTableInfo = ws.oEntity.GetMstSubTInfo(tableInfo);
+                        var mstTableInfo = ws.oEntity.GetMstSubTInfo(curTableInfo);
                         List<TabColumnInfo> mstColInfo = null;
                         if (mstTableInfo != null)
                         {
@@ -416,8 +416,8 @@ namespace MC7_DB_ASST
                                 var items = new object[12];
                                 items[0] = intRow + 1;
                                 items[1] = tblItem.Key;
-                                items[2] = tableInfo.cmmt;
-                                items[3] = Tools.GetObjTypeFullName(tableInfo.obj_typ);
+                                items[2] = curTableInfo.cmmt;
+                                items[3] = Tools.GetObjTypeFullName(curTableInfo.obj_typ);
                                 items[4] = sysItem.Key;
                                 items[5] = colInfo.col_nm;
                                 items[6] = colInfo.cmmt;

@@ -450,7 +450,7 @@ namespace MC7_DB_ASST
                                             // index. Only the Ex.2 form is written for them.
                                             string widID = "column" + blk.nm + "_" + ele.varNm;
                                             // Block "Order" gives the bind variable "orderR".
-                                            string bindName = blk.nm.ToFirstLower() + "R";
+                                            string bindName = StringTools.ToFirstLower(blk.nm) + "R";
                                             //プロパティ
                                             row.Range[7].Value = blk.nm + "R" + "." + "$" + ele.varNm;
                                             //メタ取得

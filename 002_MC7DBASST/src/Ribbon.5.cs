@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using BELTETO.MCNAT;
-using net.belteto_ms.tool.poi.hssf.usermodel;
-using net.belteto_ms.tool.ss.usermodel;
 using BELTETO.MelleLio.DB;
 using System.Runtime.InteropServices;
 using Excel = Microsoft.Office.Interop.Excel;
@@ -14,15 +11,9 @@ using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using Microsoft.Office.Tools.Excel.Extensions;
 using BELTETO.MelleLio.DB.FileParse;
 using BELTETO.MelleLio.DB.ParseEngine;
-using BELTETO.MelleLio.DB.ParseCSBean;
 using System.Windows.Forms;
-using BELTETO.MelleLio.DB.XLSParse;
-using BELTETO.MCNAT.Compare;
 using System.Data;
-using BELTETO.MelleLio.DB.FileGen;
 using BELTETO.MelleLio.DB.SQLParse;
-using BELTETO.MelleLio.DB.BatchParse;
-using static BELTETO.MelleLio.DB.SpecFParse.PanelSpecFPG;
 
 
 namespace MC7_DB_ASST
@@ -209,8 +200,8 @@ namespace MC7_DB_ASST
                 {
                     // Table and column info must be loaded before parsing, so the parsed queries
                     // can resolve their tables.
-                    w.oEntity.ReadTabInfosFromJSON(w);
-                    w.ReadTabColumnInfosFromJSON();
+                    w.oEntity.ReadTabInfosFromJSON(w, false);
+                    w.ReadTabColumnInfosFromJSON(false);
 
                     // A "Query*" file takes the Query parser, unless a picker button already chose
                     // the parser.
@@ -241,7 +232,7 @@ namespace MC7_DB_ASST
                         // characters not part of NewLine stay inside their lines.
                         var arr = strData.Replace(System.Environment.NewLine, "\r").Split(new[] { "\r" }, StringSplitOptions.None);
 
-                        SQLQueryParse oSQLQueryParse = new SQLQueryParse(w, arr, true, "SQLTemp");
+                        SQLQueryParse oSQLQueryParse = new SQLQueryParse(w, arr, true, "SQLTemp", fiTempJava.Directory.Name, null);
                         // The query is attached only when a FROM part is found. IsParseSrc stays
                         // false otherwise, so no line-level match marking happens.
                         if (SQLQuery.HasFromPart(oSQLQueryParse.oSQLQuery, true))
@@ -263,7 +254,7 @@ namespace MC7_DB_ASST
                 else
                 {
                     // With no file, the stored per-service parse results are searched instead.
-                    w.ReadSQLParseInfosFromJSON();
+                    w.ReadSQLParseInfosFromJSON(false);
                     IsParseSrc = true;
                 }
 
@@ -564,7 +555,7 @@ namespace MC7_DB_ASST
                 Globals.ThisWorkbook.Application.ScreenUpdating = false;
 
                 Workspace w = Env.w;
-                w.oEntity.ReadTabInfosFromJSON(w);
+                w.oEntity.ReadTabInfosFromJSON(w, false);
 
                 List<UserColumnInfo> LstUCi = w.GetUserCols(srchType, strSrchTblNm, strSrchColNm);
                 Excel.ListObject tbl = Tools.GetListObject(ws, "tblCInfo");
@@ -592,7 +583,7 @@ namespace MC7_DB_ASST
                     {
                         // A column comment is split into comment text and meta, which go into
                         // separate cells.
-                        TableComment ulm = TableComment.ParseColCmmt(uci.col_cmmt);
+                        TabColumnInfo ulm = TableComment.ParseColCmmt(uci.col_cmmt);
                         r.Range[7] = ulm.cmmt;
                         r.Range[8] = ulm.meta;
                     }

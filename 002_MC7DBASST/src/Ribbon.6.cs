@@ -6,7 +6,6 @@ using BELTETO.License;
 using BELTETO.MelleLio.DB;
 using BELTETO.MelleLio.DB.FileParse;
 using BELTETO.MelleLio.DB.Models;
-using BELTETO.TALNORIO.AnaFW;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -463,7 +462,7 @@ END;";
 
                 // sheetNm, panelRange and logicRange are filled from the cell text and used later
                 // to pick a sheet and run a search.
-                moduleID = ParseSpecDir.GetPanelOrLogicID(moduleVal, ref sheetNm, ref panelRange, ref logicRange);
+                moduleID = ParseSpecDir.GetPanelOrLogicID(moduleVal, out sheetNm, out panelRange, out logicRange);
                 BELTETO.MelleLio.DB.Tools.GetSrchModuleID(ref moduleID);
 
                 // 取得できない場合は聞く
@@ -476,7 +475,7 @@ END;";
                         return;
                     }
                     // 画面名無しに加工しておく
-                    moduleID = ParseSpecDir.GetPanelOrLogicID(moduleID, ref sheetNm, ref panelRange, ref logicRange);
+                    moduleID = ParseSpecDir.GetPanelOrLogicID(moduleID, out sheetNm, out panelRange, out logicRange);
                 }
 
                 // The button decides the kind of ID. A screen ID is converted to its logic ID for
@@ -539,7 +538,7 @@ END;";
                 if (file != null)
                 {
                     Globals.ThisWorkbook.Application.StatusBar = "Opening " + file.FullName;
-                    Excel.Workbook panelWb = ExcelTools.GetWorkBook(this.xlApp, file.FullName);
+                    Excel.Workbook panelWb = ExcelTools.GetWorkBook(this.xlApp, file.FullName, true, false);
                     checkXlApp(panelWb);
                     Excel.Worksheet sheet = panelWb.ActiveSheet as Excel.Worksheet;
                     if (!string.IsNullOrEmpty(sheetNm) && !string.Equals(sheetNm, sheet.Name, StringComparison.OrdinalIgnoreCase))
@@ -739,7 +738,7 @@ END;";
                 if (file != null)
                 {
                     Globals.ThisWorkbook.Application.StatusBar = "Opening " + file.FullName;
-                    Excel.Workbook listLogicWb = ExcelTools.GetWorkBook(this.xlApp, file.FullName);
+                    Excel.Workbook listLogicWb = ExcelTools.GetWorkBook(this.xlApp, file.FullName, true, false);
 
                     checkXlApp(listLogicWb);
 

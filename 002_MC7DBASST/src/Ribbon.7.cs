@@ -482,7 +482,7 @@ namespace MC7_DB_ASST
         /// 単独の試験パネルの機器IDが一覧、盤単位の仕様書のパネルIDを読んだ場合は
         /// その他操作履歴リストを更新して、シート表示を上にスクロールして、最近の操作が上に来るようにします。
         /// </summary>
-        protected void AddHistoryModule(string operTyp, string moduleId, string name, bool forceSilent)
+        protected void AddHistoryModule(string operTyp, string moduleId, string name, bool forceSilent = false)
         {
             List<HistoryModule> hList = Env.lstHistoryModule;
             HistoryModule his = null;

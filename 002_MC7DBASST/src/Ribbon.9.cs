@@ -8,7 +8,7 @@ using BELTETO.MelleLio.DB;
 using Excel = Microsoft.Office.Interop.Excel;
 using System.Linq;
 using System.Text;
-using BELTETO.MelleLio.DB.AlterTblScript;
+using static BELTETO.MelleLio.DB.AlterTblScript;
 using BELTETO.MelleLio.DB.Models;
 using BELTETO.TALNORIO.AIAPI;
 using Microsoft.Office.Tools;

@@ -4,6 +4,7 @@ using System.Linq;
 using Microsoft.Office.Interop.Excel;
 using BELTETO.MelleLio.DB;
 using Application = Microsoft.Office.Interop.Excel.Application;
+using FileParse = BELTETO.MelleLio.DB.FileParse;
 
 namespace MC7_DB_ASST {
     public partial class Ribbon {
@@ -73,7 +74,7 @@ namespace MC7_DB_ASST {
                                 if (sht.GetListObject("tblDBHist").GetCurListRow(out _, out _) is ListRow ws) {
                                     ps = ws.GetTabCellText(2);
                                 }
-                                var meta = tabInfos.getColInfo(ps).meta;
+                                var meta = MCDBTools.getColInfo(tabInfos, ps).meta;
                                 if (!string.IsNullOrEmpty(meta)) {
                                     csi = ConstSpecInfoF.GetConstSpecInfo(meta);
                                 }
@@ -85,7 +86,7 @@ namespace MC7_DB_ASST {
                 // column name or comment, and the first hit's meta is used. The JSON is reloaded
                 // first so the dictionaries are filled.
                 if (string.IsNullOrEmpty(csi.projId) || string.IsNullOrEmpty(csi.id)) {
-                    w.oEntity.ReadTabInfosFromJSON(w);
+                    w.oEntity.ReadTabInfosFromJSON(w, false);
                     w.ReadTabColumnInfosFromJSON(false);
                     bool catchFlg = false;
                     foreach (var projInfo in w.oEntity.dictColInfo) {
@@ -139,7 +140,7 @@ namespace MC7_DB_ASST {
                 // handler go straight to the plain spec.
                 if (constExcelZip!=null && control.Id == "btnOpenExcelConst") {
                     Globals.ThisWorkbook.Application.StatusBar = $"Opening {constExcelZip.FullName}";
-                    var xlBook = ExcelTools.GetWorkBook(xlApp, constExcelZip.FullName);
+                    var xlBook = ExcelTools.GetWorkBook(xlApp, constExcelZip.FullName, true, false);
                     checkXlApp(xlBook);
                     open = FileParse.ConstXlsx.Search(xlBook, csi);
                     if (open) {
@@ -154,7 +155,7 @@ namespace MC7_DB_ASST {
                 }
                 if (!open) {
                     Globals.ThisWorkbook.Application.StatusBar = $"Opening {constExcel.FullName}";
-                    var xlBook = ExcelTools.GetWorkBook(xlApp, constExcel.FullName);
+                    var xlBook = ExcelTools.GetWorkBook(xlApp, constExcel.FullName, true, false);
                     checkXlApp(xlBook);
                     open = FileParse.ConstXlsx.Search(xlBook, csi);
                     if (open) {
@@ -242,7 +243,7 @@ namespace MC7_DB_ASST {
                 bool open = false;
                 if (metaExcelZip!=null && control.Id == "btnOpenExcelMeta") {
                     Globals.ThisWorkbook.Application.StatusBar = $"Opening {metaExcelZip.FullName}";
-                    var xlBook = ExcelTools.GetWorkBook(xlApp, metaExcelZip.FullName);
+                    var xlBook = ExcelTools.GetWorkBook(xlApp, metaExcelZip.FullName, true, false);
                     checkXlApp(xlBook);
                     open = FileParse.MetaSpecXlsx.Search(xlBook, csi);
                     if (open) {
@@ -257,7 +258,7 @@ namespace MC7_DB_ASST {
                     Globals.ThisWorkbook.Application.StatusBar = $"Opening {metaExcel.FullName}";
                     // Unlike the zip branch and the const handler, checkXlApp is not called after
                     // this open.
-                    var xlBook = ExcelTools.GetWorkBook(xlApp, metaExcel.FullName);
+                    var xlBook = ExcelTools.GetWorkBook(xlApp, metaExcel.FullName, true, false);
                     open = FileParse.MetaSpecXlsx.Search(xlBook, csi);
                     if (open) {
                         xlApp.Visible = true;
@@ -333,7 +334,7 @@ namespace MC7_DB_ASST {
                     Env.ShowErr(string.Format("MSG-102: {0}を設定してください。", "機能"), title: pn);
                     return;
                 }
-                w.oEntity.ReadTabInfosFromJSON(w);
+                w.oEntity.ReadTabInfosFromJSON(w, false);
                 if (histFlg) {
                     var tabInfos = w.oEntity.GetTableInfosByGeneralTableNm(tblNm);
                     // A general table name can map to several tables. The user then picks one, and
@@ -374,13 +375,13 @@ namespace MC7_DB_ASST {
                     return;
                 }
                 Globals.ThisWorkbook.Application.StatusBar = $@"Opening {fi.FullName}";
-                var xlBook = ExcelTools.GetWorkBook(xlApp, fi.FullName);
+                var xlBook = ExcelTools.GetWorkBook(xlApp, fi.FullName, true, false);
                 checkXlApp(xlBook);
                 foreach (Worksheet xlSheet in xlBook.Worksheets) {
                     if (!noOpenSht.Contains(xlSheet.Name.Trim()) && 
                         xlSheet.UsedRange.Column <= 1) {
                         Globals.ThisWorkbook.Application.StatusBar = $"Searching {fi.Name}[{xlSheet.Name}]";
-                        var matrix = xlSheet.UsedRange.GetMatrix();
+                        var matrix = ExcelTools.GetMatrix(xlSheet.UsedRange);
                         if (matrix != null && matrix != null) {
                             for (var row = 1; row <= matrix.GetLength(0); row++) {
                                 if (matrix[row, 1] != null && matrix[row, 1] is string curName) {

@@ -312,6 +312,22 @@ namespace MC7_DB_ASST
             }
         }
 
+        /// <summary>
+        /// 「List Range Popup」にナレッジファイルを開くボタン（CustomMenuID）を追加する。
+        /// </summary>
+        private void AddContextMenu(Microsoft.Office.Interop.Excel.Range Target, Microsoft.Office.Core.CommandBar oCB)
+        {
+            foreach (string caption in new[] { "ナレッジ定義ファイルを開く", "ナレッジ仕様ファイルを開く" })
+            {
+                var btn = (CommandBarButton)oCB.Controls.Add(MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+                btn.Caption = caption;
+                btn.Tag = "CustomMenuID";
+                btn.Visible = false;
+                btn.Click += CustomButton_Click;
+                if (this.cBtn_KH_New_Def_File == null) this.cBtn_KH_New_Def_File = btn; else this.cBtn_KH_New_Spec_File = btn;
+            }
+        }
+
         private void CustomButton_Click(Microsoft.Office.Core.CommandBarButton ctrl, ref bool cancelDefault)
         {
             Worksheet oWSheet = Env.ActiveSheet;

@@ -1,13 +1,14 @@
 using System;
 using System.Linq;
 using System.Data;
+using System.IO;
 using Excel = Microsoft.Office.Interop.Excel;
 using System.Drawing;
 using BELTETO.MelleLio.DB;
 
 namespace MC7_DB_ASST
 {
-    class Tools
+    static class Tools
     {
 
         //-----------------------------------------------------
@@ -156,7 +157,7 @@ namespace MC7_DB_ASST
         //-----------------------------------------------------
         //指定した名前の値を取得する。
         //-----------------------------------------------------
-        public static string GetNameValue(Excel.Worksheet wk, string name)
+        public static string GetNameValue(this Excel.Worksheet wk, string name)
         {
             // Text is the value as displayed, with cell formatting applied, not the raw Value2.
             string? tss = wk.Names.Item(name).RefersToRange.Text;
@@ -209,7 +210,7 @@ namespace MC7_DB_ASST
         //保存された表示値から表示方法を解釈する
         //-----------------------------------------------------
         public static void SetValAndUrl(Excel.Worksheet wk, Excel.Range rgn,
-                                        string val, string NullAs, string url,
+                                        string val = null, string NullAs = null, string url = null,
                                         string? comment = null, int colorIndex = -1)
         {
             // An empty val shows NullAs instead. NullAs is a placeholder, so no hyperlink is added
@@ -387,7 +388,7 @@ namespace MC7_DB_ASST
         //-----------------------------------------------------
         // 指定した名前のテーブルを取得する。
         //-----------------------------------------------------
-        public static Excel.ListObject? GetListObject(Excel.Worksheet wk, string nm)
+        public static Excel.ListObject? GetListObject(this Excel.Worksheet wk, string nm)
         {
             for (int i = 1; i <= wk.ListObjects.Count; i++)
             {
@@ -404,7 +405,7 @@ namespace MC7_DB_ASST
         //-----------------------------------------------------
         //与えられた名前を含んだシート名用の名前付き参照があるかを判定する
         //-----------------------------------------------------
-        public static bool IsNamedSheet(Excel.Worksheet wk, string nm)
+        public static bool IsNamedSheet(this Excel.Worksheet wk, string nm)
         {
             // The name looked for in A1 is "____sheet____" followed by nm.
             return HasName(wk, "____sheet____" + nm);
@@ -431,7 +432,7 @@ namespace MC7_DB_ASST
         //-----------------------------------------------------
         // 指定したテーブルからカレントリストを取得する。
         //-----------------------------------------------------
-        public static Excel.ListRow? GetCurListRow(Excel.Worksheet wk, string tblNm)
+        public static Excel.ListRow? GetCurListRow(this Excel.Worksheet wk, string tblNm)
         {
             return GetCurListRow(wk.ListObjects[tblNm]);
         }
@@ -439,7 +440,7 @@ namespace MC7_DB_ASST
         //-----------------------------------------------------
         // 指定したテーブルからカレントリストを取得する。
         //-----------------------------------------------------
-        public static Excel.ListRow? GetCurListRow(Excel.ListObject tbl)
+        public static Excel.ListRow? GetCurListRow(this Excel.ListObject tbl)
         {
             int row;
             int column;
@@ -449,7 +450,7 @@ namespace MC7_DB_ASST
         //-----------------------------------------------------
         // 指定したテーブルからカレントリストを取得する。
         //-----------------------------------------------------
-        public static Excel.ListRow? GetCurListRow(Excel.ListObject tbl, out int row, out int column)
+        public static Excel.ListRow? GetCurListRow(this Excel.ListObject tbl, out int row, out int column)
         {
             Excel.ListRow? listRow = null;
             row = 0;
@@ -527,7 +528,7 @@ namespace MC7_DB_ASST
         //-----------------------------------------------------
         // カレント行から指定した列のセル文字を取得する。
         //-----------------------------------------------------
-        public static string GetTabCellText(Excel.ListRow l, int colPos)
+        public static string GetTabCellText(this Excel.ListRow l, int colPos)
         {
             Excel.Range cell = l.Range[(object)colPos] as Excel.Range;
             return cell.Text;
@@ -537,7 +538,7 @@ namespace MC7_DB_ASST
         //名前付き参照を含んだシートで指定した名前のテーブルから
         //カレント行の指定した列のセル文字を取得する。
         //-----------------------------------------------------
-        public static string? GetTabCellText(Excel.Worksheet wk, string tblNm,
+        public static string? GetTabCellText(this Excel.Worksheet wk, string tblNm,
                                             int colPos,
                                             int step = 0)
         {
@@ -648,6 +649,34 @@ namespace MC7_DB_ASST
                 Globals.ThisWorkbook.Application.ScreenUpdating = true;
                 Globals.ThisWorkbook.Application.ScreenUpdating = false;
             }
+        }
+
+        //-----------------------------------------------------
+        // テーブルに行を追加する（範囲外の位置は末尾に追加する）。
+        //-----------------------------------------------------
+        public static Excel.ListRow AddEx(this Excel.ListRows rows, int pos, object alwaysInsert = null)
+        {
+            object p = (pos >= 1 && pos <= rows.Count) ? pos : Type.Missing;
+            return rows.Add(p, alwaysInsert ?? Type.Missing);
+        }
+
+        //-----------------------------------------------------
+        // フォルダを配下ごとコピーする（既存ファイルは上書き）。
+        //-----------------------------------------------------
+        public static void CopyDirectory(string src, string dst)
+        {
+            Directory.CreateDirectory(dst);
+            foreach (string f in Directory.GetFiles(src)) File.Copy(f, Path.Combine(dst, Path.GetFileName(f)), true);
+            foreach (string d in Directory.GetDirectories(src)) CopyDirectory(d, Path.Combine(dst, Path.GetFileName(d)));
+        }
+
+        //-----------------------------------------------------
+        // 環境変数PATHから指定したファイルのあるフォルダを取得する（無い場合はnull）。
+        //-----------------------------------------------------
+        public static string? getEnvVarPath(string fileNm)
+        {
+            return (Environment.GetEnvironmentVariable("PATH") ?? "").Split(Path.PathSeparator)
+                .FirstOrDefault(d => d.Length > 0 && File.Exists(Path.Combine(d.Trim('"'), fileNm)))?.Trim('"');
         }
 
         #region リボン制御
