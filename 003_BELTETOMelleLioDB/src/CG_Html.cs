@@ -104,8 +104,9 @@ namespace BELTETO.MelleLio.DB
         /// JSON ファイルを読込、検索。HTML 出力対象のテンプレートを返す。
         /// </summary>
         /// <param name="timeChkFlg"></param>
+        /// <param name="includeRefFlg">参照先のテンプレートも含める</param>
         /// <returns></returns>
-        public List<CodeTemplate> Srch( bool timeChkFlg = false )
+        public List<CodeTemplate> Srch( bool timeChkFlg = false, bool includeRefFlg = false )
         {
             // i. 読込
 
@@ -115,7 +116,20 @@ namespace BELTETO.MelleLio.DB
             // overload.
             _allFlg = true;
 
-            return this.Srch( A_lstCodeTmplt, timeChkFlg );
+            List<CodeTemplate> lst = this.Srch( A_lstCodeTmplt, timeChkFlg );
+            if ( includeRefFlg )
+            {
+                // 参照先のテンプレートを加え、未生成のものは生成対象にする
+                _lstCodeTmplt = GCodeTemplate.AddRefTemplt( A_lstCodeTmplt, lst ).Cast<CodeTemplate>().ToList();
+                foreach ( CodeTemplate ct in _lstCodeTmplt.Except( lst ) )
+                {
+                    if ( CG_Tools.CompleteCodeTemplate( ct ) && CG_Tools.GetCodeTemplate( _lstCodeTmplt_Make, ct.id ) == null )
+                    {
+                        _lstCodeTmplt_Make.Add( ct );
+                    }
+                }
+            }
+            return _lstCodeTmplt;
         }
 
         /// <summary>

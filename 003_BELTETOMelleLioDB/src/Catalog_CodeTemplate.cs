@@ -324,6 +324,16 @@ namespace BELTETO.MelleLio.DB {
 		}
 	}
 	
+	/// <summary>コードテンプレート（CG_Table・CG_Logic・CG_Panel・CG_Html 用）</summary>
+	/// <remarks>定義は GCodeTemplate と同じ。アプリケーションフォルダ直下のテンプレートを CG_Tools で読む</remarks>
+	public class CodeTemplate : GCodeTemplate {
+		/// <summary>定義されたテンプレートの区分か（AI検索結果の"AI"は除く）</summary>
+		/// <param name="key1">オプション指定用の値</param>
+		public static bool isDefTemplt(string key1) {
+			return !string.Equals(key1, "AI", StringComparison.OrdinalIgnoreCase);
+		}
+	}
+
 	public class GCodeTemplateKey {
 		public string key1;
 		public string key1_val;

@@ -33,7 +33,7 @@ namespace BELTETO.MelleLio.DB
         /// Code Templateフォルダを取得する
         /// </summary>
         /// <returns></returns>
-        public static DirectoryInfo GetCodeTemplateDir(string srcGCGType)
+        public static DirectoryInfo GetCodeTemplateDir(string srcGCGType = null)
         {
             // An empty type means templates are read directly from the application base folder.
             if (string.IsNullOrEmpty(srcGCGType))
@@ -186,11 +186,19 @@ namespace BELTETO.MelleLio.DB
         /// <param name="srcGCGType"></param>
         public static List<GCodeTemplate> ReadCodeTemplatesFromJSON(string srcGCGType)
         {
+            return ReadCodeTemplatesFromJSON<GCodeTemplate>(srcGCGType);
+        }
+
+        /// <summary>
+        /// CodeTmplateデータを指定の型（GCodeTemplate/CodeTemplate）で読み出す
+        /// </summary>
+        public static List<T> ReadCodeTemplatesFromJSON<T>(string srcGCGType) where T : GCodeTemplate
+        {
             var oDi = GCG_Tools.GetCodeTemplateDir(srcGCGType);
             var fi = new FileInfo(System.IO.Path.Combine(oDi.FullName, "GCodeTemplates.json"));
             using (var sr = new StreamReader(fi.FullName, Encoding.UTF8))
             {
-                var lst = (List<GCodeTemplate>)new JsonSerializer().Deserialize(sr, typeof(List<GCodeTemplate>));
+                var lst = (List<T>)new JsonSerializer().Deserialize(sr, typeof(List<T>));
                 // fileDefSeq is the 1-based position of the entry in the JSON file, so entries can
                 // keep their file order.
                 for (int i = 1; i <= lst.Count; i++)
@@ -261,7 +269,7 @@ namespace BELTETO.MelleLio.DB
         /// <param name="lst"></param>
         /// <param name="id"></param>
         /// <returns></returns>
-        public static GCodeTemplate GetCodeTemplate(List<GCodeTemplate> lst, string id)
+        public static GCodeTemplate GetCodeTemplate(IEnumerable<GCodeTemplate> lst, string id)
         {
             foreach (var o in lst)
             {
@@ -396,7 +404,7 @@ namespace BELTETO.MelleLio.DB
                     temp.spec = GCG_Tools.ReplaceIncludeGlobalVar(contents);
                     temp.tsStr_spec = tsStr;
                 }
-                contents = CG_Tools.ReadCodeTemplate(temp.id, "keyword", out tsStr, temp.tsStr_keyword);
+                contents = GCG_Tools.ReadCodeTemplate(srcGCGType, temp.id, "keyword", out tsStr, temp.tsStr_keyword);
                 if (contents != null)
                 {
                     temp.keyword = contents;
@@ -485,7 +493,7 @@ namespace BELTETO.MelleLio.DB
         /// <param name="lstCdTemplate"></param>
         /// <param name="refFlg">補足追加リンクを貼る</param>
         /// <returns></returns>
-        public static string MakeHtml_TemplateIndex(List<GCodeTemplate> lstCdTemplate, bool refFlg, string refhtml_key2, bool popupStyle = false)
+        public static string MakeHtml_TemplateIndex(IEnumerable<GCodeTemplate> lstCdTemplate, bool refFlg, string refhtml_key2, bool popupStyle = false)
         {
             StringBuilder sb = new StringBuilder();
             string catalog = string.Empty;
