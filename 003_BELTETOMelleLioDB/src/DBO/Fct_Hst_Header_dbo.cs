@@ -103,10 +103,7 @@ namespace BELTETO.MelleLio.DB.DBO
                     // The audited table name has to appear as an identifier here, and identifiers
                     // cannot be bound, so it is validated through DBMS_ASSERT first.
                     string tableRef = QualifiedSqlName(table_name);
-                    // The fragment starts without a leading space; it relies on the previous
-                    // append ending in a bind name followed by a space-free boundary that Oracle
-                    // still tokenizes.
-                    sql += "AND EXISTS (SELECT 1 FROM " + tableRef + " WHERE FCT_HST_HEADER.HST_ID = " + tableRef + ".HST_ID";
+                    sql += " AND EXISTS (SELECT 1 FROM " + tableRef + " WHERE FCT_HST_HEADER.HST_ID = " + tableRef + ".HST_ID";
 
                     if (!string.IsNullOrEmpty(srv_req_no))
                     {
