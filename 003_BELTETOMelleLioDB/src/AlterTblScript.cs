@@ -1,5 +1,5 @@
 using BELTETO.MelleLio.DB.FileParse;
-using BELTETO.MelleLio.DB.ParseEngine.DBObject;
+using static BELTETO.MelleLio.DB.ParseEngine.DBObject;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -35,7 +35,12 @@ namespace BELTETO.MelleLio.DB
             /// <summary>
             /// DROP & CREATE 新規ファイルをドロップして作成す
             /// </summary>
-            DROP_CREATE
+            DROP_CREATE,
+            // 画面側の呼び名
+            ReCreateTbl = RECREATE,
+            NewTblWithDrop = DROP_CREATE,
+            NewTbl = CREATE,
+            AlterTbl = ALTER
         }
         /// <summary>
         /// データ転送定義

@@ -21,7 +21,8 @@ namespace BELTETO.MelleLio.DB
         public enum SetBuildPathChkTyp
         {
             Strict = 0,
-            FileSize
+            FileSize,
+            chkSameVerFlg
         }
 
         /// <summary>
@@ -31,7 +32,8 @@ namespace BELTETO.MelleLio.DB
         public enum SetBuildPathTyp
         {
             Auto = 0,
-            All
+            All,
+            binDeploy
         }
 
         /// <summary>

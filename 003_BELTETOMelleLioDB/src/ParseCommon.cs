@@ -10,6 +10,13 @@ namespace BELTETO.MelleLio.DB
             CountFile,
             Parse,
             Parse_SkipWhenLock,
+            // 画面側の呼び名（件数取得・解析）
+            GetMaxRow = CountFile,
+            CheckMetaSpec = CountFile,
+            ANALYSIS = Parse,
+            ParseMetaSpec = Parse,
+            SPEC = Parse,
+            TargetFolder = Parse,
         }
     }
 }

@@ -1335,11 +1335,11 @@ namespace BELTETO.MelleLio.DB
             if (this.IsMC702AndAfter())
             {
 
-                ParseMCWsDir_702.Parse(this, null, ParseMCWsDir.ParseType.CountFolder);
+                ParseMCWsDir_702.Parse(this, (Func<string, string, ParseMCWsDir.ParseType, int>)null, ParseMCWsDir.ParseType.CountFolder);
             }
             else
             {
-                ParseMCWsDir.Parse(this, null, ParseMCWsDir.ParseType.CountFolder);
+                ParseMCWsDir.Parse(this, (Func<string, string, ParseMCWsDir.ParseType, int>)null, ParseMCWsDir.ParseType.CountFolder);
             }
             var currSubProjDBFolderInfo = this.oEntity.lstSubProjDBFolderInfo;
             this.oEntity.lstSubProjDBFolderInfo = oldSubProjDBFolderInfo;

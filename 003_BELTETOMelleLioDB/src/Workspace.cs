@@ -27,6 +27,7 @@ namespace BELTETO.MelleLio.DB
         //カタログ
         public enum Catalog
         {
+            NULL = -1, // 未設定
             None = 0,
             DataBackup,
             TrStsBackup,
@@ -45,6 +46,7 @@ namespace BELTETO.MelleLio.DB
         //ステップ
         public enum ExeStep
         {
+            NULL = -1, // 未設定
             None = 0,
             Table,
             RTable,

@@ -62,7 +62,7 @@ namespace BELTETO.MelleLio.DB.FileParse
         /// <param name="srchItmNm">检索的Item名称</param>
         /// @return 检索结果（true：检索成功, false：检索失败）
         #region Search
-        public static bool Search(Workbook xlBook, ConstSpecInfo oConstSpecInfo, string srchItmNm){
+        public static bool Search(Workbook xlBook, ConstSpecInfo oConstSpecInfo, string srchItmNm = null){
             string defVal1, defVal2, codeStr, constStr;
             // Constant规格定义搜索完了标志位
             bool    blnSrchDefSucceed = false;

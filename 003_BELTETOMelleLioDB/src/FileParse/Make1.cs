@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BELTETO.MelleLio.DB.ParseEngine.DBObject;
+using static BELTETO.MelleLio.DB.ParseEngine.DBObject;
 using System.IO;
 
 namespace BELTETO.MelleLio.DB.FileParse

@@ -9,7 +9,7 @@ using System.Reflection;
 using Excel=Microsoft.Office.Interop.Excel;
 using Newtonsoft.Json;
 using BELTETO.MelleLio.DB.Models;
-using AlterTblScript;
+using static BELTETO.MelleLio.DB.AlterTblScript;
 using BELTETO.MelleLio.DB.FileParse;
 
 namespace BELTETO.MelleLio.DB.FileParse

@@ -1,6 +1,5 @@
 using Dapper;
 using BELTETO.MelleLio.DB.DBO;
-using BELTETO.MelleLio.DB.Models.MasterTableProcess;
 using BELTETO.MelleLio.DB.ParseEngine;
 using System;
 using System.Collections.Generic;
@@ -124,7 +123,8 @@ namespace BELTETO.MelleLio.DB.Models
 		{
 			Insert,
 			Delete_Insert,
-			Merge
+			Merge,
+			DelInsert = Delete_Insert
 		}
 
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Data.Common;
-using AlterTblScript;
+using static BELTETO.MelleLio.DB.AlterTblScript;
 using Dapper;
 using Newtonsoft.Json;
 

@@ -732,7 +732,11 @@ namespace BELTETO.MelleLio.DB.SQLParse
         {
             Statement,
             ControlBegin,
-            ControlEnd
+            ControlEnd,
+            /// <summary>
+            /// メソッド呼出しで終わる文（例：createQueryPlan();）
+            /// </summary>
+            Method
         }
 
 
@@ -757,8 +761,11 @@ namespace BELTETO.MelleLio.DB.SQLParse
 
                 if (ele.tType == TokenType.LineTerminator)
                 {
+                    // 終端前の最後の要素が「)」ならメソッド呼出し文
+                    Element last = cLd.lstEleOrg.LastOrDefault(e => e.tType != TokenType.Empty && e.tType != TokenType.LineComment
+                        && e.tType != TokenType.BuildLineComment && e.tType != TokenType.MultiLineComment);
                     cLd.lstEleOrg.Add(lstEle[curIdx]);
-                    cLd.codeLineType = CodeLineType.Statement;
+                    cLd.codeLineType = (last != null && last.raw == ")") ? CodeLineType.Method : CodeLineType.Statement;
                     curIdx++;
                     break;
                 }
