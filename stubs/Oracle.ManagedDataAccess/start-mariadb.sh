@@ -5,6 +5,7 @@
 #   MC7_DB_USER / MC7_DB_PWD : ユーザーID とパスワード (既定 MC7 / MC7)。データベース名はユーザーIDと同じ。
 #   MC7_DB_PORT : ポート (既定 3306)、MC7_DB_DATADIR : データディレクトリ (既定 /tmp/mc7-mariadb)
 set -euo pipefail
+export PATH="$PATH:/usr/sbin"
 here="$(cd "$(dirname "$0")" && pwd)"
 user="${MC7_DB_USER:-MC7}" pwd="${MC7_DB_PWD:-MC7}" port="${MC7_DB_PORT:-3306}"
 datadir="${MC7_DB_DATADIR:-/tmp/mc7-mariadb}" sock="${MC7_DB_DATADIR:-/tmp/mc7-mariadb}/mysqld.sock"
