@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -80,5 +83,42 @@ namespace MC7_DB_ASST {
             }
         }
         #endregion
+    }
+
+    /// <summary>
+    /// 実装仕様書参照コピーの作成対象一覧。対象は種類とキーで一意となり、同じキーの追加は無視する。
+    /// </summary>
+    public class DialogSpecRefPasteViewModel {
+        /// <summary>作成対象の一覧</summary>
+        public ObservableCollection<DialogSpecRefPasteTargetLstItem> tgts { get; } = new ObservableCollection<DialogSpecRefPasteTargetLstItem>();
+
+        /// <summary>チェックされた作成対象</summary>
+        public List<DialogSpecRefPasteTargetLstItem> checkedTgts {
+            get {
+                return tgts.Where(r => r.ischecked).ToList();
+            }
+        }
+
+        /// <summary>作成対象を追加する（既にあれば何もしない）</summary>
+        public void AddTgt(string tgtTyp, string key1, string key2, string key3) {
+            if (FindTgt(tgtTyp, key1, key2, key3) == null) {
+                tgts.Add(new DialogSpecRefPasteTargetLstItem(tgtTyp, key1, key2, key3));
+            }
+        }
+
+        /// <summary>チェックされた作成対象を返す。ないか、チェックされていない場合は null</summary>
+        public DialogSpecRefPasteTargetLstItem ChkTgt(string tgtTyp, string key1, string key2, string key3) {
+            var r = FindTgt(tgtTyp, key1, key2, key3);
+            return (r != null && r.ischecked) ? r : null;
+        }
+
+        private DialogSpecRefPasteTargetLstItem FindTgt(string tgtTyp, string key1, string key2, string key3) {
+            foreach (var r in tgts) {
+                if (r.tgtTyp == tgtTyp && r.key1 == key1 && r.key2 == key2 && r.key3 == key3) {
+                    return r;
+                }
+            }
+            return null;
+        }
     }
 }

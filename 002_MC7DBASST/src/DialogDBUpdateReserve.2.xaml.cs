@@ -6,6 +6,14 @@ using System.Windows.Documents;
 
 namespace MC7_DB_ASST {
     /// <summary>
+    /// SQLの出力先：Exec は直接実行、String はクリップボードへ出力
+    /// </summary>
+    public enum DBUpdateReserve_SQLOutputTyp {
+        Exec = 0,
+        String
+    }
+
+    /// <summary>
     /// Option values for the DB update reserve dialog; setters notify only when the value changes.
     /// </summary>
     public class DialogDBUpdateReserveViewModel : INotifyPropertyChanged {

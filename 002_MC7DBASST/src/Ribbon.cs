@@ -133,6 +133,198 @@ namespace MC7_DB_ASST
         #region OnActionBtnCreateTALNORIO
         private DialogTALNORIOTreeModel dialogTALNORIOTreeModel = null;
         private DialogTALNORIOTree dlgTALNORIOTree = null;
+
+        /// <summary>
+        /// TALNORIOソース生成ツール（DialogTALNORIOTree）を開く。開いている場合は前面に出す。
+        /// ビュー用クラスと処理は初回に作って使い回し、テンプレートは開くたびに読み直す。
+        /// </summary>
+        public void OnActionBtnCreateTALNORIO(IRibbonControl control)
+        {
+            string funNm = "TALNORIOソース生成ツール";
+            try
+            {
+                Env.StartExcelProcess(funNm);
+                Workspace w = Env.w;
+                if (dlgTALNORIOTree != null && dlgTALNORIOTree.IsLoaded)
+                {
+                    dlgTALNORIOTree.Activate();
+                    return;
+                }
+                // テーブル名の入力候補のため、テーブル・列情報を読み込む
+                w.oEntity.ReadTabInfosFromJSON(w, false);
+                w.ReadTabColumnInfosFromJSON(false);
+                if (dialogTALNORIOTreeModel == null)
+                {
+                    dialogTALNORIOTreeModel = new DialogTALNORIOTreeModel();
+                    dialogTALNORIOTreeModel.funNm = funNm;
+                    dialogTALNORIOTreeModel.srchKeyDialogInputToolModel.lstVal = Env.lstHistoryTALNORIOSrchKey_Value;
+                    // 操作対象：アクティブシート（テーブル・画面検索シート、ロジック実装仕様書）から取得する
+                    dialogTALNORIOTreeModel.OnChooseObject = () => GetCurrentSrchParm(funNm, Env.w);
+                    // 操作対象の変更：対象のモデルを読み込み、適合度を付け直す
+                    dialogTALNORIOTreeModel.OnChangeObject = () =>
+                    {
+                        try
+                        {
+                            CG_Tools.ISrchParam p = GetSelectedTALNORIOSrchParam();
+                            if (p is CG_Table.SrchParam)
+                                LoadModelAndSetFitness(new CG_Table(Env.w, Env.confDevCoid), (CG_Table.SrchParam)p);
+                            else if (p is CG_Panel.SrchParam)
+                                LoadModelAndSetFitness(new CG_Panel(Env.w, Env.confDevCoid), (CG_Panel.SrchParam)p);
+                            else if (p is CG_Logic.SrchParam)
+                                LoadModelAndSetFitness(new CG_Logic(Env.w, Env.confDevCoid), (CG_Logic.SrchParam)p);
+                            else
+                                dialogTALNORIOTreeModel.SetFitness(new List<CodeTemplate>(), null);
+                        }
+                        catch (Exception exc)
+                        {
+                            Env.ExceptionProcess(funNm, exc);
+                        }
+                    };
+                    // 入力候補：テーブル名・コメントの部分一致
+                    dialogTALNORIOTreeModel.OnSelectTableInfo = (tblNm) =>
+                        Env.w.oEntity.dictTableInfo.Values.Where(t => BELTETO.MelleLio.DB.Tools.compareVal(true, tblNm, null, new string[] { t.tbl_nm, t.cmmt })).ToList();
+                    dialogTALNORIOTreeModel.OnSelectPanelDefs = (pnlId) =>
+                        ParseSpecDir.GetPanelFile(Env.w, pnlId) == null ? null : GenCode_CreatePanelSrchParam(funNm, Env.w, new string[] { pnlId });
+                    // ロジック実装仕様書のオペレション（A1が「*」、D1が「L」のシート）
+                    dialogTALNORIOTreeModel.OnSelectLogicOpeId = (logicId) =>
+                    {
+                        List<string> lstOpe = new List<string>();
+                        FileInfo fileInfo = ParseSpecDir.GetPanelFile(Env.w, logicId);
+                        if (fileInfo == null || !fileInfo.Exists)
+                        {
+                            return lstOpe;
+                        }
+                        Excel.Application xlApp2 = new Excel.Application();
+                        try
+                        {
+                            xlApp2.Visible = false;
+                            Workbook xlBook = ExcelTools.GetWorkBook(xlApp2, fileInfo.FullName, false, true);
+                            foreach (Worksheet wk in xlBook.Worksheets)
+                            {
+                                if ((((Range)wk.Cells[1, 1]).Text as string) == "*" && (((Range)wk.Cells[1, 4]).Text as string) == "L")
+                                {
+                                    lstOpe.Add(wk.Name);
+                                }
+                            }
+                        }
+                        finally
+                        {
+                            xlApp2.Quit();
+                            Marshal.ReleaseComObject(xlApp2);
+                        }
+                        return lstOpe;
+                    };
+                    // 入力値から操作対象を決める
+                    dialogTALNORIOTreeModel.OnChooseTableInfo = (tblNm) =>
+                    {
+                        TableInfo tInfo = Env.w.oEntity.GetTableInfo(tblNm, false);
+                        CG_Table.SrchParam p = tInfo == null ? null : GenCode_CreateTableSrchParam(funNm, tInfo.tbl_nm);
+                        if (p == null)
+                        {
+                            return null;
+                        }
+                        dialogTALNORIOTreeModel.SetCurrentObject(p);
+                        return tInfo;
+                    };
+                    dialogTALNORIOTreeModel.OnChoosePanelObject = (pnlId) =>
+                        SetCurrentTALNORIOObject(GenCode_CreatePanelSrchParam(funNm, Env.w, pnlId.Split(',')));
+                    dialogTALNORIOTreeModel.OnChooseLogicObject = (logicOpe) =>
+                        SetCurrentTALNORIOObject(GenCode_CreateLogicSrchParam(funNm, Env.w, logicOpe.Split(',')));
+                    // コード生成：操作対象（ない場合はテンプレートの key1）に応じてテーブル・画面・ロジックのソースを作る
+                    dialogTALNORIOTreeModel.OnGenCode = (lstTreeItm) =>
+                    {
+                        List<CodeTemplate> lstTmplt = DialogTALNORIOTreeItem.GetTmpltLst(lstTreeItm);
+                        if (lstTmplt.Count == 0 || lstTmplt[0] == null)
+                        {
+                            return;
+                        }
+                        Globals.ThisWorkbook.Application.Cursor = XlMousePointer.xlWait;
+                        try
+                        {
+                            Workspace w2 = Env.w;
+                            CG_Tools.ISrchParam p = GetSelectedTALNORIOSrchParam();
+                            string key1 = p != null ? p.Key1 : lstTmplt[0].key1;
+                            List<CodeTemplate> lstMatched;
+                            if (key1 == "P")
+                            {
+                                CG_Panel oCG_Panel = new CG_Panel(w2, Env.confDevCoid);
+                                CG_Panel.SrchParam pp = p as CG_Panel.SrchParam;
+                                if (pp != null) oCG_Panel.LoadModel(pp.oModelPanelSrch, pp.refreshFlg, Env.confDevCoid);
+                                lstMatched = GenCode_Panel_Exec(funNm, w2, oCG_Panel, lstTmplt, pp);
+                            }
+                            else if (key1 == "L")
+                            {
+                                CG_Logic oCG_Logic = new CG_Logic(w2, Env.confDevCoid);
+                                CG_Logic.SrchParam lp = p as CG_Logic.SrchParam;
+                                if (lp != null) oCG_Logic.LoadModel(lp.oLogicSpecSheetInfo, lp.lstSheetNm, Env.confDevCoid);
+                                lstMatched = GenCode_Logic_Exec(funNm, w2, oCG_Logic, lstTmplt, lp);
+                            }
+                            else
+                            {
+                                CG_Table oCG_Table = new CG_Table(w2, Env.confDevCoid);
+                                CG_Table.SrchParam tp = p as CG_Table.SrchParam;
+                                if (tp != null) oCG_Table.LoadModel(tp.tblNm, Env.confDevCoid);
+                                lstMatched = GenCode_Table_Exec(funNm, w2, oCG_Table, lstTmplt, tp);
+                            }
+                            if (lstMatched != null && lstMatched.Count > 0)
+                            {
+                                dialogTALNORIOTreeModel.SetReferenceCount(lstMatched);
+                            }
+                        }
+                        catch (Exception exc)
+                        {
+                            Env.ExceptionProcess(funNm, exc);
+                        }
+                        finally
+                        {
+                            Globals.ThisWorkbook.Application.Cursor = XlMousePointer.xlDefault;
+                        }
+                    };
+                }
+
+                // テンプレートは開くたびに読み直す（版に合わないものは除く）
+                DialogTALNORIOTreeRoot dialogTALNORIOTreeRoot = new DialogTALNORIOTreeRoot(MCVerTools.GetVerNum(w.MCVer, true));
+                dialogTALNORIOTreeRoot.LoadTmpltAll();
+                dialogTALNORIOTreeModel.lstCdTemplateAll = dialogTALNORIOTreeRoot.lstCdTemplateAll;
+                dialogTALNORIOTreeModel.TreeItems = dialogTALNORIOTreeRoot.rootNode.Children;
+                dialogTALNORIOTreeModel.InitRefCountByHistory();
+                dialogTALNORIOTreeModel.SetFitness(new List<CodeTemplate>(), null);
+                dlgTALNORIOTree = new DialogTALNORIOTree();
+                dlgTALNORIOTree.DataContext = dialogTALNORIOTreeModel;
+                dlgTALNORIOTree.ShowActivated = true;
+                dlgTALNORIOTree.ShowInTaskbar = true;
+                dlgTALNORIOTree.Show();
+            }
+            catch (Exception exc)
+            {
+                Env.ExceptionProcess(funNm, exc);
+            }
+            finally
+            {
+                Env.FinallyProcess(ribbon);
+            }
+        }
+
+        /// <summary>選択中の操作対象（ない場合は null）</summary>
+        private CG_Tools.ISrchParam GetSelectedTALNORIOSrchParam()
+        {
+            string title = dialogTALNORIOTreeModel.SelectedObjectTitle;
+            if (string.IsNullOrEmpty(title) || !dialogTALNORIOTreeModel.dictSrchParam.ContainsKey(title))
+            {
+                return null;
+            }
+            return dialogTALNORIOTreeModel.dictSrchParam[title];
+        }
+
+        /// <summary>操作対象があれば選択する</summary>
+        private CG_Tools.ISrchParam SetCurrentTALNORIOObject(CG_Tools.ISrchParam p)
+        {
+            if (p != null)
+            {
+                dialogTALNORIOTreeModel.SetCurrentObject(p);
+            }
+            return p;
+        }
         #endregion
         #region OnActionBtnExecTriSQL
         ExeMakeSQLScript oExeMakeSQLScript = null;
