@@ -2,7 +2,6 @@ namespace MC7_DB_ASST {
     using System;
     using Excel = Microsoft.Office.Interop.Excel;
     using Office = Microsoft.Office.Core;
-    using Microsoft.Office.Tools.Excel.Extensions;
     using Microsoft.VisualStudio.Tools.Applications.Runtime;
     
     
