@@ -14,7 +14,7 @@ namespace Microsoft.Office.Core
 
     public enum MsoShapeType
     {
-        msoAutoShape = 1,
+        msoComment = 4,
         msoTextBox = 17,
     }
 
