@@ -1,0 +1,155 @@
+// Excel 相互運用アセンブリ (Microsoft.Office.Interop.Excel) の代替: ListObjects, ListObject, ListRows, ListRow, ListColumns, ListColumn。
+// テーブルは ClosedXML のテーブル (IXLTable)。行のないテーブルは見出し行だけのテーブルとして持ち、
+// xlsx には空行 1 行付きで保存し、読み込み時に空行 1 行だけのテーブルを行のないテーブルに戻す。
+using System;
+using System.Collections;
+using System.Linq;
+using System.Runtime.InteropServices;
+using ClosedXML.Excel;
+
+namespace Microsoft.Office.Interop.Excel
+{
+    public class ListObjects : IEnumerable
+    {
+        readonly Worksheet sheet;
+        internal ListObjects(Worksheet sheet) { this.sheet = sheet; }
+
+        // 見出し行と rows 行分の範囲
+        internal static IXLRange Span(IXLTable t, int rows)
+        {
+            var a = t.RangeAddress;
+            return t.Worksheet.Range(a.FirstAddress.RowNumber, a.FirstAddress.ColumnNumber, a.FirstAddress.RowNumber + rows, a.LastAddress.ColumnNumber);
+        }
+
+        internal static void Load(Worksheet ws)
+        {
+            foreach (var t in ws.XL.Tables.Where(t => t.DataRange != null && t.DataRange.RowCount() == 1 && t.DataRange.IsEmpty()).ToList())
+                t.Resize(Span(t, 0));
+        }
+
+        public int Count => sheet.XL.Tables.Count();
+        public ListObject get_Item(object Index) => this[Index];
+        [System.Runtime.CompilerServices.IndexerName("_Default")]
+        public ListObject this[object Index]
+        {
+            get
+            {
+                var t = Index is string s ? sheet.XL.Tables.FirstOrDefault(x => string.Equals(x.Name, s, StringComparison.OrdinalIgnoreCase))
+                                          : sheet.XL.Tables.ElementAtOrDefault(Convert.ToInt32(Index) - 1);
+                if (t == null) throw new COMException("テーブル '" + Index + "' がありません。");
+                return new ListObject(sheet, t);
+            }
+        }
+        public IEnumerator GetEnumerator() => sheet.XL.Tables.Select(t => new ListObject(sheet, t)).ToList().GetEnumerator();
+    }
+
+    public class ListObject
+    {
+        internal readonly Worksheet Sheet;
+        internal readonly IXLTable T;
+        internal ListObject(Worksheet sheet, IXLTable t) { Sheet = sheet; T = t; }
+
+        internal int Top => T.RangeAddress.FirstAddress.RowNumber;
+        internal int Left => T.RangeAddress.FirstAddress.ColumnNumber;
+        internal int Right => T.RangeAddress.LastAddress.ColumnNumber;
+        internal int Rows => T.DataRange == null ? 0 : T.DataRange.RowCount();
+
+        public string Name => T.Name;
+        public Range Range => new Range(Sheet, Top, Left, Top + Rows, Right);
+        public Range HeaderRowRange => new Range(Sheet, Top, Left, Top, Right);
+        public Range DataBodyRange => Rows == 0 ? null : new Range(Sheet, Top + 1, Left, Top + Rows, Right);
+        public ListRows ListRows => new ListRows(this);
+        public ListColumns ListColumns => new ListColumns(this);
+        public bool ShowAutoFilter { get { return T.ShowAutoFilter; } set { T.ShowAutoFilter = value; } }
+        public Worksheet Parent => Sheet;
+    }
+
+    public class ListRows : IEnumerable
+    {
+        readonly ListObject lo;
+        internal ListRows(ListObject lo) { this.lo = lo; }
+
+        public int Count => lo.Rows;
+        public ListRow this[object Index]
+        {
+            get
+            {
+                int i = Convert.ToInt32(Index);
+                if (i < 1 || i > Count) throw new COMException("ListRows: 行 " + i + " がありません。");
+                return new ListRow(lo, i);
+            }
+        }
+        public IEnumerator GetEnumerator() => Enumerable.Range(1, Count).Select(i => new ListRow(lo, i)).ToList().GetEnumerator();
+
+        // Position を省略すると末尾に追加する。テーブルの下のセルは下へずらす。
+        public ListRow Add(object Position = null, object AlwaysInsert = null)
+        {
+            int n = Count;
+            int pos = Position == null || Position is System.Reflection.Missing ? n + 1 : Convert.ToInt32(Position);
+            if (pos < 1 || pos > n + 1) throw new COMException("ListRows.Add: 位置 " + pos + " は範囲外です。");
+            lo.Sheet.XL.Range(lo.Top + pos, lo.Left, lo.Top + pos, lo.Right).InsertRowsAbove(1);
+            if (lo.Rows == n) lo.T.Resize(ListObjects.Span(lo.T, n + 1));
+            return new ListRow(lo, pos);
+        }
+    }
+
+    public class ListRow
+    {
+        readonly ListObject lo;
+        internal ListRow(ListObject lo, int index) { this.lo = lo; Index = index; }
+
+        public int Index { get; }
+        public Range Range => new Range(lo.Sheet, lo.Top + Index, lo.Left, lo.Top + Index, lo.Right);
+
+        // 行を削除し、下のセルを上へずらす。
+        public void Delete()
+        {
+            int n = lo.Rows;
+            lo.Sheet.XL.Range(lo.Top + Index, lo.Left, lo.Top + Index, lo.Right).Delete(XLShiftDeletedCells.ShiftCellsUp);
+            if (lo.Rows == n) lo.T.Resize(ListObjects.Span(lo.T, n - 1));
+        }
+    }
+
+    public class ListColumns
+    {
+        readonly ListObject lo;
+        internal ListColumns(ListObject lo) { this.lo = lo; }
+
+        public int Count => lo.Right - lo.Left + 1;
+        public ListColumn this[object Index]
+        {
+            get
+            {
+                int i = Index is string s ? lo.T.Field(s).Index + 1 : Convert.ToInt32(Index);
+                if (i < 1 || i > Count) throw new COMException("ListColumns: 列 " + Index + " がありません。");
+                return new ListColumn(lo, i);
+            }
+        }
+
+        // Position を省略すると右端に追加する。テーブルの右のセルは右へずらす。
+        public ListColumn Add(object Position = null)
+        {
+            int n = Count;
+            int pos = Position == null || Position is System.Reflection.Missing ? n + 1 : Convert.ToInt32(Position);
+            var a = lo.T.RangeAddress;
+            lo.Sheet.XL.Range(a.FirstAddress.RowNumber, lo.Left + pos - 1, a.LastAddress.RowNumber, lo.Left + pos - 1).InsertColumnsBefore(1);
+            if (Count == n) lo.T.Resize(lo.Sheet.XL.Range(a.FirstAddress.RowNumber, lo.Left, a.LastAddress.RowNumber, lo.Left + n));
+            var c = new ListColumn(lo, pos);
+            if (string.IsNullOrEmpty(c.Name)) c.Name = "列" + pos;
+            return c;
+        }
+    }
+
+    public class ListColumn
+    {
+        readonly ListObject lo;
+        internal ListColumn(ListObject lo, int index) { this.lo = lo; Index = index; }
+
+        public int Index { get; }
+        public string Name
+        {
+            get { return lo.Sheet.XL.Cell(lo.Top, lo.Left + Index - 1).GetString(); }
+            set { lo.T.Field(Index - 1).Name = value; }
+        }
+    }
+}
