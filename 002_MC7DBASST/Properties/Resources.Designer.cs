@@ -69,58 +69,17 @@ namespace MC7_DB_ASST.Properties {
             }
         }
         
-        internal static global::System.Drawing.Bitmap java {
-            get {
-                return GetBitmap("java");
-            }
-        }
-        
-        internal static global::System.Drawing.Bitmap HSrch {
-            get {
-                return GetBitmap("HSrch");
-            }
-        }
-        
-        internal static global::System.Drawing.Bitmap GroupSearchResults {
-            get {
-                return GetBitmap("GroupSearchResults");
-            }
-        }
-        
-        internal static global::System.Drawing.Bitmap logo32 {
-            get {
-                return GetBitmap("logo32");
-            }
-        }
-        
-        internal static global::System.Drawing.Bitmap toE {
-            get {
-                return GetBitmap("toE");
-            }
-        }
-        
-        internal static global::System.Drawing.Bitmap toJ {
-            get {
-                return GetBitmap("toJ");
-            }
-        }
-        
-        internal static global::System.Drawing.Bitmap clear {
-            get {
-                return GetBitmap("clear");
-            }
-        }
-        
-        internal static global::System.Drawing.Bitmap PSrch {
-            get {
-                return GetBitmap("PSrch");
-            }
-        }
-        
-        internal static global::System.Drawing.Bitmap SSrch {
-            get {
-                return GetBitmap("SSrch");
-            }
-        }
+        /// <summary>
+        ///   リボンのボタン画像（getImage コールバックが返す）。
+        /// </summary>
+        internal static global::System.Drawing.Bitmap java => GetBitmap("java");
+        internal static global::System.Drawing.Bitmap HSrch => GetBitmap("HSrch");
+        internal static global::System.Drawing.Bitmap GroupSearchResults => GetBitmap("GroupSearchResults");
+        internal static global::System.Drawing.Bitmap logo32 => GetBitmap("logo32");
+        internal static global::System.Drawing.Bitmap toE => GetBitmap("toE");
+        internal static global::System.Drawing.Bitmap toJ => GetBitmap("toJ");
+        internal static global::System.Drawing.Bitmap clear => GetBitmap("clear");
+        internal static global::System.Drawing.Bitmap PSrch => GetBitmap("PSrch");
+        internal static global::System.Drawing.Bitmap SSrch => GetBitmap("SSrch");
     }
 }
