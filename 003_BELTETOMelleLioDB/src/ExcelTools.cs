@@ -101,7 +101,7 @@ namespace BELTETO.MelleLio.DB
             xlBook.Close(false, Type.Missing, Type.Missing);
             // Releasing the RCW lets Excel drop the workbook reference without waiting for
             // finalization. The workbook must not be used after this.
-            Marshal.ReleaseComObject(xlBook);  // gc行っているが、このコードも必要!
+            if (Marshal.IsComObject(xlBook)) Marshal.ReleaseComObject(xlBook);  // gc行っているが、このコードも必要!
             xlApp.DisplayAlerts = dialgFlag;
         }
 
@@ -111,7 +111,7 @@ namespace BELTETO.MelleLio.DB
         public static void Close(Microsoft.Office.Interop.Excel.Workbook xlBook)
         {
             xlBook.Close(false, Type.Missing, Type.Missing);
-            Marshal.ReleaseComObject(xlBook);  // gc行っているが、このコードも必要!
+            if (Marshal.IsComObject(xlBook)) Marshal.ReleaseComObject(xlBook);  // gc行っているが、このコードも必要!
 
         }
 
