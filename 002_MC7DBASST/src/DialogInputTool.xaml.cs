@@ -84,7 +84,7 @@ namespace MC7_DB_ASST
 
                     // This lookup only checks that a panel definition exists. The returned row is
                     // not kept, and Val stays as the trimmed ID.
-                    DataRow selDR = vm.OnSelectPanelDefs.Invoke(vm.Val);
+                    var selDR = vm.OnSelectPanelDefs.Invoke(vm.Val);
                     if (selDR == null)
                     {
                         this.Cursor = pre_cursor;

@@ -224,7 +224,7 @@ namespace MC7_DB_ASST
                                         string tmpScreenID = null;
                                         string tmpOpeID = null;
                                         string tmpEleNm = null;
-                                        string tmpID = ParseSpecDir.GetPanelOrLogicID(blk.super_share_class, ref tmpScreenID, ref tmpOpeID, ref tmpEleNm);
+                                        string tmpID = ParseSpecDir.GetPanelOrLogicID(blk.super_share_class, out tmpScreenID, out tmpOpeID, out tmpEleNm);
                                         if (!lstLogicID.Contains(tmpID)
                                             && !lstCompletedLogicID.Contains(tmpID))
                                         {

@@ -10,6 +10,9 @@ namespace MC7_DB_ASST
 {
     public partial class Ribbon
     {
+        /// <summary>DBスキーマ情報（解析結果のWorkspace）</summary>
+        private Workspace dbSchemaInfo => Env.w;
+
         /// <summary>
         /// Excelコード生成実体処理
         /// </summary>
@@ -198,7 +201,7 @@ namespace MC7_DB_ASST
                 {
                     // The header is written only when the file is not appended to, so appending
                     // adds rows under the existing header.
-                    if (!bFlg) writer.WriteLine(string.Join(",", SvnTools.GetLstTtl().DoubleQuote()));
+                    if (!bFlg) writer.WriteLine(string.Join(",", StringTools.DoubleQuote(SvnTools.GetLstTtl())));
 
                     int ic = 0;
                     foreach (var log in dlgSvnLogExportOptionsViewModel.lstLog)
@@ -208,9 +211,9 @@ namespace MC7_DB_ASST
                             // Counts output rows, one per changed path; a log with no paths adds
                             // nothing, so ic is 0 when no path matched.
                             ic++;
-                            writer.WriteLine(string.Join(",", SvnTools.GetLstStr(
+                            writer.WriteLine(string.Join(",", StringTools.DoubleQuote(SvnTools.GetLstStr(
                                 dlgSvnLogExportOptionsViewModel.SearchString, log, svnPath
-                                ).DoubleQuote()));
+                                ))));
                         }
                     }
                     writer.Flush();

@@ -8,7 +8,6 @@ using Excel = Microsoft.Office.Interop.Excel;
 using Microsoft.Office.Tools.Excel;
 using Microsoft.Office.Tools;
 using Microsoft.VisualStudio.Tools.Applications.Runtime;
-using Microsoft.Office.Tools.Excel.Extensions;
 using BELTETO.MelleLio.DB.FileParse;
 using BELTETO.MelleLio.DB.ParseEngine;
 using System.Windows.Forms;
