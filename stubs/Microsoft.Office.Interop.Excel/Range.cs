@@ -329,15 +329,15 @@ namespace Microsoft.Office.Interop.Excel
     public class Font : StoredFormat
     {
         internal Font(Dictionary<string, object> bag, string key) : base(key, bag) { }
-        public dynamic Color { get { return Get(0); } set { Set(value); } }
-        public dynamic ColorIndex { get { return Get((int)Constants.xlAutomatic); } set { Set(value); } }
-        public dynamic Underline { get { return Get(false); } set { Set(value); } }
+        public dynamic Color { get { return Get(0); } set { Set((object)value); } }
+        public dynamic ColorIndex { get { return Get((int)Constants.xlAutomatic); } set { Set((object)value); } }
+        public dynamic Underline { get { return Get(false); } set { Set((object)value); } }
     }
 
     public class Interior : StoredFormat
     {
         internal Interior(Dictionary<string, object> bag, string key) : base(key, bag) { }
-        public dynamic Color { get { return Get(16777215); } set { Set(value); } }
+        public dynamic Color { get { return Get(16777215); } set { Set((object)value); } }
     }
 
     public class Borders
@@ -351,9 +351,9 @@ namespace Microsoft.Office.Interop.Excel
     public class Border : StoredFormat
     {
         internal Border(Dictionary<string, object> bag, string key) : base(key, bag) { }
-        public dynamic LineStyle { get { return Get((int)XlLineStyle.xlLineStyleNone); } set { Set(value); } }
-        public dynamic Weight { get { return Get(2); } set { Set(value); } }     // xlThin
-        public dynamic Color { get { return Get(0); } set { Set(value); } }
+        public dynamic LineStyle { get { return Get((int)XlLineStyle.xlLineStyleNone); } set { Set((object)value); } }
+        public dynamic Weight { get { return Get(2); } set { Set((object)value); } }     // xlThin
+        public dynamic Color { get { return Get(0); } set { Set((object)value); } }
     }
 
     // セルのコメント (ClosedXML のコメント)

@@ -159,7 +159,6 @@ namespace Microsoft.Office.Interop.Excel
     public interface Name
     {
         string Name { get; }
-        string RefersTo { get; }
         Range RefersToRange { get; }
     }
 
@@ -171,7 +170,6 @@ namespace Microsoft.Office.Interop.Excel
         internal DefinedName(Workbook book, IXLDefinedName dn, Worksheet scope) { this.book = book; this.dn = dn; this.scope = scope; }
 
         public string Name => scope == null ? dn.Name : Worksheet.Quote(scope.Name) + "!" + dn.Name;
-        public string RefersTo => "=" + dn.RefersTo;
         public Range RefersToRange
         {
             get

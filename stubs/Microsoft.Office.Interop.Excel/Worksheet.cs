@@ -80,6 +80,9 @@ namespace Microsoft.Office.Interop.Excel
             string name = XL.Name;
             for (int i = 2; Book.XL.Worksheets.Contains(name); i++) name = XL.Name + " (" + i + ")";
             var copy = Book.Wrap(XL.CopyTo(name, pos));
+            // テーブル名はブック内で一意 (Excel と同じく番号を付ける)
+            foreach (var t in copy.XL.Tables.ToList())
+                for (int i = 2; Book.XL.Worksheets.Where(w => w != copy.XL).SelectMany(w => w.Tables).Any(x => x.Name == t.Name); i++) t.Name = t.Name.TrimEnd("0123456789".ToCharArray()) + i;
             copy.Activate();
         }
     }
