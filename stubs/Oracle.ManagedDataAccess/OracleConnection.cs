@@ -57,7 +57,8 @@ namespace Oracle.ManagedDataAccess.Client
 			try
 			{
 				Inner.Open();
-				new MySqlCommand("SET SESSION sql_mode = 'ORACLE'", Inner).ExecuteNonQuery();
+				// 桁・型に合わない値は (Oracle と同じく) 切り詰めずにエラーとする
+				new MySqlCommand("SET SESSION sql_mode = 'ORACLE,STRICT_ALL_TABLES'", Inner).ExecuteNonQuery();
 			}
 			catch (MySqlException e)
 			{

@@ -249,6 +249,10 @@ namespace BELTETO.MelleLio.DB.Models
 					{
 						sql = this.MakeDeleteSQL(lstColDataTransfer);
 						lst_sql.Add(sql);
+						if (!this.chkOnlyFlg && !string.IsNullOrEmpty(sql))
+						{
+							this.conn.Execute(sql);
+						}
 					}
 
 
@@ -613,7 +617,7 @@ namespace BELTETO.MelleLio.DB.Models
 			return flg;
 		}
 
-		public static string GetDBValue(AlterTblScript.ColDataTransfer colDataTF, bool displayPriorityFlg, bool throwFlg = false)
+		public static string GetDBValue(AlterTblScript.ColDataTransfer colDataTF, bool displayPriorityFlg = true, bool throwFlg = false)
 		{
 			if (string.IsNullOrEmpty(colDataTF.val))
 			{
