@@ -267,7 +267,7 @@ namespace MC7_DB_ASST.Tests.CodeGen
                 Excel.Worksheet sheet = wb.Worksheets[1];
                 Dictionary<string, object> model = new GCGXlsxSheet(w).Parse(sheet, GCG_Tools.ReadLeafDefJSON(GCG_Tools.GetLeafDefJSONFile(type, "F1")));
                 var param = new GCG_Xls_Rpt.SrchParam { excelFullFileNm = book, selectedSheetNm = sheet.Name, Key1 = "F1" };
-                wb.Close(false);
+                ExcelTools.Close(wb);
 
                 List<GCodeTemplate> lst = GCG_Xls_Rpt.Srch(param, GCG_Tools.ReadCodeTemplatesFromJSON(type));
                 RunJob(() => new GCG_Xls_Rpt(w).CodeGen(type, param, model, lst));
