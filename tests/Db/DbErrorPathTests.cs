@@ -7,7 +7,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using Xunit;
-using static BELTETO.MelleLio.DB.AlterTblScript;
 
 namespace MC7_DB_ASST.Tests.Db
 {
@@ -54,12 +53,11 @@ namespace MC7_DB_ASST.Tests.Db
         public void DataImport_ADatabaseErrorIsReportedForItsRow_AndTheImportGoesOn()
         {
             Sql($"INSERT INTO {T} (ID, CD, NM) VALUES (1, 'A', 'a')");
-            var titles = new[] { "ID", "CD", "NM" }.Select((c, i) => new OraDMLFactory.ExcelCol { colNm = c, pos = i + 1 }).ToList();
-            var f = new OraDMLFactory(w, T, null, titles, null, false, false, false, false, true, false);
+            var f = Factory(false, false, false);
             Assert.Null(f.Init());
 
-            foreach (var v in new[] { new object[] { 1.0, "A", "dup" }, new object[] { 2.0, "B", "b" } })
-                f.ImportData((int)(double)v[0], f.lstXCol_output.Select((x, i) => new ColDataTransfer { colNm = x.colNm, val = v[i].ToString(), org = v[i], dbColInfo = x.dbColInfo }).ToList());
+            f.ImportData(1, Row(f, 1.0, "A", "dup"));
+            f.ImportData(2, Row(f, 2.0, "B", "b"));
 
             Assert.Equal(new[] { 1, 1 }, new[] { f.error_count, f.success_count });
             Assert.Contains(",1,I,NG,", f.MakeScript_Report());

@@ -130,15 +130,6 @@ namespace MC7_DB_ASST.Tests.Db
             Assert.Equal("1,A,new;2,B,two", Rows());
         }
 
-        private OraDMLFactory Factory(bool useBk, bool updChk, bool delIns, string uKeys = null)
-        {
-            var titles = new[] { "ID", "CD", "NM" }.Select((c, i) => new OraDMLFactory.ExcelCol { colNm = c, pos = i + 1 }).ToList();
-            return new OraDMLFactory(w, T, null, titles, uKeys, useBk, false, updChk, false, true, delIns);
-        }
-
-        private static List<ColDataTransfer> Row(OraDMLFactory f, params object[] vals) =>
-            f.lstXCol_output.Select((x, i) => new ColDataTransfer { colNm = x.colNm, val = vals[i].ToString(), org = vals[i], dbColInfo = x.dbColInfo }).ToList();
-
         [Fact]
         public void DbUpdApplyEdit_UpdatesTheEditedValue()
         {

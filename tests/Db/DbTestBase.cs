@@ -1,10 +1,14 @@
 using BELTETO.MelleLio.DB;
 using BELTETO.MelleLio.DB.DBO;
+using BELTETO.MelleLio.DB.Models;
 using Dapper;
 using Oracle.ManagedDataAccess.Client;
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Xunit;
+using static BELTETO.MelleLio.DB.AlterTblScript;
 
 namespace MC7_DB_ASST.Tests.Db
 {
@@ -59,6 +63,16 @@ namespace MC7_DB_ASST.Tests.Db
         {
             foreach (var s in sqls) conn.Execute(s);
         }
+
+        /// <summary>表 T へ列 ID, CD, NM を取り込む (画面の取込と同じ引数)</summary>
+        protected OraDMLFactory Factory(bool useBk, bool updChk, bool delIns, string uKeys = null)
+        {
+            var titles = new[] { "ID", "CD", "NM" }.Select((c, i) => new OraDMLFactory.ExcelCol { colNm = c, pos = i + 1 }).ToList();
+            return new OraDMLFactory(w, T, null, titles, uKeys, useBk, false, updChk, false, true, delIns);
+        }
+
+        protected static List<ColDataTransfer> Row(OraDMLFactory f, params object[] vals) =>
+            f.lstXCol_output.Select((x, i) => new ColDataTransfer { colNm = x.colNm, val = vals[i].ToString(), org = vals[i], dbColInfo = x.dbColInfo }).ToList();
 
         /// <summary>表 T の変更 (履歴表 T_R と FCT_HST_HEADER) を1件記録する</summary>
         protected void Hist(long id, string typ, string action, int rowId, string cd, string nm, int sec, string srvReqNo = null)
