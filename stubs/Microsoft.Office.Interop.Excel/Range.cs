@@ -49,7 +49,7 @@ namespace Microsoft.Office.Interop.Excel
         public Range Cells => new Range(Sheet, R1, C1, R2, C2);
         public Range Rows => new Range(Sheet, R1, C1, R2, C2, Kind.Rows);
         public Range Columns => new Range(Sheet, R1, C1, R2, C2, Kind.Columns);
-        public Range EntireRow => new Range(Sheet, R1, 1, R2, XLHelper.MaxColumnNumber, Kind.Rows);
+        public Range EntireRow => new Range(Sheet, R1, 1, R2, XLHelper.MaxColumnNumber);
         public Areas Areas => new Areas(Parts.ToArray());
         public dynamic Name => Sheet.Book.NameOf(this);
         public IndexedAddress Address => new IndexedAddress(this);
