@@ -87,7 +87,9 @@ namespace Microsoft.Office.Interop.Excel
             int n = Count;
             int pos = Position == null || Position is System.Reflection.Missing ? n + 1 : Convert.ToInt32(Position);
             if (pos < 1 || pos > n + 1) throw new COMException("ListRows.Add: 位置 " + pos + " は範囲外です。");
-            lo.Sheet.XL.Range(lo.Top + pos, lo.Left, lo.Top + pos, lo.Right).InsertRowsAbove(1);
+            // 行のないテーブルは見出しの下の空行をそのまま使う
+            var at = lo.Sheet.XL.Range(lo.Top + pos, lo.Left, lo.Top + pos, lo.Right);
+            if (n > 0 || !at.IsEmpty()) at.InsertRowsAbove(1);
             if (lo.Rows == n) lo.T.Resize(ListObjects.Span(lo.T, n + 1));
             return new ListRow(lo, pos);
         }
@@ -101,11 +103,13 @@ namespace Microsoft.Office.Interop.Excel
         public int Index { get; }
         public Range Range => new Range(lo.Sheet, lo.Top + Index, lo.Left, lo.Top + Index, lo.Right);
 
-        // 行を削除し、下のセルを上へずらす。
+        // 行を削除し、下のセルを上へずらす。最後の 1 行は空にして見出しの下に残す (Excel と同じ)。
         public void Delete()
         {
             int n = lo.Rows;
-            lo.Sheet.XL.Range(lo.Top + Index, lo.Left, lo.Top + Index, lo.Right).Delete(XLShiftDeletedCells.ShiftCellsUp);
+            var row = lo.Sheet.XL.Range(lo.Top + Index, lo.Left, lo.Top + Index, lo.Right);
+            if (n == 1) row.Clear(XLClearOptions.Contents);
+            else row.Delete(XLShiftDeletedCells.ShiftCellsUp);
             if (lo.Rows == n) lo.T.Resize(ListObjects.Span(lo.T, n - 1));
         }
     }
