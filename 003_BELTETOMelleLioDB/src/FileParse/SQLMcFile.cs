@@ -177,6 +177,7 @@ namespace BELTETO.MelleLio.DB.FileParse
                                 sQParse = new SQLParse.SQLQueryParse(w, lstSourceSQL.ToArray(), true, null, fi.Directory.Name, memo);
                                 curSQLQuery.Add(sqlFileNm, sQParse.oSQLQuery);
                             }
+                            pResult.sQuery = curSQLQuery[sqlFileNm];
 
                             if (writeFl)
                             {

@@ -6,15 +6,15 @@ namespace BELTETO.MelleLio.DB.SQLParse
     public enum TokenType
     {
         /// <summary>
-        /// 未判定（初期値）
+        /// 未判定（初期値）。前解析で種類が決まらない部分も同じ値で、後の数値・単語解析に回される
         /// </summary>
         Init = 0,
+        Unknown = Init,
         Empty,
         Word,
         String,
         Number,
         Symbol,
-        Unknown,
         LineComment,
         BuildLineComment,
         MultiLineComment,
