@@ -1,5 +1,5 @@
 // Oracle.ManagedDataAccess.Client.OracleConnection の代替: Oracle サーバーの代わりに、このマシンの MariaDB へ
-// MySqlConnector で接続し、セッションを sql_mode=ORACLE にする (start-mariadb.sh が起動し schema.sql を読み込む)。
+// MySqlConnector で接続し、セッションを sql_mode=ORACLE (と STRICT_ALL_TABLES) にする (start-mariadb.sh が起動し schema.sql を読み込む)。
 // 接続文字列 "User Id=…;Password=…;Data Source=host[:port][/database];"。database を省くとユーザーIDと同じ名前。
 using System;
 using System.Data;
