@@ -1,0 +1,173 @@
+using BELTETO.MelleLio.DB;
+using MC7_DB_ASST.Tests.Core;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+using Excel = Microsoft.Office.Interop.Excel;
+
+namespace MC7_DB_ASST.Tests.AddIn
+{
+    // 起動（ライセンスと設定）、設定の保存と読込、テーブル検索、テーブル履歴。
+    // リボン（WPF の型を持つ）は Mono で読み込めないため、リボンが呼ぶ Env の処理を同じ順に通す。
+    public class EnvTests : IDisposable
+    {
+        private readonly AddInBook fx = new AddInBook();
+
+        public void Dispose()
+        {
+            fx.Dispose();
+        }
+
+        [Fact]
+        public void Load_WithoutLicenceFile_StaysUnlicensed_AndSettingFillsNamedCells()
+        {
+            Assert.False(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "License.txt")));
+            Env.SetValidationFlg();
+            Assert.False(Env.validationFlg);
+
+            string work = Path.Combine(fx.root, "work2");
+            string path = fx.WriteSetting(new Setting
+            {
+                confPrjId = "PJ1", confMCVer = "7.0.2", confDBServer = "localhost/XE", confDBUserNm = "mc", confDBPwd = "pw",
+                confWsFolder = Path.Combine(fx.root, "ws"), confWkFolder = work, confOutputEncode = "UTF-8",
+                confSvnRootUrl = "file:///repo", confSvnSearchString = "ABC", confSvnSaveFolder = "out", confSrcGCGType = "G",
+            });
+
+            Assert.True(Env.LoadSetting(path));
+            Assert.Equal("PJ1", fx.Cell(Env.NM_CONFPRJID));
+            Assert.Equal("7.0.2", fx.Cell(Env.NM_CONFMSVER));
+            Assert.Equal("localhost/XE", fx.Cell(Env.NM_CONFDBSEVER));
+            Assert.Equal("pw", fx.Cell(Env.NM_CONFDBPWD));
+            Assert.Equal("設定ファイル：" + Path.GetFileName(path), fx.Cell(Env.NM_CONFFILENM));
+            Assert.Equal("7.0.2", Env.w.MCVer);
+            Assert.Equal(work, Env.w.workFolderOrg);
+            Assert.Equal("file:///repo", Env.confSvnRootUrl);
+            Assert.Equal("G", Env.confSrcGCGType);
+        }
+
+        [Fact]
+        public void LoadSetting_MissingFileChangesNothing_AndIncompleteSvnSetKeepsCurrentOne()
+        {
+            fx.Cell(Env.NM_CONFPRJID, "KEEP");
+            Assert.False(Env.LoadSetting(Path.Combine(fx.root, "none.json")));
+            Assert.Equal("KEEP", fx.Cell(Env.NM_CONFPRJID));
+
+            Env.confSvnRootUrl = "file:///old";
+            Env.confSvnSearchString = "OLD";
+            Env.confSvnSaveFolder = "old";
+            // 検索文字列のない SVN 設定は使わない（他の設定は読み込む）
+            string path = fx.WriteSetting(new Setting { confPrjId = "PJ2", confSvnRootUrl = "file:///new", confSrcGCGType = "D" });
+            Assert.False(Env.LoadSetting(path));
+            Assert.Equal("PJ2", fx.Cell(Env.NM_CONFPRJID));
+            Assert.Equal("D", Env.confSrcGCGType);
+            Assert.Equal("file:///old", Env.confSvnRootUrl);
+            Assert.Equal("OLD", Env.confSvnSearchString);
+        }
+
+        [Fact]
+        public void SettingsSaveLoad_RoundTripsCellsAndExtraSettings()
+        {
+            fx.Cell(Env.NM_CONFPRJID, "PJ3");
+            fx.Cell(Env.NM_CONFDBPUSERNM, "user3");
+            Env.confXlsxPageSetupXFNm = "book.xlsx";
+            Env.SaveSetting();
+            string saved = Path.Combine(fx.root, "setting.json");
+            Assert.Equal("設定ファイル：" + saved, fx.Cell(Env.NM_CONFFILENM));
+
+            fx.Cell(Env.NM_CONFPRJID, "other");
+            fx.Cell(Env.NM_CONFDBPUSERNM, "other");
+            Env.confXlsxPageSetupXFNm = null;
+            Assert.True(Env.LoadSetting(saved));
+            Assert.Equal("PJ3", fx.Cell(Env.NM_CONFPRJID));
+            Assert.Equal("user3", fx.Cell(Env.NM_CONFDBPUSERNM));
+            Assert.Equal("book.xlsx", Env.confXlsxPageSetupXFNm);
+        }
+
+        [Fact]
+        public void CheckSettingChange_SavesOnlyWhenAValueChanged()
+        {
+            Env.confPatchSaveFolder = "p1";
+            var same = new Dictionary<string, string> { { "confPatchSaveFolder", "p1" }, { "unknown", "x" } };
+            Assert.False(Env.CheckSettingChange(same, true));
+            Assert.False(File.Exists(Path.Combine(fx.root, "setting.json")));
+
+            Assert.True(Env.CheckSettingChange(new Dictionary<string, string> { { "confPatchSaveFolder", "p2" } }, true));
+            Setting s = JsonConvert.DeserializeObject<Setting>(File.ReadAllText(Path.Combine(fx.root, "setting.json")));
+            Assert.Equal("p2", s.confPatchSaveFolder);
+        }
+
+        [Fact]
+        public void TableSearch_OutputTableInfoFillsTblTInfoFromParsedProject()
+        {
+            var core = new CoreFx();
+            try
+            {
+                core.Parse702("MAUA").WriteEntity_JSON();
+                Assert.True(Env.LoadSetting(fx.WriteSetting(new Setting { confMCVer = "7.0.2", confWsFolder = core.Folder, confWkFolder = core.Work })));
+
+                // onActionBtnSrchTblInfo と同じ順：解析結果を読み、一致したテーブルごとに行を足して出力する
+                Workspace w = Env.w;
+                w.oEntity.ReadTabInfosFromJSON(w, false);
+                TableInfo table = w.oEntity.dictTableInfo.Values.Single(t => BELTETO.MelleLio.DB.Tools.compareVal(true, "MAM_ITEM", new[] { t.g_tbl_nm, t.tbl_nmK, t.cmmt }, new[] { t.tbl_nm, t.cmmt, t.tbl_nmK }));
+                Excel.Worksheet sheet = fx.book.Worksheets["TableSearch"];
+                Excel.ListObject lo = sheet.ListObjects[Env.TBLTINFO];
+                Excel.ListRow lr = lo.ListRows.Add(1);
+                lr.Range[2] = table.tbl_nm;
+                Env.OutputTableInfo(w, table, sheet, lr);
+
+                Assert.Equal("MAM_ITEM", Text(lr, Env.TBLTINFO_TABLE_NAME));
+                Assert.Equal("...", Text(lr, Env.TBLTINFO_COMMENT));
+                Assert.Equal("-", Text(lr, Env.TBLTINFO_CONSTRAINT));
+                Assert.Equal("MAUA", Text(lr, Env.TBLTINFO_SUBPROJID));
+                Assert.Equal(table.tbl_nmR, Text(lr, Env.TBLTINFO_TABLE_NAME_R));
+                Assert.Equal("MAM_ITEM_TR_R", Text(lr, Env.TBLTINFO_TRI_R));
+                Assert.Equal("-", Text(lr, Env.TBLTINFO_TRI_L));
+                Assert.Equal(table.GetFlgRemark() ?? "", Text(lr, Env.TBLTINFO_REMARK));
+            }
+            finally
+            {
+                core.Dispose();
+            }
+        }
+
+        private static string Text(Excel.ListRow lr, int col)
+        {
+            return ((Excel.Range)lr.Range[col]).Text;
+        }
+
+        [Fact]
+        public void AddTabHist_HistorySavedAndReadBack_KeepingRecentAndOldest51()
+        {
+            string file = Env.historyFileFNm;
+            try
+            {
+                Env.lstHistory.Clear();
+                var h = new History { prjId = "PJ1", tbl_nm = "MAM_ITEM", cmmt = "品目マスタ", obj_typ = "T", subProjID = "MAUA", time = DateTime.Now };
+                h.dictCol["ITEM_CD"] = "品目コード";
+                Env.lstHistory.Add(h);
+                for (int i = 0; i < 53; i++)
+                {
+                    Env.lstHistory.Add(new History { tbl_nm = "OLD" + i, time = DateTime.Now.AddDays(-30).AddMinutes(i) });
+                }
+                Env.SaveHistory();
+
+                Env.lstHistory.Clear();
+                Env.LoadHistoryAll();
+                Assert.Equal(52, Env.lstHistory.Count);
+                Assert.Equal("OLD50", Env.lstHistory[50].tbl_nm);
+                History back = Env.lstHistory.Last();
+                Assert.Equal("MAM_ITEM", back.tbl_nm);
+                Assert.Equal("MAUA", back.subProjID);
+                Assert.Equal("品目コード", back.dictCol["ITEM_CD"]);
+            }
+            finally
+            {
+                Env.lstHistory.Clear();
+                File.Delete(file);
+            }
+        }
+    }
+}
