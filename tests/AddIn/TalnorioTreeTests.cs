@@ -1,4 +1,3 @@
-#if MC7_DB_ASST_ADDIN
 using BELTETO.MelleLio.DB;
 using Newtonsoft.Json;
 using System;
@@ -126,4 +125,3 @@ namespace MC7_DB_ASST.Tests.AddIn
         }
     }
 }
-#endif
