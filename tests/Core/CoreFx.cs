@@ -49,20 +49,25 @@ namespace MC7_DB_ASST.Tests.Core
         /// <summary>
         /// 7.0.2 のサブプロジェクト：param.json（MAM_ITEM 表と PLSQL シートのトリガー）と oracle_sqlfile の SQL
         /// </summary>
-        public void WriteSubProj702(string sub)
+        public void WriteSubProj702(string sub, string tbl = "MAM_ITEM")
         {
-            Write(Db(sub, "param.json"), @"{""tableList"":[{""tableName"":""MAM_ITEM"",""tableType"":""T"",""jpName"":""品目マスタ"",
+            WriteT(tbl, Db(sub, "param.json"), @"{""tableList"":[{""tableName"":""MAM_ITEM"",""tableType"":""T"",""jpName"":""品目マスタ"",
  ""hasCocd"":true,""createView"":true,""createHistory"":true,""columnList"":[
   {""columnName"":""CO_CD"",""jpName"":""会社コード"",""primaryKey"":true,""notNull"":true},
   {""columnName"":""ITEM_CD"",""jpName"":""品目コード"",""primaryKey"":true,""notNull"":true,""meta"":""MA.ITEM_CD""},
   {""columnName"":""ITEM_NM"",""jpName"":""品目名""}]},
  {""tableName"":""MAW_ITEM_WK"",""tableType"":""*w"",""jpName"":""ワーク"",""columnList"":[]}],
  ""otherObjectList"":[{""type"":""TR"",""sheetName"":""PLSQL"",""name"":""MAM_ITEM_TR_X""}]}");
-            Write(Db(sub, "oracle_sqlfile/CREATE_TABLE/MAM_ITEM.sql"), "CREATE TABLE MAM_ITEM (CO_CD VARCHAR2(10), ITEM_CD VARCHAR2(20), ITEM_NM VARCHAR2(100));");
-            Write(Db(sub, "oracle_sqlfile/MAKE_COMMENT/MAM_ITEM_comment.sql"), "COMMENT ON TABLE MAM_ITEM IS '品目マスタ';");
-            Write(Db(sub, "oracle_sqlfile/CREATE_R_TABLE/MAM_ITEM_R.sql"), "CREATE TABLE MAM_ITEM_R (HST_ID NUMBER);");
-            Write(Db(sub, "oracle_sqlfile/CREATE_R_TRIGGER/MAM_ITEM_TR_R.sql"), "CREATE OR REPLACE TRIGGER MAM_ITEM_TR_R BEGIN NULL; END;");
-            Write(Db(sub, "oracle_sqlfile/CREATE_K_TRIGGER/MAM_ITEM_TR_K.sql"), "CREATE OR REPLACE TRIGGER MAM_ITEM_TR_K BEGIN NULL; END;");
+            WriteT(tbl, Db(sub, "oracle_sqlfile/CREATE_TABLE/MAM_ITEM.sql"), "CREATE TABLE MAM_ITEM (CO_CD VARCHAR2(10), ITEM_CD VARCHAR2(20), ITEM_NM VARCHAR2(100));");
+            WriteT(tbl, Db(sub, "oracle_sqlfile/MAKE_COMMENT/MAM_ITEM_comment.sql"), "COMMENT ON TABLE MAM_ITEM IS '品目マスタ';");
+            WriteT(tbl, Db(sub, "oracle_sqlfile/CREATE_R_TABLE/MAM_ITEM_R.sql"), "CREATE TABLE MAM_ITEM_R (HST_ID NUMBER);");
+            WriteT(tbl, Db(sub, "oracle_sqlfile/CREATE_R_TRIGGER/MAM_ITEM_TR_R.sql"), "CREATE OR REPLACE TRIGGER MAM_ITEM_TR_R BEGIN NULL; END;");
+            WriteT(tbl, Db(sub, "oracle_sqlfile/CREATE_K_TRIGGER/MAM_ITEM_TR_K.sql"), "CREATE OR REPLACE TRIGGER MAM_ITEM_TR_K BEGIN NULL; END;");
+        }
+
+        private void WriteT(string tbl, string rel, string text)
+        {
+            Write(rel.Replace("MAM_ITEM", tbl), text.Replace("MAM_ITEM", tbl));
         }
 
         /// <summary>画面と同じ順：件数確認、エンティティのクリア、解析、テーブル情報の補完</summary>

@@ -12,10 +12,16 @@ namespace MC7_DB_ASST.Tests.Core
     public class ParseTests : CoreFx
     {
         [Fact]
-        public void ParseDb_702_WritesTablesAndColumnsJson()
+        public void ParseDb_702_WritesTablesColumnsAndMetaJson()
         {
+            Xlsx(Path.Combine(Folder, "development/MA/spec/MAMetaSpec.xlsm"), "Meta",
+                1, 1, "Meta", 2, 1, "*", 3, 1, "0", 3, 4, "ITEM_CD", 3, 5, "S", 3, 6, "20", 3, 10, "品目コード", 4, 1, "0", 4, 4, "KBN", 4, 5, "C");
             Workspace w = Parse702("MAUA");
+            w.xlApp = new Excel.Application();
+            Assert.Equal(1, ParseMetaSpec.Parse(w, ParseCommon.ParseType.CheckMetaSpec));
+            ParseMetaSpec.Parse(w, ParseCommon.ParseType.ParseMetaSpec);
             w.WriteEntity_JSON();
+            w.WriteEntity_MetaF_JSON();
 
             var tables = JsonConvert.DeserializeObject<List<TableInfo>>(File.ReadAllText(w.GetTableInfosJsonFI().FullName, SJIS));
             TableInfo t = Assert.Single(tables);
@@ -26,6 +32,11 @@ namespace MC7_DB_ASST.Tests.Core
             // 定義シートのトリガーはその他オブジェクト、コメントは作業フォルダへ
             Assert.Equal("MAM_ITEM_TR_X", Assert.Single(w.oEntity.lstOthObj).objNm);
             Assert.Contains("品目マスタ", WaitText(w.GetCommentSQLFileName(t), SJIS));
+            // メタ定義：区分（C）の行は除く
+            var metas = JsonConvert.DeserializeObject<List<MetaSpecInfo>>(File.ReadAllText(w.GetProjMetaInfosJsonFI("MA").FullName, SJIS));
+            Assert.Equal("S", Assert.Single(metas, m => m.id == "ITEM_CD").typ);
+            Assert.DoesNotContain(metas, m => m.id == "KBN");
+            Assert.False(Assert.Single(JsonConvert.DeserializeObject<List<FInfo>>(File.ReadAllText(w.GetProjMetaInfosJsonFI(null).FullName, SJIS))).expired);
             Assert.Equal("MAUA", Assert.Single(JsonConvert.DeserializeObject<List<SubProjDBFolderInfo>>(File.ReadAllText(w.GetSubProjDBFolderInfosJsonFI().FullName, SJIS))).subProj);
         }
 
