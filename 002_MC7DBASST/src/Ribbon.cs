@@ -230,7 +230,7 @@ namespace MC7_DB_ASST
                         SetCurrentTALNORIOObject(GenCode_CreatePanelSrchParam(funNm, Env.w, pnlId.Split(',')));
                     dialogTALNORIOTreeModel.OnChooseLogicObject = (logicOpe) =>
                         SetCurrentTALNORIOObject(GenCode_CreateLogicSrchParam(funNm, Env.w, logicOpe.Split(',')));
-                    // コード生成：操作対象（ない場合はテンプレートの key1）に応じてテーブル・画面・ロジックのソースを作る
+                    // コード生成：テンプレートの key1 に応じてテーブル・画面・ロジックのソースを作る（同じ種類の操作対象があれば使う）
                     dialogTALNORIOTreeModel.OnGenCode = (lstTreeItm) =>
                     {
                         List<CodeTemplate> lstTmplt = DialogTALNORIOTreeItem.GetTmpltLst(lstTreeItm);
@@ -243,7 +243,7 @@ namespace MC7_DB_ASST
                         {
                             Workspace w2 = Env.w;
                             CG_Tools.ISrchParam p = GetSelectedTALNORIOSrchParam();
-                            string key1 = p != null ? p.Key1 : lstTmplt[0].key1;
+                            string key1 = lstTmplt[0].key1;
                             List<CodeTemplate> lstMatched;
                             if (key1 == "P")
                             {
