@@ -432,7 +432,7 @@ namespace MC7_DB_ASST
         //-----------------------------------------------------
         // 指定したテーブルからカレントリストを取得する。
         //-----------------------------------------------------
-        public static Excel.ListRow? GetCurListRow(this Excel.Worksheet wk, string tblNm)
+        public static Excel.ListRow? GetCurListRow(Excel.Worksheet wk, string tblNm)
         {
             return GetCurListRow(wk.ListObjects[tblNm]);
         }
