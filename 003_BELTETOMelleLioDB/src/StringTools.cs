@@ -673,7 +673,7 @@ namespace BELTETO.MelleLio.DB
             return
             items
                 .Select(i => i.Replace("\"", "\"\""))
-                .Select(i => i.Contains(",") || i.Contains("\n") ? "\"" + i + "\"" : i)
+                .Select(i => i.Contains(",") || i.Contains("\n") || i.Contains("\"") ? "\"" + i + "\"" : i)
                 ;
         }
 
@@ -688,7 +688,7 @@ namespace BELTETO.MelleLio.DB
                 return "\"" + s_new + "\"";
             }
 
-            if (!s_new.Contains(",") && !s_new.Contains("\n"))
+            if (!s_new.Contains(",") && !s_new.Contains("\n") && !s_new.Contains("\""))
             {
                 return s_new;
             }
