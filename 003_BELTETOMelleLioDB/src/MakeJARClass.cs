@@ -22,7 +22,8 @@ namespace BELTETO.MelleLio.DB
         {
             Strict = 0,
             FileSize,
-            chkSameVerFlg
+            // 画面の既定値：同じ版かを厳密に確認する
+            chkSameVerFlg = Strict
         }
 
         /// <summary>
@@ -33,7 +34,8 @@ namespace BELTETO.MelleLio.DB
         {
             Auto = 0,
             All,
-            binDeploy
+            // 変更分のみ配置（ログを表示する）
+            binDeploy = Auto
         }
 
         /// <summary>
