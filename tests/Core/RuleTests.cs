@@ -45,6 +45,24 @@ namespace MC7_DB_ASST.Tests.Core
         }
 
         [Fact]
+        public void ParseErrors_SubProjectWithoutParamIsListedOnly_LockedListLogicIsSkipped()
+        {
+            Directory.CreateDirectory(Path.Combine(Folder, Db("MAUZ", "make")));
+            Workspace w = NewWorkspace("7.0.2");
+            Assert.Equal(0, ParseMCWsDir_702.Parse(w, ParseMCWsDir.ParseType.Analysis));
+            Assert.Empty(w.oEntity.dictTableInfo);
+            Assert.Equal("MAUZ", Assert.Single(w.oEntity.lstSubProjDBFolderInfo).subProj);
+
+            string xlsx = Xlsx(Path.Combine(Folder, "development/MA/tools/listLogic/MAUA/MAUAListLogicDef.xlsx"), "Sheet1", 1, 1, "項目");
+            w.xlApp = new Excel.Application();
+            using (File.Open(xlsx, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Assert.Equal(0, ParseListLogic.Parse(w, ParseCommon.ParseType.Parse_SkipWhenLock));
+            }
+            Assert.Empty(w.oEntity.dictListLogicFInfo);
+        }
+
+        [Fact]
         public void MetaLookup_ResolvesProjectMetaForms_AndLeavesOtherNamesBare()
         {
             Directory.CreateDirectory(Path.Combine(Folder, "development/MA/tools/database"));
