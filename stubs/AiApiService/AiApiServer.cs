@@ -129,7 +129,7 @@ namespace AiApiService
         /// <summary>
         /// 類似度の高い順に並べ、top_row_num 件（未指定なら全件）に絞る
         /// </summary>
-        public static List<Tuple<string, double>> Rank(IEnumerable<Tuple<string, string>> contexts, string query, int? top)
+        private static List<Tuple<string, double>> Rank(IEnumerable<Tuple<string, string>> contexts, string query, int? top)
         {
             Dictionary<string, int> q = Bigrams(query);
             return contexts

@@ -1,6 +1,6 @@
 // Oracle.ManagedDataAccess.Client.OracleCommand の代替: 文を MariaDB (sql_mode=ORACLE) へ MySqlConnector で渡す。
 // Oracle のバインド ":name" (Dapper が "in :list" を展開した ":list1" なども) を MySqlConnector の "@name" に書き換える。
-// 引用符・コメントの中と、パラメーターにない名前 (トリガー本体の :NEW / :OLD など) はそのまま。
+// パラメーターにない名前 (トリガー本体の :NEW / :OLD、書式 'HH24:MI:SS' など) はそのまま。
 using System;
 using System.Data;
 using System.Data.Common;
@@ -37,7 +37,7 @@ namespace Oracle.ManagedDataAccess.Client
 			var cmd = new MySqlCommand(RewriteBinds(CommandText), ((OracleConnection)DbConnection).Inner) { CommandTimeout = CommandTimeout };
 			foreach (OracleParameter p in parameters)
 			{
-				cmd.Parameters.AddWithValue("@" + OracleParameterCollection.Name(p.ParameterName), p.Value ?? DBNull.Value);
+				cmd.Parameters.AddWithValue("@" + p.ParameterName, p.Value ?? DBNull.Value);
 			}
 			try
 			{
@@ -49,10 +49,10 @@ namespace Oracle.ManagedDataAccess.Client
 			}
 		}
 
-		/// <summary>引用符・コメントの外の ":name" のうち、パラメーターにある名前を "@name" にする</summary>
+		/// <summary>":name" のうち、パラメーターにある名前を "@name" にする</summary>
 		private string RewriteBinds(string sql) => Binds.Replace(sql, m =>
-			m.Groups[1].Success && parameters.Contains(m.Groups[1].Value) ? "@" + m.Groups[1].Value : m.Value);
+			parameters.Contains(m.Groups[1].Value) ? "@" + m.Groups[1].Value : m.Value);
 
-		private static readonly Regex Binds = new Regex(@"'[^']*'|""[^""]*""|--[^\n]*|/\*.*?\*/|:([A-Za-z_]\w*)", RegexOptions.Singleline);
+		private static readonly Regex Binds = new Regex(@":([A-Za-z_]\w*)");
 	}
 }

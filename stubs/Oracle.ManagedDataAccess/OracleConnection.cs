@@ -12,7 +12,6 @@ namespace Oracle.ManagedDataAccess.Client
 	{
 		internal readonly MySqlConnection Inner = new MySqlConnection();
 		private string connectionString = string.Empty;
-		private string dataSource = string.Empty;
 
 		public OracleConnection() { }
 
@@ -31,7 +30,7 @@ namespace Oracle.ManagedDataAccess.Client
 				object user, pwd, ds;
 				ora.TryGetValue("User Id", out user);
 				ora.TryGetValue("Password", out pwd);
-				dataSource = ora.TryGetValue("Data Source", out ds) ? (string)ds : string.Empty;
+				string dataSource = ora.TryGetValue("Data Source", out ds) ? (string)ds : string.Empty;
 
 				// Data Source: host[:port][/database]
 				var b = new MySqlConnectionStringBuilder { UserID = (string)user ?? string.Empty, Password = (string)pwd ?? string.Empty,
@@ -48,7 +47,7 @@ namespace Oracle.ManagedDataAccess.Client
 		}
 
 		public override string Database => Inner.Database;
-		public override string DataSource => dataSource;
+		public override string DataSource => Inner.DataSource;
 		public override string ServerVersion => Inner.ServerVersion;
 		public override ConnectionState State => Inner.State;
 

@@ -8,10 +8,6 @@ namespace Oracle.ManagedDataAccess.Client
 	{
 		internal OracleException(MySqlException inner) : base(inner.Message, inner)
 		{
-			this.Number = inner.Number;
 		}
-
-		/// <summary>サーバーのエラー番号</summary>
-		public int Number { get; }
 	}
 }

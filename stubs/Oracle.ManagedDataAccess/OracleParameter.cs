@@ -51,7 +51,7 @@ namespace Oracle.ManagedDataAccess.Client
 		public override IEnumerator GetEnumerator() => items.GetEnumerator();
 		public override int IndexOf(object value) => items.IndexOf((OracleParameter)value);
 		public override int IndexOf(string parameterName) =>
-			items.FindIndex(p => string.Equals(Name(p.ParameterName), Name(parameterName), StringComparison.OrdinalIgnoreCase));
+			items.FindIndex(p => string.Equals(p.ParameterName, parameterName, StringComparison.OrdinalIgnoreCase));
 		public override void Insert(int index, object value) => items.Insert(index, (OracleParameter)value);
 		public override void Remove(object value) => items.Remove((OracleParameter)value);
 		public override void RemoveAt(int index) => items.RemoveAt(index);
@@ -60,8 +60,5 @@ namespace Oracle.ManagedDataAccess.Client
 		protected override DbParameter GetParameter(string parameterName) => items[IndexOf(parameterName)];
 		protected override void SetParameter(int index, DbParameter value) => items[index] = (OracleParameter)value;
 		protected override void SetParameter(string parameterName, DbParameter value) => items[IndexOf(parameterName)] = (OracleParameter)value;
-
-		/// <summary>":name" / "@name" の接頭辞を除いた名前</summary>
-		internal static string Name(string parameterName) => (parameterName ?? string.Empty).TrimStart(':', '@');
 	}
 }

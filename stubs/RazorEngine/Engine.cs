@@ -6,6 +6,6 @@ namespace RazorEngine {
 	/// <summary>既定のテンプレートサービス</summary>
 	public static class Engine {
 		/// <summary>設定を替えるときは RazorEngineService.Create で作ったものを代入する</summary>
-		public static IRazorEngineService Razor { get; set; } = RazorEngineService.Create(new TemplateServiceConfiguration());
+		public static RazorEngineService Razor { get; set; } = RazorEngineService.Create(new TemplateServiceConfiguration());
 	}
 }

@@ -1,10 +1,8 @@
 // RazorEngine.Templating の代替: RunCompile（解析は System.Web.Razor、コンパイルは CodeDom）と
-// テンプレートの基底クラス、DynamicViewBag だけを持つ。
+// テンプレートの基底クラス、引数の型 DynamicViewBag だけを持つ。
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
-using System.Dynamic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -15,29 +13,8 @@ using Microsoft.CSharp;
 using RazorEngine.Configuration;
 
 namespace RazorEngine.Templating {
-	/// <summary>テンプレートサービス</summary>
-	public interface IRazorEngineService {
-		/// <summary>key のテンプレートをコンパイル（キャッシュ済みなら再利用）して実行する</summary>
-		string RunCompile(string template, string key, Type modelType, object model, DynamicViewBag viewBag);
-	}
-
-	public static class RazorEngineServiceExtensions {
-		public static string RunCompile(this IRazorEngineService service, string template, string key, Type modelType = null, object model = null, DynamicViewBag viewBag = null) {
-			return service.RunCompile(template, key, modelType, model, viewBag);
-		}
-	}
-
-	/// <summary>動的に値を持つ ViewBag</summary>
-	public class DynamicViewBag : DynamicObject {
-		readonly Dictionary<string, object> _dict = new Dictionary<string, object>();
-		public override bool TryGetMember(GetMemberBinder binder, out object result) {
-			_dict.TryGetValue(binder.Name, out result);
-			return true;
-		}
-		public override bool TrySetMember(SetMemberBinder binder, object value) {
-			_dict[binder.Name] = value;
-			return true;
-		}
+	/// <summary>ViewBag（呼び出し側は常に null を渡す）</summary>
+	public class DynamicViewBag {
 	}
 
 	/// <summary>生成クラスの基底。modelType 無しの場合は TModel が dynamic になる</summary>
@@ -45,7 +22,6 @@ namespace RazorEngine.Templating {
 		StringBuilder _sb;
 		internal bool encode;
 		public TModel Model { get; set; }
-		public dynamic ViewBag { get; set; }
 
 		public abstract void Execute();
 
@@ -62,31 +38,31 @@ namespace RazorEngine.Templating {
 			WriteLiteral(suffix.Item1);
 		}
 
-		internal string Run(object model, DynamicViewBag viewBag) {
+		internal string Run(object model) {
 			_sb = new StringBuilder();
 			Model = (TModel)model;
-			ViewBag = viewBag ?? new DynamicViewBag();
 			Execute();
 			return _sb.ToString();
 		}
 	}
 
 	/// <summary>テンプレートサービスの実装</summary>
-	public class RazorEngineService : IRazorEngineService {
+	public class RazorEngineService {
 		readonly TemplateServiceConfiguration _config;
 		readonly ConcurrentDictionary<string, Type> _cache = new ConcurrentDictionary<string, Type>();
 
 		RazorEngineService(TemplateServiceConfiguration config) { _config = config; }
 
-		public static IRazorEngineService Create(TemplateServiceConfiguration config) {
+		public static RazorEngineService Create(TemplateServiceConfiguration config) {
 			return new RazorEngineService(config);
 		}
 
-		public string RunCompile(string template, string key, Type modelType, object model, DynamicViewBag viewBag) {
+		/// <summary>key のテンプレートをコンパイル（キャッシュ済みなら再利用）して実行する</summary>
+		public string RunCompile(string template, string key, Type modelType = null, object model = null, DynamicViewBag viewBag = null) {
 			Type t = _cache.GetOrAdd(key + "|" + modelType, k => Compile(template, modelType));
 			dynamic inst = Activator.CreateInstance(t);
 			inst.encode = !_config.DisableEncoding;
-			return inst.Run(model, viewBag);
+			return inst.Run(model);
 		}
 
 		Type Compile(string template, Type modelType) {
@@ -117,9 +93,9 @@ namespace RazorEngine.Templating {
 			}
 		}
 
-		/// <summary>C# のソースに書ける型名（入れ子は "."、総称型は &lt;…&gt;）</summary>
+		/// <summary>C# のソースに書ける型名（総称型は &lt;…&gt;）</summary>
 		static string CsName(Type t) {
-			string nm = (t.IsNested ? CsName(t.DeclaringType) + "." + t.Name : t.Namespace + "." + t.Name);
+			string nm = t.Namespace + "." + t.Name;
 			if (!t.IsGenericType) return nm;
 			return nm.Substring(0, nm.IndexOf('`')) + "<" + string.Join(",", t.GetGenericArguments().Select(CsName)) + ">";
 		}

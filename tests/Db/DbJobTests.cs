@@ -107,7 +107,7 @@ namespace MC7_DB_ASST.Tests.Db
             Assert.Null(tab.dictHistRowDiff["2,B"].drOrg);
         }
 
-        private string Rows() => string.Join(";", conn.Query<string>($"SELECT ID || ',' || CD || ',' || NM FROM {T} ORDER BY ID"));
+        private string Rows(string tbl = null) => string.Join(";", conn.Query<string>($"SELECT ID || ',' || CD || ',' || NM FROM {tbl ?? T} ORDER BY ID"));
 
         [Fact]
         public void DbUpdRevertRedoInsertSql_UndoAndReplayTheOperation()
@@ -134,7 +134,7 @@ namespace MC7_DB_ASST.Tests.Db
         public void DbUpdApplyEdit_UpdatesTheEditedValue()
         {
             Sql($"INSERT INTO {T} (ID, CD, NM) VALUES (1, 'A', 'new')");
-            var f = Factory(false, true, false);
+            var f = Factory(false, true, false, displayPriority: false);
             Assert.Null(f.Init());
 
             f.ImportData(1, Row(f, 1.0, "A", "edited"));
@@ -171,7 +171,7 @@ namespace MC7_DB_ASST.Tests.Db
 
             string bk = "BK" + DateTime.Today.ToString("yyyyMMdd") + "_" + T;
             Assert.Equal(bk, f.tblNm_Upd);
-            Assert.Equal(new[] { "1,A,a", "2,B,b" }, conn.Query<string>($"SELECT ID || ',' || CD || ',' || NM FROM {bk} ORDER BY ID"));
+            Assert.Equal("1,A,a;2,B,b", Rows(bk));
             Assert.Equal(2, f.insert_count);
         }
 

@@ -64,11 +64,11 @@ namespace MC7_DB_ASST.Tests.Db
             foreach (var s in sqls) conn.Execute(s);
         }
 
-        /// <summary>表 T へ列 ID, CD, NM を取り込む (画面の取込と同じ引数)</summary>
-        protected OraDMLFactory Factory(bool useBk, bool updChk, bool delIns, string uKeys = null)
+        /// <summary>表 T へ列 ID, CD, NM を取り込む (画面の取込と同じ引数。DB更新の反映は表示値を優先しない)</summary>
+        protected OraDMLFactory Factory(bool useBk, bool updChk, bool delIns, string uKeys = null, bool displayPriority = true)
         {
             var titles = new[] { "ID", "CD", "NM" }.Select((c, i) => new OraDMLFactory.ExcelCol { colNm = c, pos = i + 1 }).ToList();
-            return new OraDMLFactory(w, T, null, titles, uKeys, useBk, false, updChk, false, true, delIns);
+            return new OraDMLFactory(w, T, null, titles, uKeys, useBk, false, updChk, false, displayPriority, delIns);
         }
 
         protected static List<ColDataTransfer> Row(OraDMLFactory f, params object[] vals) =>
