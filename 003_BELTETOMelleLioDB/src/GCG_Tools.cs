@@ -33,7 +33,7 @@ namespace BELTETO.MelleLio.DB
         /// Code Templateフォルダを取得する
         /// </summary>
         /// <returns></returns>
-        public static DirectoryInfo GetCodeTemplateDir(string srcGCGType = null)
+        public static DirectoryInfo GetCodeTemplateDir(string srcGCGType)
         {
             // An empty type means templates are read directly from the application base folder.
             if (string.IsNullOrEmpty(srcGCGType))

@@ -12,25 +12,23 @@ namespace MC7_DB_ASST.Tests.CodeGen
     // コード生成: テンプレート（ツールのフォルダの GCodeTemplates.json と *.code/*.spec）を Razor の代替で展開し HTML を書く。
     // CG_* のテンプレートはツールのフォルダ直下にあるため、同じフォルダを使うテストはこのコレクションで順に実行する。
     [Collection("CodeTemplateFolder")]
-    public class CodeGenTests : IDisposable
+    public class CodeGenTests : Core.CoreFx
     {
         private static readonly string baseDir = AppDomain.CurrentDomain.BaseDirectory;
-        private readonly string tmp = Path.Combine(Path.GetTempPath(), "cg_" + Guid.NewGuid().ToString("N"));
         private readonly List<string> written = new List<string>();
         private readonly Workspace w;
 
         public CodeGenTests()
         {
-            Directory.CreateDirectory(tmp);
-            w = new Workspace(null, tmp, Path.Combine(tmp, "work"));
+            w = NewWorkspace(null);
             CG_Html.InitRsltInfo();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             foreach (string f in written) File.Delete(f);
             if (CG_Tools.getCodeGenDir().Exists) CG_Tools.getCodeGenDir().Delete(true);
-            Directory.Delete(tmp, true);
+            base.Dispose();
         }
 
         /// <summary>テンプレート一覧とその .code/.spec/.rmk/.keyword を dir に書く</summary>
@@ -41,14 +39,14 @@ namespace MC7_DB_ASST.Tests.CodeGen
             {
                 foreach (string ext in new[] { "code", "spec", "rmk", "keyword" })
                 {
-                    if (t.TryGetValue("." + ext, out string text)) Write(Path.Combine(dir.FullName, t["id"] + "." + ext), text);
+                    if (t.TryGetValue("." + ext, out string text)) WriteTracked(Path.Combine(dir.FullName, t["id"] + "." + ext), text);
                 }
             }
             var json = tmplts.Select(t => t.Where(kv => !kv.Key.StartsWith(".")).ToDictionary(kv => kv.Key, kv => kv.Value));
-            Write(Path.Combine(dir.FullName, "GCodeTemplates.json"), JsonConvert.SerializeObject(json));
+            WriteTracked(Path.Combine(dir.FullName, "GCodeTemplates.json"), JsonConvert.SerializeObject(json));
         }
 
-        private void Write(string path, string text)
+        private void WriteTracked(string path, string text)
         {
             File.WriteAllText(path, text);
             written.Add(path);
@@ -229,23 +227,6 @@ namespace MC7_DB_ASST.Tests.CodeGen
             Assert.StartsWith("解析異常：geT1.spec", e.Message);
         }
 
-        /// <summary>設計書: A列「*」B列 Dock 名、C2 に受注番号、C4 から下に明細</summary>
-        private static string MakeDesignBook(Excel.Application app, string path)
-        {
-            Excel.Workbook wb = app.Workbooks.Add();
-            Excel.Worksheet ws = wb.Worksheets[1];
-            ws.Cells[1, 1].Value = "*";
-            ws.Cells[1, 2].Value = "Order";
-            ws.Cells[2, 2].Value = "受注番号";
-            ws.Cells[2, 3].Value = "ORD001";
-            ws.Cells[3, 2].Value = "明細";
-            ws.Cells[4, 3].Value = "apple";
-            ws.Cells[5, 3].Value = "pear";
-            wb.SaveAs(path);
-            wb.Close();
-            return path;
-        }
-
         [Fact]
         public void GcgTree_ParsesTheDesignSheetAndGeneratesTheCode()
         {
@@ -259,11 +240,12 @@ namespace MC7_DB_ASST.Tests.CodeGen
                 };
                 var rpt = T("gxF1", "F1", "No=@(((Dictionary<string, object>)Model[\"head\"])[\"no\"])\n@foreach (var r in (List<Dictionary<string, object>>)Model[\"items\"]) {\n<text>item @r[\"name\"];</text>\n}");
                 WriteTemplates(tmpltDi, rpt, T("gxF2", "F2", "other form"));
-                Write(GCG_Tools.GetLeafDefJSONFile(type, "F1").FullName, JsonConvert.SerializeObject(leafs));
+                WriteTracked(GCG_Tools.GetLeafDefJSONFile(type, "F1").FullName, JsonConvert.SerializeObject(leafs));
 
-                var app = new Excel.Application();
-                string book = MakeDesignBook(app, Path.Combine(tmp, "design.xlsx"));
-                Excel.Workbook wb = ExcelTools.OpenWorkBook(app, book, false, true);
+                // 設計書: A列「*」B列 Dock 名、C2 に受注番号、C4 から下に明細
+                string book = Xlsx(Path.Combine(root, "design.xlsx"), "Sheet1",
+                    1, 1, "*", 1, 2, "Order", 2, 2, "受注番号", 2, 3, "ORD001", 3, 2, "明細", 4, 3, "apple", 5, 3, "pear");
+                Excel.Workbook wb = ExcelTools.OpenWorkBook(new Excel.Application(), book, false, true);
                 Excel.Worksheet sheet = wb.Worksheets[1];
                 Dictionary<string, object> model = new GCGXlsxSheet(w).Parse(sheet, GCG_Tools.ReadLeafDefJSON(GCG_Tools.GetLeafDefJSONFile(type, "F1")));
                 var param = new GCG_Xls_Rpt.SrchParam { excelFullFileNm = book, selectedSheetNm = sheet.Name, Key1 = "F1" };

@@ -128,7 +128,7 @@ namespace MC7_DB_ASST.Tests.Core
             return path;
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Thread.Sleep(100);
             try { Directory.Delete(root, true); } catch (IOException) { }
