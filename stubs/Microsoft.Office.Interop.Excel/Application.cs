@@ -67,8 +67,6 @@ namespace Microsoft.Office.Interop.Excel
 
         internal Workbooks(Application app) { this.app = app; }
 
-        public int Count => list.Count;
-        public Workbook this[object Index] => Index is string s ? list.First(b => string.Equals(b.Name, s, StringComparison.OrdinalIgnoreCase)) : list[Convert.ToInt32(Index) - 1];
         public IEnumerator GetEnumerator() => list.ToList().GetEnumerator();
 
         public Workbook Open(string Filename, object UpdateLinks = null, object ReadOnly = null, object Format = null, object Password = null,
@@ -101,12 +99,12 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
+    // ブックのウィンドウは 1 つだけ
     public class Windows
     {
         readonly Window window;
         internal Windows(Window w) { window = w; }
-        public int Count => 1;
-        public Window this[object Index] { get { if (Convert.ToInt32(Index) != 1) throw new COMException("Windows: index"); return window; } }
+        public Window this[object Index] => window;
     }
 
     public class Window

@@ -61,10 +61,9 @@ namespace Microsoft.Office.Interop.Excel
         public ListRows ListRows => new ListRows(this);
         public ListColumns ListColumns => new ListColumns(this);
         public bool ShowAutoFilter { get { return T.ShowAutoFilter; } set { T.ShowAutoFilter = value; } }
-        public Worksheet Parent => Sheet;
     }
 
-    public class ListRows : IEnumerable
+    public class ListRows
     {
         readonly ListObject lo;
         internal ListRows(ListObject lo) { this.lo = lo; }
@@ -79,7 +78,6 @@ namespace Microsoft.Office.Interop.Excel
                 return new ListRow(lo, i);
             }
         }
-        public IEnumerator GetEnumerator() => Enumerable.Range(1, Count).Select(i => new ListRow(lo, i)).ToList().GetEnumerator();
 
         // Position を省略すると末尾に追加する。テーブルの下のセルは下へずらす。
         public ListRow Add(object Position = null, object AlwaysInsert = null)
@@ -124,17 +122,17 @@ namespace Microsoft.Office.Interop.Excel
         {
             get
             {
-                int i = Index is string s ? lo.T.Field(s).Index + 1 : Convert.ToInt32(Index);
-                if (i < 1 || i > Count) throw new COMException("ListColumns: 列 " + Index + " がありません。");
+                int i = Convert.ToInt32(Index);
+                if (i < 1 || i > Count) throw new COMException("ListColumns: 列 " + i + " がありません。");
                 return new ListColumn(lo, i);
             }
         }
 
-        // Position を省略すると右端に追加する。テーブルの右のセルは右へずらす。
+        // Position の位置に列を追加する。テーブルの右のセルは右へずらす。
         public ListColumn Add(object Position = null)
         {
             int n = Count;
-            int pos = Position == null || Position is System.Reflection.Missing ? n + 1 : Convert.ToInt32(Position);
+            int pos = Convert.ToInt32(Position);
             var a = lo.T.RangeAddress;
             lo.Sheet.XL.Range(a.FirstAddress.RowNumber, lo.Left + pos - 1, a.LastAddress.RowNumber, lo.Left + pos - 1).InsertColumnsBefore(1);
             if (Count == n) lo.T.Resize(lo.Sheet.XL.Range(a.FirstAddress.RowNumber, lo.Left, a.LastAddress.RowNumber, lo.Left + n));
@@ -147,13 +145,13 @@ namespace Microsoft.Office.Interop.Excel
     public class ListColumn
     {
         readonly ListObject lo;
-        internal ListColumn(ListObject lo, int index) { this.lo = lo; Index = index; }
+        readonly int index;
+        internal ListColumn(ListObject lo, int index) { this.lo = lo; this.index = index; }
 
-        public int Index { get; }
         public string Name
         {
-            get { return lo.Sheet.XL.Cell(lo.Top, lo.Left + Index - 1).GetString(); }
-            set { lo.T.Field(Index - 1).Name = value; }
+            get { return lo.Sheet.XL.Cell(lo.Top, lo.Left + index - 1).GetString(); }
+            set { lo.T.Field(index - 1).Name = value; }
         }
     }
 }

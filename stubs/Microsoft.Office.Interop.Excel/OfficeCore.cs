@@ -19,7 +19,7 @@ namespace Microsoft.Office.Core
     }
 
     /// <summary>名前で引くコマンド バーの集まり。初めて引いた名前のバーはその場で作る。</summary>
-    public class CommandBars : IEnumerable
+    public class CommandBars
     {
         private readonly Dictionary<string, CommandBar> bars = new Dictionary<string, CommandBar>();
 
@@ -30,21 +30,16 @@ namespace Microsoft.Office.Core
                 string nm = Index.ToString();
                 if (!bars.TryGetValue(nm, out CommandBar bar))
                 {
-                    bar = new CommandBar(nm);
+                    bar = new CommandBar();
                     bars.Add(nm, bar);
                 }
                 return bar;
             }
         }
-
-        public IEnumerator GetEnumerator() { return bars.Values.GetEnumerator(); }
     }
 
     public class CommandBar
     {
-        public CommandBar(string name) { Name = name; }
-
-        public string Name { get; }
         public CommandBarControls Controls { get; } = new CommandBarControls();
     }
 
@@ -52,12 +47,11 @@ namespace Microsoft.Office.Core
     {
         private readonly List<CommandBarControl> controls = new List<CommandBarControl>();
 
-        /// <summary>Before (1 始まり) を省くと末尾に足す。Type を省くとボタン。</summary>
+        /// <summary>ボタンを末尾に足す。</summary>
         public CommandBarControl Add(object Type = null, object Id = null, object Parameter = null, object Before = null, object Temporary = null)
         {
             CommandBarControl ctrl = new CommandBarButton();
-            int pos = Before is int b ? b - 1 : controls.Count;
-            controls.Insert(pos, ctrl);
+            controls.Add(ctrl);
             return ctrl;
         }
 

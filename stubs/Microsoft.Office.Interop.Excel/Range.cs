@@ -60,26 +60,16 @@ namespace Microsoft.Office.Interop.Excel
         public Validation Validation => new Validation(this);
         public Comment Comment => Cell.HasComment ? new Comment(this) : null;
 
-        // 行または列が全部隠れているか
-        public dynamic Hidden
-        {
-            get { return kind == Kind.Columns ? Enumerable.Range(C1, ColCount).All(c => Sheet.XL.Column(c).IsHidden) : Enumerable.Range(R1, RowCount).All(r => Sheet.XL.Row(r).IsHidden); }
-            set
-            {
-                if (kind == Kind.Columns) { if ((bool)value) Sheet.XL.Columns(C1, C2).Hide(); else Sheet.XL.Columns(C1, C2).Unhide(); }
-                else if ((bool)value) Sheet.XL.Rows(R1, R2).Hide(); else Sheet.XL.Rows(R1, R2).Unhide();
-            }
-        }
+        // 行が全部隠れているか
+        public dynamic Hidden => Enumerable.Range(R1, RowCount).All(r => Sheet.XL.Row(r).IsHidden);
 
-        // 既定のインデクサ (Item): Rows/Columns では n 行目/列目、それ以外は (行, 列) か左上から数えた n 番目のセル
+        // 既定のインデクサ (Item): Rows では n 行目、それ以外は (行, 列) か左上から数えた n 番目のセル
         [IndexerName("_Default")]
         public dynamic this[object RowIndex, object ColumnIndex = null]
         {
             get { return Item(RowIndex, ColumnIndex); }
             set { Item(RowIndex, ColumnIndex).Value = value; }
         }
-
-        public Range get_Item(object RowIndex, object ColumnIndex = null) => Item(RowIndex, ColumnIndex);
 
         Range Item(object row, object col)
         {
@@ -90,17 +80,11 @@ namespace Microsoft.Office.Interop.Excel
                 return new Range(Sheet, R1 + i - 1, C1 + c - 1, R1 + i - 1, C1 + c - 1);
             }
             if (kind == Kind.Rows) return new Range(Sheet, R1 + i - 1, C1, R1 + i - 1, C2);
-            if (kind == Kind.Columns) return new Range(Sheet, R1, C1 + i - 1, R2, C1 + i - 1);
             int r0 = R1 + (i - 1) / ColCount, c0 = C1 + (i - 1) % ColCount;
             return new Range(Sheet, r0, c0, r0, c0);
         }
 
-        public IEnumerator GetEnumerator()
-        {
-            if (kind == Kind.Rows) return Enumerable.Range(1, RowCount).Select(i => Item(i, null)).GetEnumerator();
-            if (kind == Kind.Columns) return Enumerable.Range(1, ColCount).Select(i => Item(i, null)).GetEnumerator();
-            return AllCells.GetEnumerator();
-        }
+        public IEnumerator GetEnumerator() => AllCells.GetEnumerator();
 
         // ---- 値 ----
         public dynamic Value { get { return Read(false); } set { Write(value); } }
@@ -167,17 +151,13 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         // ---- アドレス ----
+        // A1 形式 ("$A$1:$B$2")。RowAbsolute / ColumnAbsolute が false なら $ を付けない。
         public string get_Address(object RowAbsolute = null, object ColumnAbsolute = null, XlReferenceStyle ReferenceStyle = XlReferenceStyle.xlA1,
                                   object External = null, object RelativeTo = null)
         {
             bool ra = !(RowAbsolute is bool rb) || rb, ca = !(ColumnAbsolute is bool cb) || cb;
-            string R(int r) => ReferenceStyle == XlReferenceStyle.xlR1C1 ? "R" + r : (ra ? "$" : "") + r;
-            string C(int c) => ReferenceStyle == XlReferenceStyle.xlR1C1 ? "C" + c : (ca ? "$" : "") + XLHelper.GetColumnLetterFromNumber(c);
-            string a;
-            if (R1 == 1 && R2 == XLHelper.MaxRowNumber && ReferenceStyle == XlReferenceStyle.xlA1) a = C(C1) + ":" + C(C2);
-            else if (C1 == 1 && C2 == XLHelper.MaxColumnNumber && ReferenceStyle == XlReferenceStyle.xlA1) a = R(R1) + ":" + R(R2);
-            else a = ReferenceStyle == XlReferenceStyle.xlR1C1 ? R(R1) + C(C1) + (Single ? "" : ":" + R(R2) + C(C2)) : C(C1) + R(R1) + (Single ? "" : ":" + C(C2) + R(R2));
-            return External is bool e && e ? "[" + Sheet.Book.Name + "]" + Worksheet.Quote(Sheet.Name) + "!" + a : a;
+            string A(int r, int c) => (ca ? "$" : "") + XLHelper.GetColumnLetterFromNumber(c) + (ra ? "$" : "") + r;
+            return A(R1, C1) + (Single ? "" : ":" + A(R2, C2));
         }
 
         // ---- 操作 ----
@@ -207,21 +187,19 @@ namespace Microsoft.Office.Interop.Excel
             return new Comment(this);
         }
 
-        // Destination を省略すると、貼り付け待ち (Insert で挿入される) になる。
+        // 貼り付け待ち (Insert で挿入される) になる。
         public object Copy(object Destination = null)
         {
-            if (Destination is Range d) XR.CopyTo(d.Cell);
-            else Application.clipboard = this;
+            Application.clipboard = this;
             return true;
         }
 
-        // 行を挿入して下へずらす (xlShiftToRight なら列を右へ)。コピーした範囲があればそれを挿入する。
+        // 行を挿入して下へずらす。コピーした範囲があればそれを挿入する。
         public object Insert(object Shift = null, object CopyOrigin = null)
         {
             var src = Application.clipboard;
-            int n = src != null ? (Shift is XlInsertShiftDirection.xlShiftToRight ? src.ColCount : src.RowCount) : (Shift is XlInsertShiftDirection.xlShiftToRight ? ColCount : RowCount);
-            if (Shift is XlInsertShiftDirection.xlShiftToRight) Sheet.XL.Range(R1, C1, R2, C1).InsertColumnsBefore(n);
-            else if (C1 == 1 && C2 == XLHelper.MaxColumnNumber) Sheet.XL.Row(R1).InsertRowsAbove(n);
+            int n = (src ?? this).RowCount;
+            if (C1 == 1 && C2 == XLHelper.MaxColumnNumber) Sheet.XL.Row(R1).InsertRowsAbove(n);
             else Sheet.XL.Range(R1, C1, R1, C2).InsertRowsAbove(n);
             if (src != null)
             {
@@ -267,7 +245,6 @@ namespace Microsoft.Office.Interop.Excel
         readonly Range[] parts;
         internal Areas(Range[] parts) { this.parts = parts; }
         public int Count => parts.Length;
-        public Range this[int Index] => parts[Index - 1];
     }
 
     public class IndexedAddress
@@ -276,8 +253,6 @@ namespace Microsoft.Office.Interop.Excel
         internal IndexedAddress(Range r) { this.r = r; }
         public string this[object RowAbsolute = null, object ColumnAbsolute = null, XlReferenceStyle ReferenceStyle = XlReferenceStyle.xlA1,
                            object External = null, object RelativeTo = null] => r.get_Address(RowAbsolute, ColumnAbsolute, ReferenceStyle, External, RelativeTo);
-        public override string ToString() => r.get_Address();
-        public static implicit operator string(IndexedAddress a) => a.ToString();
     }
 
     public class IndexedCharacters
@@ -363,11 +338,7 @@ namespace Microsoft.Office.Interop.Excel
         internal Comment(Range cell) { this.cell = cell; }
         IXLComment C => cell.Sheet.XL.Cell(cell.R1, cell.C1).GetComment();
 
-        public string Text(object Text = null, object Start = null, object Overwrite = null)
-        {
-            if (Range.Given(Text)) { C.ClearText(); C.AddText(Text.ToString()); }
-            return C.Text;
-        }
+        public string Text() => C.Text;
         public bool Visible { get { return C.Visible; } set { C.Visible = value; } }
         public Shape Shape => new Shape(cell, () => C.Text);
     }

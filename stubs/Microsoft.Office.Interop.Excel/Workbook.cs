@@ -72,10 +72,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public void Close(object SaveChanges = null, object Filename = null, object RouteWorkbook = null)
         {
-            if (SaveChanges is bool save && save)
-            {
-                if (Filename is string f) SaveAs(f); else Save();
-            }
+            if (SaveChanges is bool save && save) Save();
             app.Workbooks.list.Remove(this);
         }
 
@@ -115,7 +112,6 @@ namespace Microsoft.Office.Interop.Excel
         readonly Workbook book;
         internal Sheets(Workbook book) { this.book = book; }
 
-        public int Count => book.XL.Worksheets.Count;
         public dynamic this[object Index]
         {
             get
@@ -145,8 +141,7 @@ namespace Microsoft.Office.Interop.Excel
         // シートの Names では「シート名!名前」のほか名前だけでも探し、なければブック単位の名前を探す。
         public Name Item(object Index = null, object IndexLocal = null, object RefersTo = null)
         {
-            if (Index != null && !(Index is string) && !(Index is System.Reflection.Missing)) return All.ElementAt(Convert.ToInt32(Index) - 1);
-            string n = Index as string ?? IndexLocal as string;
+            string n = (string)Index;
             Name found = All.FirstOrDefault(x => string.Equals(x.Name, n, StringComparison.OrdinalIgnoreCase))
                 ?? (sheet == null ? null : All.Cast<DefinedName>().FirstOrDefault(x => string.Equals(x.dn.Name, n, StringComparison.OrdinalIgnoreCase))
                                            ?? book.Names.All.FirstOrDefault(x => string.Equals(x.Name, n, StringComparison.OrdinalIgnoreCase)));

@@ -36,7 +36,6 @@ namespace Microsoft.Office.Interop.Excel
 
         internal IEnumerable<Name> SheetNames() => XL.DefinedNames.Select(n => (Name)new DefinedName(Book, n, this));
 
-        public Application Application => Book.Application;
         public dynamic Parent => Book;
         public string Name { get { return XL.Name; } set { XL.Name = value; } }
         public Names Names => new Names(Book, this);
@@ -59,11 +58,7 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        public XlSheetVisibility Visible
-        {
-            get { return XL.Visibility == XLWorksheetVisibility.Visible ? XlSheetVisibility.xlSheetVisible : XL.Visibility == XLWorksheetVisibility.Hidden ? XlSheetVisibility.xlSheetHidden : XlSheetVisibility.xlSheetVeryHidden; }
-            set { XL.Visibility = value == XlSheetVisibility.xlSheetVisible ? XLWorksheetVisibility.Visible : value == XlSheetVisibility.xlSheetHidden ? XLWorksheetVisibility.Hidden : XLWorksheetVisibility.VeryHidden; }
-        }
+        public XlSheetVisibility Visible => XL.Visibility == XLWorksheetVisibility.Visible ? XlSheetVisibility.xlSheetVisible : XlSheetVisibility.xlSheetHidden;
 
         public void Select(object Replace = null) => Activate();
 
@@ -73,10 +68,10 @@ namespace Microsoft.Office.Interop.Excel
             Book.Activate();
         }
 
-        // シートをコピーし (名前は「元の名前 (2)」など)、コピーをアクティブにする。
+        // シートを After の後ろ (省くと末尾) にコピーし (名前は「元の名前 (2)」など)、コピーをアクティブにする。
         public void Copy(object Before = null, object After = null)
         {
-            int pos = Before is Worksheet b ? b.XL.Position : After is Worksheet a ? a.XL.Position + 1 : Book.XL.Worksheets.Count + 1;
+            int pos = After is Worksheet a ? a.XL.Position + 1 : Book.XL.Worksheets.Count + 1;
             string name = XL.Name;
             for (int i = 2; Book.XL.Worksheets.Contains(name); i++) name = XL.Name + " (" + i + ")";
             var copy = Book.Wrap(XL.CopyTo(name, pos));
@@ -92,7 +87,7 @@ namespace Microsoft.Office.Interop.Excel
         readonly Worksheet ws;
         internal IndexedRange(Worksheet ws) { this.ws = ws; }
 
-        // Cell1: "A1"、"A1:B2"、名前、または Range。Cell2 があれば二つの範囲を囲む範囲。
+        // Cell1: "A1"、"A1:B2" ($ 付きも可) または Range。Cell2 があれば二つの範囲を囲む範囲。
         public Range this[object Cell1, object Cell2 = null]
         {
             get
@@ -106,12 +101,8 @@ namespace Microsoft.Office.Interop.Excel
 
         Range Parse(string s)
         {
-            if (XLHelper.IsValidRangeAddress(s.Replace("$", "")))
-            {
-                var a = ws.XL.Range(s.Replace("$", "")).RangeAddress;
-                return new Range(ws, a.FirstAddress.RowNumber, a.FirstAddress.ColumnNumber, a.LastAddress.RowNumber, a.LastAddress.ColumnNumber);
-            }
-            return ws.Names.Item(s).RefersToRange;
+            var a = ws.XL.Range(s.Replace("$", "")).RangeAddress;
+            return new Range(ws, a.FirstAddress.RowNumber, a.FirstAddress.ColumnNumber, a.LastAddress.RowNumber, a.LastAddress.ColumnNumber);
         }
     }
 
@@ -134,11 +125,11 @@ namespace Microsoft.Office.Interop.Excel
         public string CenterFooter { get { return Get(ps.Footer.Center); } set { Set(ps.Footer.Center, value); } }
         public string RightFooter { get { return Get(ps.Footer.Right); } set { Set(ps.Footer.Right, value); } }
         public bool DifferentFirstPageHeaderFooter { get { return ps.DifferentFirstPageOnHF; } set { ps.DifferentFirstPageOnHF = value; } }
-        public bool CenterHorizontally { get { return ps.CenterHorizontally; } set { ps.CenterHorizontally = value; } }
-        public bool CenterVertically { get { return ps.CenterVertically; } set { ps.CenterVertically = value; } }
-        public XlPaperSize PaperSize { get { return (XlPaperSize)(int)ps.PaperSize; } set { ps.PaperSize = (XLPaperSize)(int)value; } }
+        public bool CenterHorizontally => ps.CenterHorizontally;
+        public bool CenterVertically => ps.CenterVertically;
+        public XlPaperSize PaperSize => (XlPaperSize)(int)ps.PaperSize;
         // 自動のときは xlAutomatic
-        public int FirstPageNumber { get { return ps.FirstPageNumber.HasValue ? (int)ps.FirstPageNumber.Value : (int)Constants.xlAutomatic; } }
+        public int FirstPageNumber => ps.FirstPageNumber.HasValue ? (int)ps.FirstPageNumber.Value : (int)Constants.xlAutomatic;
 
         // 余白は Excel ではポイント、ClosedXML ではインチ
         public double TopMargin => ps.Margins.Top * 72;

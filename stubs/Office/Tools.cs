@@ -29,10 +29,7 @@ namespace Microsoft.Office.Tools.Ribbon
     {
         protected RibbonCollectionBase(RibbonFactory factory)
         {
-            Factory = factory;
         }
-
-        protected RibbonFactory Factory { get; }
     }
 }
 
@@ -57,13 +54,9 @@ namespace Microsoft.Office.Tools.Excel
         protected HostItemBase(Factory factory, IServiceProvider serviceProvider, string primaryCookie, string identifier)
         {
             ServiceProvider = serviceProvider;
-            PrimaryCookie = primaryCookie;
-            Identifier = identifier;
         }
 
         protected IServiceProvider ServiceProvider { get; }
-        public string PrimaryCookie { get; }
-        public string Identifier { get; }
 
         public event EventHandler Startup;
         public event EventHandler Shutdown;
