@@ -45,7 +45,7 @@ namespace MC7_DB_ASST
             }
         }
 
-        /// <summary>対象フォルダ（ルートURLからの相対）</summary>
+        /// <summary>svn コマンドの格納フォルダ（空なら PATH から探す）</summary>
         public string Folder
         {
             get

@@ -58,18 +58,13 @@ namespace MC7_DB_ASST
             return node;
         }
 
+        /// <summary>
+        /// テンプレートを読み込み、版の合わないものを除いて木を作る。
+        /// </summary>
         public void LoadTmpltAll()
         {
-            MakeTreeNode(CG_Tools.ReadCodeTemplatesFromJSON());
-        }
-
-        /// <summary>
-        /// 版の合わないテンプレートを除いて木を作る。
-        /// </summary>
-        public void MakeTreeNode(List<CodeTemplate> lstCodeTmplt)
-        {
-            this.lstCdTemplateAll = lstCodeTmplt;
-            foreach (var codeTmplt in lstCodeTmplt) {
+            this.lstCdTemplateAll = CG_Tools.ReadCodeTemplatesFromJSON();
+            foreach (var codeTmplt in this.lstCdTemplateAll) {
                 if (codeTmplt.CheckVer(this.verNum)) {
                     MakeTreeNode(codeTmplt);
                 }

@@ -499,22 +499,9 @@ namespace MC7_DB_ASST {
                     }
                 }
 
-                List<string> sheetNmlst = new List<string>();
-                // A sheet counts as a logic sheet when A1 shows "*" and D1 shows "L". Text is the
-                // displayed text, so a formatted cell has to display exactly these characters to
-                // match.
-                foreach (Excel.Worksheet wk in xlBook.Worksheets) {
-                    Excel.Range rng1_A = wk.Cells[1, 1] as Excel.Range;
-                    Excel.Range rng1_D = wk.Cells[1, 4] as Excel.Range;
-                    if ((rng1_A.Text as string) == "*"
-                        && (rng1_D.Text as string) == "L") {
-                        sheetNmlst.Add(wk.Name);
-                    }
-                }
-
                 CG_Logic.SrchParam oSrchParm = new CG_Logic.SrchParam() {
                     oLogicSpecSheetInfo = logicSpecSheetInfo,
-                    lstSheetNm = sheetNmlst
+                    lstSheetNm = GetLogicSheetNmLst(xlBook)
                 };
 
                 return oSrchParm;
@@ -524,6 +511,25 @@ namespace MC7_DB_ASST {
                 Env.ShowErr("オペレション実装仕様書を開き、対象のオペレションシートをクリックして、操作してください。", null, funNm);
             }
             return null;
+        }
+
+        /// <summary>
+        /// オペレション実装仕様書のオペレションシート名の一覧
+        /// </summary>
+        private static List<string> GetLogicSheetNmLst(Excel.Workbook xlBook) {
+            List<string> sheetNmlst = new List<string>();
+            // A sheet counts as a logic sheet when A1 shows "*" and D1 shows "L". Text is the
+            // displayed text, so a formatted cell has to display exactly these characters to
+            // match.
+            foreach (Excel.Worksheet wk in xlBook.Worksheets) {
+                Excel.Range rng1_A = wk.Cells[1, 1] as Excel.Range;
+                Excel.Range rng1_D = wk.Cells[1, 4] as Excel.Range;
+                if ((rng1_A.Text as string) == "*"
+                    && (rng1_D.Text as string) == "L") {
+                    sheetNmlst.Add(wk.Name);
+                }
+            }
+            return sheetNmlst;
         }
 
         /// <summary>

@@ -188,43 +188,28 @@ namespace MC7_DB_ASST
                     // ロジック実装仕様書のオペレション（A1が「*」、D1が「L」のシート）
                     dialogTALNORIOTreeModel.OnSelectLogicOpeId = (logicId) =>
                     {
-                        List<string> lstOpe = new List<string>();
                         FileInfo fileInfo = ParseSpecDir.GetPanelFile(Env.w, logicId);
                         if (fileInfo == null || !fileInfo.Exists)
                         {
-                            return lstOpe;
+                            return new List<string>();
                         }
                         Excel.Application xlApp2 = new Excel.Application();
                         try
                         {
                             xlApp2.Visible = false;
-                            Workbook xlBook = ExcelTools.GetWorkBook(xlApp2, fileInfo.FullName, false, true);
-                            foreach (Worksheet wk in xlBook.Worksheets)
-                            {
-                                if ((((Range)wk.Cells[1, 1]).Text as string) == "*" && (((Range)wk.Cells[1, 4]).Text as string) == "L")
-                                {
-                                    lstOpe.Add(wk.Name);
-                                }
-                            }
+                            return GetLogicSheetNmLst(ExcelTools.GetWorkBook(xlApp2, fileInfo.FullName, false, true));
                         }
                         finally
                         {
                             xlApp2.Quit();
                             Marshal.ReleaseComObject(xlApp2);
                         }
-                        return lstOpe;
                     };
                     // 入力値から操作対象を決める
                     dialogTALNORIOTreeModel.OnChooseTableInfo = (tblNm) =>
                     {
                         TableInfo tInfo = Env.w.oEntity.GetTableInfo(tblNm, false);
-                        CG_Table.SrchParam p = tInfo == null ? null : GenCode_CreateTableSrchParam(funNm, tInfo.tbl_nm);
-                        if (p == null)
-                        {
-                            return null;
-                        }
-                        dialogTALNORIOTreeModel.SetCurrentObject(p);
-                        return tInfo;
+                        return tInfo != null && SetCurrentTALNORIOObject(GenCode_CreateTableSrchParam(funNm, tInfo.tbl_nm)) != null ? tInfo : null;
                     };
                     dialogTALNORIOTreeModel.OnChoosePanelObject = (pnlId) =>
                         SetCurrentTALNORIOObject(GenCode_CreatePanelSrchParam(funNm, Env.w, pnlId.Split(',')));
@@ -509,14 +494,15 @@ namespace MC7_DB_ASST
         /// </summary>
         private void AddContextMenu(Microsoft.Office.Interop.Excel.Range Target, Microsoft.Office.Core.CommandBar oCB)
         {
-            foreach (string caption in new[] { "ナレッジ定義ファイルを開く", "ナレッジ仕様ファイルを開く" })
+            this.cBtn_KH_New_Def_File = (CommandBarButton)oCB.Controls.Add(MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+            this.cBtn_KH_New_Def_File.Caption = "ナレッジ定義ファイルを開く";
+            this.cBtn_KH_New_Spec_File = (CommandBarButton)oCB.Controls.Add(MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+            this.cBtn_KH_New_Spec_File.Caption = "ナレッジ仕様ファイルを開く";
+            foreach (CommandBarButton btn in new[] { this.cBtn_KH_New_Def_File, this.cBtn_KH_New_Spec_File })
             {
-                var btn = (CommandBarButton)oCB.Controls.Add(MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
-                btn.Caption = caption;
                 btn.Tag = "CustomMenuID";
                 btn.Visible = false;
                 btn.Click += CustomButton_Click;
-                if (this.cBtn_KH_New_Def_File == null) this.cBtn_KH_New_Def_File = btn; else this.cBtn_KH_New_Spec_File = btn;
             }
         }
 
