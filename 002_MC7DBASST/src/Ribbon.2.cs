@@ -575,7 +575,7 @@ namespace MC7_DB_ASST
                 if (!string.IsNullOrEmpty(tblNm))
                 {
                     Workspace w = Env.w;
-                    w.oEntity.ReadTabInfosFromJSON(w, false);
+                    w.oEntity.ReadTabInfosFromJSON(w);
 
                     //入力は、テーブル物理名の場合(他の名前も可能をに)
                     if (w.oEntity.dictTableInfo.ContainsKey(tblNm.ToUpper()))
@@ -719,7 +719,7 @@ namespace MC7_DB_ASST
                 Globals.ThisWorkbook.Application.ScreenUpdating = false;
 
                 Workspace w = Env.w;
-                w.oEntity.ReadTabInfosFromJSON(w, false);
+                w.oEntity.ReadTabInfosFromJSON(w);
 
                 ListObject lo = Tools.GetListObject(srchSheet, "tblTInfo");
                 Tools.InitTab(lo, 3);

@@ -86,7 +86,7 @@ namespace MC7_DB_ASST
                 Globals.ThisWorkbook.Application.ScreenUpdating = false;
 
                 var ws = Env.w;
-                ws.oEntity.ReadTabInfosFromJSON(ws, false);
+                ws.oEntity.ReadTabInfosFromJSON(ws);
 
                 List<TableInfo> lstTableInfo = ws.GetUserTables(blnUserOnly, tableInfoKeyName);
 
@@ -304,8 +304,8 @@ namespace MC7_DB_ASST
 
                 // Table and column data are reloaded from JSON on every search before the
                 // dictionaries below are read.
-                ws.oEntity.ReadTabInfosFromJSON(ws, false);
-                ws.ReadTabColumnInfosFromJSON(false);
+                ws.oEntity.ReadTabInfosFromJSON(ws);
+                ws.ReadTabColumnInfosFromJSON();
 
                 if (blnHistory) { AddHistoryTable(ws, tableNm); }
 

@@ -199,8 +199,8 @@ namespace MC7_DB_ASST
                 {
                     // Table and column info must be loaded before parsing, so the parsed queries
                     // can resolve their tables.
-                    w.oEntity.ReadTabInfosFromJSON(w, false);
-                    w.ReadTabColumnInfosFromJSON(false);
+                    w.oEntity.ReadTabInfosFromJSON(w);
+                    w.ReadTabColumnInfosFromJSON();
 
                     // A "Query*" file takes the Query parser, unless a picker button already chose
                     // the parser.
@@ -253,7 +253,7 @@ namespace MC7_DB_ASST
                 else
                 {
                     // With no file, the stored per-service parse results are searched instead.
-                    w.ReadSQLParseInfosFromJSON(false);
+                    w.ReadSQLParseInfosFromJSON();
                     IsParseSrc = true;
                 }
 
@@ -554,7 +554,7 @@ namespace MC7_DB_ASST
                 Globals.ThisWorkbook.Application.ScreenUpdating = false;
 
                 Workspace w = Env.w;
-                w.oEntity.ReadTabInfosFromJSON(w, false);
+                w.oEntity.ReadTabInfosFromJSON(w);
 
                 List<UserColumnInfo> LstUCi = w.GetUserCols(srchType, strSrchTblNm, strSrchColNm);
                 Excel.ListObject tbl = Tools.GetListObject(ws, "tblCInfo");

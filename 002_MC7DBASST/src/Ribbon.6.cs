@@ -538,7 +538,7 @@ END;";
                 if (file != null)
                 {
                     Globals.ThisWorkbook.Application.StatusBar = "Opening " + file.FullName;
-                    Excel.Workbook panelWb = ExcelTools.GetWorkBook(this.xlApp, file.FullName, true, false);
+                    Excel.Workbook panelWb = ExcelTools.GetWorkBook(this.xlApp, file.FullName);
                     checkXlApp(panelWb);
                     Excel.Worksheet sheet = panelWb.ActiveSheet as Excel.Worksheet;
                     if (!string.IsNullOrEmpty(sheetNm) && !string.Equals(sheetNm, sheet.Name, StringComparison.OrdinalIgnoreCase))
@@ -738,7 +738,7 @@ END;";
                 if (file != null)
                 {
                     Globals.ThisWorkbook.Application.StatusBar = "Opening " + file.FullName;
-                    Excel.Workbook listLogicWb = ExcelTools.GetWorkBook(this.xlApp, file.FullName, true, false);
+                    Excel.Workbook listLogicWb = ExcelTools.GetWorkBook(this.xlApp, file.FullName);
 
                     checkXlApp(listLogicWb);
 

@@ -86,7 +86,7 @@ namespace MC7_DB_ASST {
                 // column name or comment, and the first hit's meta is used. The JSON is reloaded
                 // first so the dictionaries are filled.
                 if (string.IsNullOrEmpty(csi.projId) || string.IsNullOrEmpty(csi.id)) {
-                    w.oEntity.ReadTabInfosFromJSON(w, false);
+                    w.oEntity.ReadTabInfosFromJSON(w);
                     w.ReadTabColumnInfosFromJSON(false);
                     bool catchFlg = false;
                     foreach (var projInfo in w.oEntity.dictColInfo) {
@@ -140,7 +140,7 @@ namespace MC7_DB_ASST {
                 // handler go straight to the plain spec.
                 if (constExcelZip!=null && control.Id == "btnOpenExcelConst") {
                     Globals.ThisWorkbook.Application.StatusBar = $"Opening {constExcelZip.FullName}";
-                    var xlBook = ExcelTools.GetWorkBook(xlApp, constExcelZip.FullName, true, false);
+                    var xlBook = ExcelTools.GetWorkBook(xlApp, constExcelZip.FullName);
                     checkXlApp(xlBook);
                     open = FileParse.ConstXlsx.Search(xlBook, csi);
                     if (open) {
@@ -155,7 +155,7 @@ namespace MC7_DB_ASST {
                 }
                 if (!open) {
                     Globals.ThisWorkbook.Application.StatusBar = $"Opening {constExcel.FullName}";
-                    var xlBook = ExcelTools.GetWorkBook(xlApp, constExcel.FullName, true, false);
+                    var xlBook = ExcelTools.GetWorkBook(xlApp, constExcel.FullName);
                     checkXlApp(xlBook);
                     open = FileParse.ConstXlsx.Search(xlBook, csi);
                     if (open) {
@@ -243,7 +243,7 @@ namespace MC7_DB_ASST {
                 bool open = false;
                 if (metaExcelZip!=null && control.Id == "btnOpenExcelMeta") {
                     Globals.ThisWorkbook.Application.StatusBar = $"Opening {metaExcelZip.FullName}";
-                    var xlBook = ExcelTools.GetWorkBook(xlApp, metaExcelZip.FullName, true, false);
+                    var xlBook = ExcelTools.GetWorkBook(xlApp, metaExcelZip.FullName);
                     checkXlApp(xlBook);
                     open = FileParse.MetaSpecXlsx.Search(xlBook, csi);
                     if (open) {
@@ -258,7 +258,7 @@ namespace MC7_DB_ASST {
                     Globals.ThisWorkbook.Application.StatusBar = $"Opening {metaExcel.FullName}";
                     // Unlike the zip branch and the const handler, checkXlApp is not called after
                     // this open.
-                    var xlBook = ExcelTools.GetWorkBook(xlApp, metaExcel.FullName, true, false);
+                    var xlBook = ExcelTools.GetWorkBook(xlApp, metaExcel.FullName);
                     open = FileParse.MetaSpecXlsx.Search(xlBook, csi);
                     if (open) {
                         xlApp.Visible = true;
@@ -334,7 +334,7 @@ namespace MC7_DB_ASST {
                     Env.ShowErr(string.Format("MSG-102: {0}を設定してください。", "機能"), title: pn);
                     return;
                 }
-                w.oEntity.ReadTabInfosFromJSON(w, false);
+                w.oEntity.ReadTabInfosFromJSON(w);
                 if (histFlg) {
                     var tabInfos = w.oEntity.GetTableInfosByGeneralTableNm(tblNm);
                     // A general table name can map to several tables. The user then picks one, and
@@ -375,7 +375,7 @@ namespace MC7_DB_ASST {
                     return;
                 }
                 Globals.ThisWorkbook.Application.StatusBar = $@"Opening {fi.FullName}";
-                var xlBook = ExcelTools.GetWorkBook(xlApp, fi.FullName, true, false);
+                var xlBook = ExcelTools.GetWorkBook(xlApp, fi.FullName);
                 checkXlApp(xlBook);
                 foreach (Worksheet xlSheet in xlBook.Worksheets) {
                     if (!noOpenSht.Contains(xlSheet.Name.Trim()) && 

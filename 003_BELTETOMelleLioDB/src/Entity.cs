@@ -254,7 +254,7 @@ namespace BELTETO.MelleLio.DB
         /// three lists are cleared before rereading. Each missing JSON file is skipped, leaving its
         /// collection empty.
         /// </summary>
-        public void ReadTabInfosFromJSON(Workspace w, bool forceFlg)
+        public void ReadTabInfosFromJSON(Workspace w, bool forceFlg = false)
         {
             if (dictTableInfo.Count > 0)
             {

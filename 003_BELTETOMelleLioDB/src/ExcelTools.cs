@@ -54,7 +54,7 @@ namespace BELTETO.MelleLio.DB
             return wkbk;
         }
 
-        public static Microsoft.Office.Interop.Excel.Workbook GetWorkBook(Microsoft.Office.Interop.Excel.Application xlApp, string fileFullNm, bool visable, bool readonlyFlg)
+        public static Microsoft.Office.Interop.Excel.Workbook GetWorkBook(Microsoft.Office.Interop.Excel.Application xlApp, string fileFullNm, bool visable = true, bool readonlyFlg = false)
         {
             Microsoft.Office.Interop.Excel.Workbook wkbk = GetOpenedWorkBook(xlApp, fileFullNm, readonlyFlg);
 

@@ -925,7 +925,7 @@ namespace BELTETO.MelleLio.DB
         /// the cached entry so it is read again. Sub-projects without a file are simply left out of
         /// dictColInfo.
         /// </summary>
-        public void ReadTabColumnInfosFromJSON(bool forceFlg)
+        public void ReadTabColumnInfosFromJSON(bool forceFlg = false)
         {
             foreach (var folderInfo in this.oEntity.lstSubProjDBFolderInfo)
             {
@@ -1040,7 +1040,7 @@ namespace BELTETO.MelleLio.DB
         /// loaded first. A project without a JSON file ends up with no entry, even when forceFlg
         /// removed an earlier one.
         /// </summary>
-        public void ReadSQLParseInfosFromJSON(bool forceFlg)
+        public void ReadSQLParseInfosFromJSON(bool forceFlg = false)
         {
             foreach (var projID in this.oEntity.GetLstProjIDFromSProjDBFolderInfo())
             {
