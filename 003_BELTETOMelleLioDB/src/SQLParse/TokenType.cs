@@ -34,6 +34,9 @@ namespace BELTETO.MelleLio.DB.SQLParse
         From,
         Where,
         With,
-        Col
+        /// <summary>
+        /// 列（選択リストの列。解析では Select 句として設定される）
+        /// </summary>
+        Col = Select
     }
 }
