@@ -211,7 +211,7 @@ namespace MC7_DB_ASST
                         queryMcFile.transTableAliasTyp = strTransTableAliasTyp;
                         queryMcFile.Parse(null, fi, ParseCommon.ParseType.ANALYSIS, merged);
                     }
-                    else if (control.Id == "btnSQLSrchSQLFile" || (!blnAll && fi.Extension.Equals("java", StringComparison.OrdinalIgnoreCase)))
+                    else if (control.Id == "btnSQLSrchSQLFile" || (!blnAll && fi.Extension.Equals(".java", StringComparison.OrdinalIgnoreCase)))
                     {
                         IsParseSrc = true;
                         SQLMcFile sqlMcFile = new SQLMcFile(w);

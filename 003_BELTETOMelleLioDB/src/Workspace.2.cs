@@ -503,8 +503,9 @@ namespace BELTETO.MelleLio.DB
         private Regex RX_PLSQLBLOCK_END = new Regex(@"\b\s*END\s*;$");
 
         /// <summary>
-        /// Writes the SQL text into MC7_SRC\SQL, or into MC7_SRC\SQL_TEMP when tmpFlg is set,
-        /// through the shared background write queue. The file may not exist yet when this returns.
+        /// Writes the SQL text into MC7_SRC\SQL through the shared background write queue (the file
+        /// may not exist yet when this returns), or into MC7_SRC\SQL_TEMP at once when tmpFlg is set,
+        /// since the search lists that folder straight after.
         /// The method returns false only when modChk is set, the file already holds the same bytes,
         /// and no other parse version has changed. In every other case it queues the write and
         /// returns true.
@@ -555,7 +556,12 @@ namespace BELTETO.MelleLio.DB
                 }
             }
 
-            // Every file write in this class goes through one queue. The drain task is started
+            if (tmpFlg)
+            {
+                File.WriteAllText(filePath, str, this.outputEncode);
+                return true;
+            }
+            // Every other file write in this class goes through one queue. The drain task is started
             // only when this enqueue made the queue hold exactly one entry. While a drain is
             // running, later entries are picked up by that same loop in enqueue order, so files
             // are written one at a time.

@@ -1,6 +1,6 @@
 // Excel 相互運用アセンブリ (Microsoft.Office.Interop.Excel) の代替: ListObjects, ListObject, ListRows, ListRow, ListColumns, ListColumn。
 // テーブルは ClosedXML のテーブル (IXLTable)。行のないテーブルは見出し行だけのテーブルとして持ち、
-// xlsx には空行 1 行付きで保存し、読み込み時に空行 1 行だけのテーブルを行のないテーブルに戻す。
+// xlsx には空行 1 行付きで保存する。保存された空行は Excel と同じくデータ行として読む。
 using System;
 using System.Collections;
 using System.Linq;
@@ -19,12 +19,6 @@ namespace Microsoft.Office.Interop.Excel
         {
             var a = t.RangeAddress;
             return t.Worksheet.Range(a.FirstAddress.RowNumber, a.FirstAddress.ColumnNumber, a.FirstAddress.RowNumber + rows, a.LastAddress.ColumnNumber);
-        }
-
-        internal static void Load(Worksheet ws)
-        {
-            foreach (var t in ws.XL.Tables.Where(t => t.DataRange != null && t.DataRange.RowCount() == 1 && t.DataRange.IsEmpty()).ToList())
-                t.Resize(Span(t, 0));
         }
 
         public int Count => sheet.XL.Tables.Count();
@@ -106,6 +100,8 @@ namespace Microsoft.Office.Interop.Excel
         {
             int n = lo.Rows;
             var row = lo.Sheet.XL.Range(lo.Top + Index, lo.Left, lo.Top + Index, lo.Right);
+            // 消す行のハイパーリンクは先に消す (残すと ClosedXML が下の行のリンクを上へずらすときにキーが重なる)
+            foreach (var c in row.Cells()) lo.Sheet.XL.Hyperlinks.Delete(c.Address);
             if (n == 1) row.Clear(XLClearOptions.Contents);
             else row.Delete(XLShiftDeletedCells.ShiftCellsUp);
             if (lo.Rows == n) lo.T.Resize(ListObjects.Span(lo.T, n - 1));

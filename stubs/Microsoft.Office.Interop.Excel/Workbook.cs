@@ -28,7 +28,6 @@ namespace Microsoft.Office.Interop.Excel
             this.path = path;
             this.name = name ?? Path.GetFileName(path);
             ReadOnly = readOnly;
-            foreach (var ws in xl.Worksheets) ListObjects.Load(Wrap(ws));
             active = Wrap(xl.Worksheets.FirstOrDefault(w => w.TabActive) ?? xl.Worksheets.First());
         }
 
@@ -76,7 +75,7 @@ namespace Microsoft.Office.Interop.Excel
             app.Workbooks.list.Remove(this);
         }
 
-        // 行のないテーブルは xlsx に書けないため、保存中だけ空行を 1 行持たせる (読み込み時に空行は取り除く)。
+        // 行のないテーブルは xlsx に書けないため、保存中だけ空行を 1 行持たせる。
         void Write(string p)
         {
             var empty = XL.Worksheets.SelectMany(w => w.Tables).Where(t => t.DataRange == null).ToList();

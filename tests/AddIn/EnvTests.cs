@@ -107,6 +107,10 @@ namespace MC7_DB_ASST.Tests.AddIn
             {
                 core.Parse702("MAUA").WriteEntity_JSON();
                 Assert.True(Env.LoadSetting(fx.WriteSetting(new Setting { confMCVer = "7.0.2", confWsFolder = core.Folder, confWkFolder = core.Work })));
+                // 解析の終わりに解析バージョンを記録し、次の起動でも解析結果を使う
+                Env.CheckParseInfo(false);
+                Env.CheckParseInfo(true);
+                Assert.True(Env.hasTableInfosJson);
 
                 // onActionBtnSrchTblInfo と同じ順：解析結果を読み、一致したテーブルごとに行を足して出力する
                 Workspace w = Env.w;

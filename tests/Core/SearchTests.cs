@@ -23,6 +23,24 @@ namespace MC7_DB_ASST.Tests.Core
             Assert.True(new SQLQuerySrch(false, "MAM_ITEM", null, null, null, false, false).Exec(q));
             Assert.True(new SQLQuerySrch(true, "ITEM", null, null, null, false, false).Exec(q));
             Assert.False(new SQLQuerySrch(false, "MAM_ITEM", "MAM_UNIT", null, null, false, false).Exec(q));
+            // カラムで検索すると、そのカラムを選択する SQL 文が見つかる
+            Assert.True(new SQLQuerySrch(false, null, null, "ITEM_CD", null, false, false).Exec(q));
+            Assert.False(new SQLQuerySrch(false, null, null, "UNIT_CD", null, false, false).Exec(q));
+        }
+
+        [Fact]
+        public void SqlSearch_SqlFileButton_TempSqlIsOnDiskWhenListed()
+        {
+            // OnActionBtnSrchSQL: ファイルを解析した直後に SQL_TEMP の一覧から SQL と論理名 SQL を読む
+            // (DB情報解析の後のように、テーブルごとの SQL の書き込みがまだ残っていても)
+            Workspace w = NewWorkspace("7.0.2");
+            for (int i = 0; i < 200; i++) w.WriteFile(new TableInfo { g_tbl_nm = "MAM_ITEM" }, i + ".sql", new List<string> { new string('x', 100000) }, false);
+            var merged = new List<SQLMcFile.ParseResult>();
+            new SQLMcFile(w).Parse(null, new FileInfo(WriteSqlMc()), ParseCommon.ParseType.ANALYSIS, merged);
+
+            FileInfo sql = Assert.Single(w.GetWorkFolderInfo_MC7SRC_SQL_TEMP().EnumerateFiles(Assert.Single(merged).sqlFileNm + ".sql"));
+            Assert.Contains("MAM_ITEM", File.ReadAllText(sql.FullName));
+            Assert.True(File.Exists(Path.ChangeExtension(sql.FullName, null) + "_J.sql"));
         }
 
         [Fact]
