@@ -377,7 +377,7 @@ namespace MC7_DB_ASST
                     foreach (A0100.ResultR results in oResult.results)
                     {
                         GCodeTemplate oCdTemplate = GCG_Tools.GetCodeTemplate(oDialogGCGTreeModel.lstCdTemplateAll, results.text_id);
-                        DialogGCGTreeItem childItem = null;
+                        DialogGCGTreeItem childItem = DialogGCGTreeRoot.CreateLeafNode(oDialogGCGTreeItem, oCdTemplate);
                         oDialogGCGTreeItem.Children.Add(childItem);
                         childItem.IsVisible = true;
 
