@@ -61,7 +61,7 @@ namespace MC7_DB_ASST
         {
             CG_Logic oLogic = new CG_Logic(w, Env.confDevCoid);
 
-            var srchP = GenCode_CreateLogicSrchParam(funNm, w,
+            var srchP = !string.IsNullOrEmpty(logicId) ? GenCode_CreateLogicSrchParam(funNm, w, logicId, null) : GenCode_CreateLogicSrchParam(funNm, w,
                 false // ロジックではブロック指定はなし
                 );
             if (srchP == null)
@@ -142,7 +142,7 @@ namespace MC7_DB_ASST
                         // Alias and module ID are upper-cased before use and before the module ID
                         // enters the history.
                         setting.tabAlias = setting.tabAlias.ToUpper();
-                        setting.moduleId = setting.moduleId.ToUpper();
+                        setting.moduleId = setting.moduleId?.ToUpper();
                         if (!string.IsNullOrEmpty(setting.moduleId))
                         {
                             AddHistoryModule("L", setting.moduleId, null, true);
@@ -366,14 +366,12 @@ namespace MC7_DB_ASST
 
                 Workspace w = Env.w;
                 w.oEntity.ReadTabInfosFromJSON(w, false);
-                // The table enters the history before its existence is checked, so a name that is
-                // not found is still recorded.
-                AddHistoryTable(w, tblNm);
                 if (!Env.w.oEntity.dictTableInfo.ContainsKey(tblNm))
                 {
                     Env.ShowErr(string.Format("MSG-101: {0}が見つかりません。", "入力したテーブル"), wk.Names.Item("srchTblNm").RefersToRange, funNm);
                     return;
                 }
+                AddHistoryTable(w, tblNm);
 
                 Globals.ThisWorkbook.Application.StatusBar = "Executing ...";
                 // ScreenUpdating is turned off for the bulk row writes; Env.FinallyProcess runs on

@@ -462,9 +462,7 @@ namespace MC7_DB_ASST
                 // The progress total comes from the first exec call, so that call must stay before
                 // this line.
                 dialogProgressViewModel.totalCount = mjc.totalCount;
-                // This second exec call receives Env.confJarFolder, not the local jarOriginFolder
-                // used in the first call.
-                cmdError = mjc.exec(w, Env.confJarFolder, classEclipsePath, false, true);
+                cmdError = mjc.exec(w, jarOriginFolder, classEclipsePath, false, true);
 
                 dlgProgress.Close();
                 if (!string.IsNullOrEmpty(cmdError))

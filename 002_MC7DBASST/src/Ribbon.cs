@@ -527,7 +527,7 @@ namespace MC7_DB_ASST
                             {
                                 this.ViewOrCreateFile(oItemEx.FullName);
                             }
-                            if (ctrl.Caption == this.cBtn_KH_New_Def_File.Caption)
+                            if (ctrl.Caption == this.cBtn_KH_New_Spec_File.Caption)
                             {
                                 this.ViewOrCreateFile(oItemEx.FullName);
                                 return;
