@@ -151,6 +151,24 @@ namespace MC7_DB_ASST
         }
 
         /// <summary>
+        /// SVNログ確認の画面より先に押された場合、オプションを設定から作成する
+        /// （その後に開いた画面のボタンは本ファイルの処理を実行する）
+        /// </summary>
+        private void InitSvnLogExportOptions()
+        {
+            if (dlgSvnLogExportOptionsViewModel == null)
+            {
+                dlgSvnLogExportOptionsViewModel = new DialogSvnLogExportOptionsViewModel();
+                dlgSvnLogExportOptionsViewModel.Url = Env.confSvnRootUrl;
+                dlgSvnLogExportOptionsViewModel.Folder = Env.confSvnFolder;
+                dlgSvnLogExportOptionsViewModel.SearchString = Env.confSvnSearchString;
+                dlgSvnLogExportOptionsViewModel.SaveFolder = Env.confSvnSaveFolder;
+                dlgSvnLogExportOptionsViewModel.OnRunSvnLog = () => OnButtonSvnLogClick(null);
+                dlgSvnLogExportOptionsViewModel.OnRunSvnExport = () => OnButtonSvnLogExportExportClick(null);
+            }
+        }
+
+        /// <summary>
         /// 更新履歴の表出力
         /// </summary>
         /// <param name="control"></param>
@@ -161,6 +179,7 @@ namespace MC7_DB_ASST
             var oSvnTools = new SvnTools();
             try
             {
+                InitSvnLogExportOptions();
                 Env.CheckSettingChange(new Dictionary<string, string>()
                     {
                         { "confSvnRootUrl", dlgSvnLogExportOptionsViewModel.Url },
@@ -248,6 +267,7 @@ namespace MC7_DB_ASST
             var oSvnTools = new SvnTools();
             try
             {
+                InitSvnLogExportOptions();
                 oSvnTools.Url = dlgSvnLogExportOptionsViewModel.Url;
                 oSvnTools.Folder = dlgSvnLogExportOptionsViewModel.Folder;
                 string sDirPath = dlgSvnLogExportOptionsViewModel.SaveFolder;
