@@ -101,7 +101,7 @@ namespace Microsoft.Office.Interop.Excel
             int n = lo.Rows;
             var row = lo.Sheet.XL.Range(lo.Top + Index, lo.Left, lo.Top + Index, lo.Right);
             // 消す行のハイパーリンクは先に消す (残すと ClosedXML が下の行のリンクを上へずらすときにキーが重なる)
-            foreach (var c in row.Cells()) lo.Sheet.XL.Hyperlinks.Delete(c.Address);
+            foreach (var c in row.Cells(false)) lo.Sheet.XL.Hyperlinks.Delete(c.Address);
             if (n == 1) row.Clear(XLClearOptions.Contents);
             else row.Delete(XLShiftDeletedCells.ShiftCellsUp);
             if (lo.Rows == n) lo.T.Resize(ListObjects.Span(lo.T, n - 1));
