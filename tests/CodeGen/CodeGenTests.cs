@@ -126,7 +126,7 @@ namespace MC7_DB_ASST.Tests.CodeGen
             blk.lstEle.Add(new PanelSpecEleInfo { nm = "itm_nm" });
             pInfo.lstBlk.Add(blk);
             Directory.CreateDirectory(w.GetWorkFolderInfo_MC7SRC_PANEL().FullName);
-            Tools.SaveJson(Path.Combine(w.GetWorkFolderInfo_MC7SRC_PANEL().FullName, "MSBCP0010.json"), pInfo);
+            BELTETO.MelleLio.DB.Tools.SaveJson(Path.Combine(w.GetWorkFolderInfo_MC7SRC_PANEL().FullName, "MSBCP0010.json"), pInfo);
             WriteTemplates(new DirectoryInfo(baseDir),
                 T("gpP1", "P", "@Model.pInfo.id/@Model.curBlkInfo.nm/@Model.curEleInfo.nm"),
                 T("gpP2", "P", "block @Model.curBlkInfo.lstEle.Count"),
