@@ -1,5 +1,6 @@
 using BELTETO.MelleLio.DB;
 using BELTETO.MelleLio.DB.FileParse;
+using BELTETO.MelleLio.DB.Models;
 using BELTETO.MelleLio.DB.SQLParse;
 using System.Collections.Generic;
 using System.IO;
@@ -9,7 +10,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 
 namespace MC7_DB_ASST.Tests.Core
 {
-    // sql-search / panel-search / open-const / open-meta / name-translate
+    // sql-search / panel-search / spec-ref-paste / open-const / open-meta / name-translate
     public class SearchTests : CoreFx
     {
         [Fact]
@@ -40,6 +41,31 @@ namespace MC7_DB_ASST.Tests.Core
             Assert.Equal("item_cd", Assert.Single(Assert.Single(srch.lstRsultBlk).lstEle).nm);
             Assert.True(new PanelSpecFInfoSrch(true, null, "品目").Search(info));
             Assert.False(new PanelSpecFInfoSrch(false, "L", "item_cd").Search(info));
+        }
+
+        [Fact]
+        public void SpecRefPaste_FindsReferenceElementInPanelSpec()
+        {
+            // OnActionBtnCopyPaste の検索と同じ順：画面IDの仕様書を探して解析し、配置参考項目を探す
+            Workspace w = NewWorkspace("7.0.2");
+            w.xlApp = new Excel.Application();
+            WritePanelSpec();
+            var srpst = new SpecRefPaste { srchModuleID = "MAUAP0010", srchEleNm = "item_nm", srchElePos = "H" };
+            Assert.True(PanelSpecFInfo.isPanelID(srpst.srchModuleID));
+            var px = new PanelXlsx(w);
+            px.Parse(null, ParseSpecDir.GetPanelFile(w, srpst.srchModuleID), ParseCommon.ParseType.SPEC, false);
+
+            var rp = new LogicSpecFInfoSrch(srpst.getBlkNm, srpst.getEleNm, srpst.getDescFlg);
+            Assert.True(rp.SearchPanel(px.pInfo));
+            PanelSpecBlkInfo blk = Assert.Single(rp.lstPanelRsltBlk);
+            Assert.Equal(new object[] { "HEAD", "item_nm", 5 }, new object[] { blk.nm, Assert.Single(blk.lstEle).nm, blk.lstEle[0].rowNo });
+
+            // 部品区分だけ（"R"）で位置の指定がなければ、ブロックの最後のエレメント
+            srpst.srchEleNm = "R";
+            srpst.srchElePos = null;
+            rp = new LogicSpecFInfoSrch(srpst.getBlkNm, srpst.getEleNm, srpst.getDescFlg);
+            Assert.True(rp.SearchPanel(px.pInfo));
+            Assert.Equal("item_nm", Assert.Single(Assert.Single(rp.lstPanelRsltBlk).lstEle).nm);
         }
 
         [Fact]
