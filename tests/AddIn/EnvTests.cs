@@ -10,7 +10,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 
 namespace MC7_DB_ASST.Tests.AddIn
 {
-    // 起動（ライセンスと設定）、設定の保存と読込、テーブル検索、テーブル履歴。
+    // 起動（ライセンスと設定）、設定の保存と読込、テーブル検索、カラムの取込テンプレート、テーブル履歴。
     // リボン（WPF の型を持つ）は Mono で読み込めないため、リボンが呼ぶ Env の処理を同じ順に通す。
     public class EnvTests : IDisposable
     {
@@ -130,6 +130,47 @@ namespace MC7_DB_ASST.Tests.AddIn
             finally
             {
                 core.Dispose();
+            }
+        }
+
+        [Fact]
+        public void ColTemplate_ExportsColumnSearchColumnsAsHeadersOfNewBook()
+        {
+            // Env.w は前のテストのまま残るため、このブックの設定（作業フォルダ）に合わせる
+            Env.w.updateSetting(Env.confMCVer, Env.confWsFolder, Env.confWkFolder);
+            Excel.Worksheet ws = fx.book.Worksheets["ColumnSearch"];
+            ws.Names.Item("srchTblNm").RefersToRange.set_Value(Type.Missing, "MAM_ITEM");
+            Excel.ListObject tblC = Tools.GetListObject(ws, "tblCInfo");
+            foreach (string[] c in new[] { new[] { "ITEM_CD", "品目コード" }, new[] { "", "" }, new[] { "ITEM_NM", "品目名" } })
+            {
+                Excel.ListRow r = tblC.ListRows.Add();
+                r.Range[6] = c[0];
+                r.Range[7] = c[1];
+            }
+
+            // OnActionBtnExportColInfoDB と同じ：カラム名（小文字）と名称を新しいブックの1・2行目へ並べ、Script フォルダに <テーブル>.xlsx で保存
+            Assert.True(Tools.IsNamedSheet(ws, "ColumnSearch"));
+            string g_tbl_nm = Tools.GetNameValue(ws, "srchTblNm");
+            Excel.Workbook wbNew = fx.book.Application.Workbooks.Add();
+            Excel.Worksheet w = wbNew.ActiveSheet as Excel.Worksheet;
+            w.Name = g_tbl_nm;
+            for (int i = 1; i <= tblC.ListRows.Count; i++)
+            {
+                var lr = tblC.ListRows[i];
+                if (!string.IsNullOrEmpty(Tools.GetTabCellText(lr, 6)))
+                {
+                    Tools.SetValAndUrl(w, w.Cells[1, i] as Excel.Range, Tools.GetTabCellText(lr, 6).ToLower());
+                    Tools.SetValAndUrl(w, w.Cells[2, i] as Excel.Range, Tools.GetTabCellText(lr, 7));
+                }
+            }
+            string fPath = Path.Combine(AlterTblScript.GetScriptSaveDir(Env.w.workFolder).FullName, g_tbl_nm + ".xlsx");
+            wbNew.SaveAs(fPath);
+
+            Assert.Equal(Path.Combine(fx.root, "work", "Script", "MAM_ITEM.xlsx"), fPath);
+            using (var x = new ClosedXML.Excel.XLWorkbook(fPath))
+            {
+                var sh = x.Worksheet("MAM_ITEM");
+                Assert.Equal(new[] { "item_cd", "", "item_nm", "品目コード", "", "品目名" }, new[] { 1, 2 }.SelectMany(row => new[] { 1, 2, 3 }.Select(col => sh.Cell(row, col).GetString())));
             }
         }
 
