@@ -145,9 +145,11 @@ namespace MC7_DB_ASST.Tests.AddIn
             Excel.Worksheet ws = fx.book.Worksheets["ColumnSearch"];
             ws.Names.Item("srchTblNm").RefersToRange.set_Value(Type.Missing, "MAM_ITEM");
             Excel.ListObject tblC = Tools.GetListObject(ws, "tblCInfo");
-            foreach (string[] c in new[] { new[] { "ITEM_CD", "品目コード" }, new[] { "", "" }, new[] { "ITEM_NM", "品目名" } })
+            string[][] cols = { new[] { "ITEM_CD", "品目コード" }, new[] { "", "" }, new[] { "ITEM_NM", "品目名" } };
+            for (int i = 0; i < cols.Length; i++)
             {
-                Excel.ListRow r = tblC.ListRows.Add();
+                string[] c = cols[i];
+                Excel.ListRow r = i < tblC.ListRows.Count ? tblC.ListRows[i + 1] : tblC.ListRows.Add();
                 r.Range[6] = c[0];
                 r.Range[7] = c[1];
             }
@@ -175,6 +177,46 @@ namespace MC7_DB_ASST.Tests.AddIn
             {
                 var sh = x.Worksheet("MAM_ITEM");
                 Assert.Equal(new[] { "item_cd", "", "item_nm", "品目コード", "", "品目名" }, new[] { 1, 2 }.SelectMany(row => new[] { 1, 2, 3 }.Select(col => sh.Cell(row, col).GetString())));
+            }
+        }
+
+        [Fact]
+        public void ColumnSearch_FillsTblCInfoOnFreshShippedWorkbook()
+        {
+            var core = new CoreFx();
+            try
+            {
+                core.Parse702("MAUA").WriteEntity_JSON();
+                Assert.True(Env.LoadSetting(fx.WriteSetting(new Setting { confMCVer = "7.0.2", confWsFolder = core.Folder, confWkFolder = core.Work })));
+
+                // 解析の終わりと同じく解析バージョンを記録し、OnActionBtnSrchColInfo と同じ順：開始時の解析結果確認、
+                // 解析結果の読込、結果テーブルを空けて行数を合わせ、ヒットしたカラムを書く
+                Env.CheckParseInfo(false);
+                Env.CheckParseInfo(true);
+                Workspace w = Env.w;
+                w.oEntity.ReadTabInfosFromJSON(w);
+                w.ReadTabColumnInfosFromJSON();
+                List<TabColumnInfo> cols = w.oEntity.dictColInfo.Values.Single(d => d.ContainsKey("MAM_ITEM"))["MAM_ITEM"];
+                Excel.ListObject tbl = Tools.GetListObject(fx.book.Worksheets["ColumnSearch"], "tblCInfo");
+                ((Excel.Range)tbl.DataBodyRange).ClearContents();
+                Tools.InitTab(tbl, cols.Count + 2);
+                var m = new object[cols.Count, 12];
+                for (int i = 0; i < cols.Count; i++)
+                {
+                    m[i, 0] = i + 1;
+                    m[i, 1] = "MAM_ITEM";
+                    m[i, 5] = cols[i].col_nm;
+                }
+                Excel.Range body = tbl.DataBodyRange;
+                body.Worksheet.Range[body.Cells[1, 1], body.Cells[cols.Count, 12]].Value = m;
+
+                Assert.Equal(cols.Count + 2, tbl.ListRows.Count);
+                Assert.Equal(cols[0].col_nm, Tools.GetTabCellText(tbl.ListRows[1], 6));
+                Assert.Equal("MAM_ITEM", Tools.GetTabCellText(tbl.ListRows[cols.Count], 2));
+            }
+            finally
+            {
+                core.Dispose();
             }
         }
 
