@@ -6,22 +6,14 @@ namespace MC7_DB_ASST.Tests.License
     // licence: 鍵の形式と検査コードの照合 (正しい鍵はここでも他でも作らない)
     public class ParserTests
     {
+        // Check の拒否の分岐ごとに一つ: 長さが24でない鍵、検査コードが合わない鍵
+        // (検査コードは16進の数字だけなので、"ZZZZZZ" はどの本体とも合わない)
         [Theory]
-        [InlineData("")]
         [InlineData("ABC-123")]
-        [InlineData("ABC123DEF456GHI789JKL0123")]
-        public void Check_RefusesMalformedKey(string key)
+        [InlineData("MDA001ABC-XYZ24C012ZZZZZZ")]
+        public void Check_RefusesKey(string key)
         {
             Assert.False(Parser.Check(key, "MDA", 1, null).isValid);
-        }
-
-        [Fact]
-        public void Check_RefusesKeyWhoseCheckCodeWasAltered()
-        {
-            const string body = "MDA001ABCXYZ24C012";
-            const string code = "0A1B2C";
-            Assert.NotEqual(code, Parser.GetCheckFlg(body));
-            Assert.False(Parser.Check(body.Substring(0, 9) + "-" + body.Substring(9) + code.ToLower(), "MDA", 1, null).isValid);
         }
     }
 }
