@@ -666,7 +666,7 @@ namespace BELTETO.MelleLio.DB
 
         /// <summary>
         /// Evaluated lazily. Quotes are always doubled, but the value is wrapped only when it
-        /// contains a comma or LF.
+        /// contains a comma, LF or quote.
         /// </summary>
         public static IEnumerable<string> DoubleQuote(IEnumerable<string> items)
         {
