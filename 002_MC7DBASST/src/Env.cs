@@ -12,7 +12,7 @@ using System.Diagnostics;
 
 namespace MC7_DB_ASST
 {
-    public class Env
+    class Env
     {
         #region "定数、固定値"
         #region "Cursor名に使う定数の値を定義情報"

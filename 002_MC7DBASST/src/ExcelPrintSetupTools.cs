@@ -9,7 +9,7 @@ namespace MC7_DB_ASST
     /// Reads and writes Excel page setup as CSV rows. The first CSV row holds the titles, and
     /// values are looked up by title name, so CSV column order is free.
     /// </summary>
-    public class ExcelPrintSetupTools
+    class ExcelPrintSetupTools
     {
         public const string NM_TIMESTAMP = "TimeStamp";
         public const string NM_EXCELNAME = "ExcelName";

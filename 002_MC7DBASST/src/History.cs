@@ -7,7 +7,7 @@ namespace MC7_DB_ASST
     /// One table edit record per project. dictCol is created with the object, so it is never null
     /// after construction.
     /// </summary>
-    public class History
+    class History
     {
         public string prjId { get; set; }
 

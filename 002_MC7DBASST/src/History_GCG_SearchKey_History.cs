@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace MC7_DB_ASST
 {
-    public class History_GCG_SearchKey_History
+    class History_GCG_SearchKey_History
     {
         public string key { get; set; }
         public DateTime time { get; set; }

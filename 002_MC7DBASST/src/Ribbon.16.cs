@@ -49,7 +49,7 @@ namespace MC7_DB_ASST
             {
                 xlApp = new Microsoft.Office.Interop.Excel.Application();
             }
-            Workbook oWorkbook = ExcelTools.GetWorkBook(xlApp, xlsFNm, false, true);
+            Workbook oWorkbook = ExcelTools.GetWorkBook(xlApp, xlsFNm, readonlyFlg: true);
 
             checkXlApp(oWorkbook);
 

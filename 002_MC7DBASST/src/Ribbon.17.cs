@@ -104,7 +104,7 @@ namespace MC7_DB_ASST
                 var tool = new ExcelPrintSetupTools();
                 if (title_write)
                 {
-                    sw.WriteLine(string.Join(",", StringTools.DoubleQuote(tool.GetCsvTitleLst())));
+                    sw.WriteLine(string.Join(",", tool.GetCsvTitleLst().DoubleQuote()));
                 }
 
                 // Hidden and very-hidden sheets are skipped, so the CSV holds only sheets the user
@@ -113,7 +113,7 @@ namespace MC7_DB_ASST
                 {
                     if (ws.Visible == Excel.XlSheetVisibility.xlSheetVisible)
                     {
-                        sw.WriteLine(string.Join(",", StringTools.DoubleQuote(tool.GetCsvDataLst(ws))));
+                        sw.WriteLine(string.Join(",", tool.GetCsvDataLst(ws).DoubleQuote()));
                     }
                 }
 

@@ -7,7 +7,7 @@ namespace MC7_DB_ASST
     /// Connection, folder, SVN, output and Excel page-setup file settings. Every value is held as a
     /// string, so callers parse numbers or flags themselves.
     /// </summary>
-    public class Setting
+    class Setting
     {
 
         public string confPrjId {get;set;}

@@ -69,6 +69,11 @@ namespace BELTETO.MelleLio.DB
             return GCG_Tools.GetCodeTemplate(srcGCGType, id, ext);
         }
 
+        public static string ReadCodeTemplate(string id, string ext, out string timestampStr, string chkTimestampStr = null)
+        {
+            return GCG_Tools.ReadCodeTemplate(srcGCGType, id, ext, out timestampStr, chkTimestampStr);
+        }
+
         public static CodeTemplate GetCodeTemplate(List<CodeTemplate> lst, string id)
         {
             return (CodeTemplate)GCG_Tools.GetCodeTemplate(lst, id);

@@ -10,7 +10,7 @@ namespace MC7_DB_ASST.Tests.AddIn
     /// ツールのブック（MC7_DB_ASST.xlsx の写し）を Excel の代替で開き、Env.ThisBook にする。
     /// 設定ファイルは一時フォルダに置く（Env は静的なので、テストは順に実行される）。
     /// </summary>
-    public class AddInBook : IDisposable
+    class AddInBook : IDisposable
     {
         public readonly string root = Path.Combine(Path.GetTempPath(), "addin_" + Guid.NewGuid().ToString("N"));
         public readonly Excel.Workbook book;

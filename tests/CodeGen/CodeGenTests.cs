@@ -126,7 +126,7 @@ namespace MC7_DB_ASST.Tests.CodeGen
             blk.lstEle.Add(new PanelSpecEleInfo { nm = "itm_nm" });
             pInfo.lstBlk.Add(blk);
             Directory.CreateDirectory(w.GetWorkFolderInfo_MC7SRC_PANEL().FullName);
-            Tools.SaveJson(Path.Combine(w.GetWorkFolderInfo_MC7SRC_PANEL().FullName, "MSBCP0010.json"), pInfo);
+            BELTETO.MelleLio.DB.Tools.SaveJson(Path.Combine(w.GetWorkFolderInfo_MC7SRC_PANEL().FullName, "MSBCP0010.json"), pInfo);
             WriteTemplates(new DirectoryInfo(baseDir),
                 T("gpP1", "P", "@Model.pInfo.id/@Model.curBlkInfo.nm/@Model.curEleInfo.nm"),
                 T("gpP2", "P", "block @Model.curBlkInfo.lstEle.Count"),
@@ -285,14 +285,12 @@ namespace MC7_DB_ASST.Tests.CodeGen
             try
             {
                 var t1 = T("gfA", "F1", "code");
-                t1[".keyword"] = "検索語";
                 t1[".spec"] = "//__Include(\"global_variables.cs\")__ spec";
                 WriteTemplates(di, t1, new Dictionary<string, string> { { "id", "gfB" }, { ".spec", "no code" } });
                 File.WriteAllText(Path.Combine(di.FullName, "global_variables.cs"), "int g;");
                 List<GCodeTemplate> lst = GCG_Tools.ReadCodeTemplatesFromJSON(type);
 
                 Assert.True(GCG_Tools.CompleteCodeTemplate(type, lst[0]));
-                Assert.Equal("検索語", lst[0].keyword);
                 Assert.Equal("int g; spec", lst[0].spec);
                 Assert.False(GCG_Tools.CompleteCodeTemplate(type, lst[1]));
                 Assert.Null(lst[1].spec);

@@ -33,7 +33,7 @@ namespace MC7_DB_ASST.Tests.Core
             var px = new PanelXlsx(w);
             px.Parse("MA", new FileInfo(WritePanelSpec()), ParseCommon.ParseType.Parse);
 
-            PanelSpecFInfo info = Tools.LoadJson(px.fi_json.FullName, typeof(PanelSpecFInfo));
+            PanelSpecFInfo info = BELTETO.MelleLio.DB.Tools.LoadJson(px.fi_json.FullName, typeof(PanelSpecFInfo));
             Assert.Equal("MAUAP0010", info.id);
             var srch = new PanelSpecFInfoSrch(false, "R", "item_cd");
             Assert.True(srch.Search(info));

@@ -44,8 +44,8 @@ namespace MC7_DB_ASST.Tests.Core
             string path = Path.Combine(SpecRefPaste.GetWorkFolderInfo_SPECREF().FullName, "test_" + System.Guid.NewGuid().ToString("N") + ".json");
             try
             {
-                Tools.SaveJson(path, s, NullValueHandling.Include);
-                SpecRefPaste x = Tools.LoadJson(path, typeof(SpecRefPaste));
+                BELTETO.MelleLio.DB.Tools.SaveJson(path, s, NullValueHandling.Include);
+                SpecRefPaste x = BELTETO.MelleLio.DB.Tools.LoadJson(path, typeof(SpecRefPaste));
 
                 Assert.Equal(new[] { "MAUAP0010", "R", "R.item_cd", "追加" }, new[] { x.srchModuleID, x.getBlkNm, x.getEleNm, x.revCmmt });
                 Assert.False(x.getDescFlg);
@@ -78,7 +78,7 @@ namespace MC7_DB_ASST.Tests.Core
             foreach (string sub in new[] { "CommonA", "MAUA", "MAUB" }) Write("development/MA/src/mcframe/" + sub + "/X.java", "class X {}");
             string classpath = Write("eclipse/MA/.classpath", "<classpath>\n\t<classpathentry kind=\"src\" path=\"src\"/>\n</classpath>\n");
             Workspace w = NewWorkspace("7.0.2");
-            var saved = new[] { "CommonA", "MAUA" }.Select(sub => new SubProjJavaFInfo { subFolderNm = sub, md5 = Tools.calcMd5(new DirectoryInfo(w.GetSubProjSrcFolder("MA", sub))) });
+            var saved = new[] { "CommonA", "MAUA" }.Select(sub => new SubProjJavaFInfo { subFolderNm = sub, md5 = BELTETO.MelleLio.DB.Tools.calcMd5(new DirectoryInfo(w.GetSubProjSrcFolder("MA", sub))) });
             File.WriteAllText(w.GetJavaSrcFldInfoJsonFI().FullName, JsonConvert.SerializeObject(saved));
 
             List<string> upd = new MakeJARClass().setBuildPath(w, Path.Combine(Folder, "eclipse"), "MA", null,
