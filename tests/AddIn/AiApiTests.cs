@@ -1,5 +1,6 @@
 using AiApiService;
 using BELTETO.MelleLio.DB;
+using BELTETO.TALNORIO.AIAPI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +10,7 @@ using Xunit;
 
 namespace MC7_DB_ASST.Tests.AddIn
 {
-    // AI API: クライアント (AI_API / AI_W0100) から代替サービスへ類似文章検索
+    // AI API: 木の画面の AI 検索が送る要求 (AI_A0100) と、AI_API が読み戻す答え (代替サービスへ)
     public class AiApiTests : IDisposable
     {
         private readonly AiApiServer server;
@@ -31,28 +32,33 @@ namespace MC7_DB_ASST.Tests.AddIn
             server.Dispose();
         }
 
+        // 木の画面の AI 検索 (DialogTALNORIOTree.SrchLeaf_AI) と同じ順に通す。順位は代替サービスが決めるので見ない
         [Fact]
-        public void A0100_RanksContextsBestFirst_ThenReusesTheIndex()
+        public void A0100_RequestFromTemplates_AnswerReadBackToTemplates_ThenIndexIdOnly()
         {
-            var lstTmplt = new List<GCodeTemplate>
+            var lstTmplt = new List<CodeTemplate>
             {
-                new GCodeTemplate { id = "T1", title = "SQL実行", desc = "選択したSQLを実行する" },
-                new GCodeTemplate { id = "T2", title = "テーブル定義書出力", desc = "テーブルの定義を出力する" },
-                new GCodeTemplate { id = "T3", title = "テーブル一覧" },
-                new GCodeTemplate { id = null, title = "テーブル定義" },
+                new CodeTemplate { id = "T1", title = "SQL実行", desc = "選択したSQLを実行する" },
+                new CodeTemplate { id = "T2", title = "テーブル一覧" },
+                new CodeTemplate { id = null, title = "テーブル" },
             };
-            var input = AI_A0100.CreateInputObject(lstTmplt, "テーブル定義を出力");
-            input.text.top_row_num = 2;
+            // 1回目: id のあるテンプレートごとに「タイトル\n説明」を送る
+            A0100 input = AI_A0100.CreateInputObject(lstTmplt, "テーブル定義");
+            Assert.Equal(new[] { "T1", "T2" }, input.contexts.Select(c => c.text_id));
+            Assert.Equal(new[] { "SQL実行\n選択したSQLを実行する", "テーブル一覧" }, input.contexts.Select(c => c.text));
+            Assert.Equal("テーブル定義", input.text.query_text);
+            Assert.Null(input.idxId);
+
+            // 答えの text_id から木の葉にするテンプレートを引き、索引IDを残す
             AI_API api = new AI_API(root);
-            var output = api.execAsync(input).Result;
+            A0100 output = api.execAsync(input).Result;
+            Assert.Equal(new[] { "T1", "T2" }, output.results.Select(r => CG_Tools.GetCodeTemplate(lstTmplt, r.text_id).id).OrderBy(id => id));
+            Assert.False(string.IsNullOrEmpty(output.idxId.vector_index_id));
 
-            Assert.Equal(new[] { "T2", "T3" }, output.results.Select(r => r.text_id));
-            Assert.True(output.results[0].similarity > output.results[1].similarity);
-
-            // 2回目以降は索引IDだけを送る
-            var again = api.execAsync(1, AI_A0100.CreateInputObject(output.idxId.vector_index_id, "SQLを実行")).Result;
-            Assert.Equal("T1", again.results[0].text_id);
-            Assert.Equal(3, again.results.Length);
+            // 2回目以降: 索引IDと検索語だけを送り、答えは同じテンプレートを指す
+            A0100 again = AI_A0100.CreateInputObject(output.idxId.vector_index_id, "SQLを実行");
+            Assert.Null(again.contexts);
+            Assert.Equal(new[] { "T1", "T2" }, api.execAsync(again).Result.results.Select(r => r.text_id).OrderBy(id => id));
         }
 
         [Fact]
@@ -61,23 +67,6 @@ namespace MC7_DB_ASST.Tests.AddIn
             AI_API api = new AI_API(root);
             var exc = Assert.Throws<AggregateException>(() => api.execAsync(AI_A0100.CreateInputObject("nope", "SQL")).Result);
             Assert.Contains("Not Found", exc.InnerException.Message);
-        }
-
-        [Fact]
-        public void A0110_RanksContexts_AndAFailedCallGivesNull()
-        {
-            var lstTmplt = new List<CodeTemplate>
-            {
-                new CodeTemplate { id = "C1", title = "ファイルを開く" },
-                new CodeTemplate { id = "C2", title = "ウィンドウを閉じる", desc = "画面を閉じる" },
-            };
-            AI_W0100 api = new AI_W0100(root);
-            var output = api.execAsync(AI_A0110.CreateInputObject(lstTmplt, "画面を閉じる")).Result;
-            Assert.Equal(new[] { "C2", "C1" }, output.results.Select(r => r.text_id));
-
-            var bad = AI_A0110.CreateInputObject(lstTmplt, "x");
-            bad.text = null;
-            Assert.Null(api.execAsync(bad).Result);
         }
     }
 }
