@@ -954,8 +954,8 @@ namespace BELTETO.MelleLio.DB
 
             Encoding enc = GetEncoding(buffer);
 
-            // GetString does not strip a byte-order mark, so a leading one stays as U+FEFF.
-            return enc.GetString(buffer);
+            // GetString does not strip a byte-order mark, so a leading U+FEFF is dropped here.
+            return enc.GetString(buffer).TrimStart('\uFEFF');
         }
 
         public static string[] ReadAllLines(string fileNm)

@@ -47,7 +47,7 @@ namespace MC7_DB_ASST.Tests.Core
         }
 
         /// <summary>
-        /// 7.0.2 のサブプロジェクト：param.json（MAM_ITEM 表と PLSQL シートのトリガー）と oracle_sqlfile の SQL
+        /// 7.0.2 のサブプロジェクト：param.json（MAM_ITEM 表と PLSQL シートのトリガー）と oracle_sqlfile の SQL（CREATE TABLE は1行1列）
         /// </summary>
         public void WriteSubProj702(string sub, string tbl = "MAM_ITEM")
         {
@@ -58,9 +58,9 @@ namespace MC7_DB_ASST.Tests.Core
   {""columnName"":""ITEM_NM"",""jpName"":""品目名""}]},
  {""tableName"":""MAW_ITEM_WK"",""tableType"":""*w"",""jpName"":""ワーク"",""columnList"":[]}],
  ""otherObjectList"":[{""type"":""TR"",""sheetName"":""PLSQL"",""name"":""MAM_ITEM_TR_X""}]}");
-            WriteT(tbl, Db(sub, "oracle_sqlfile/CREATE_TABLE/MAM_ITEM.sql"), "CREATE TABLE MAM_ITEM (CO_CD VARCHAR2(10), ITEM_CD VARCHAR2(20), ITEM_NM VARCHAR2(100));");
+            WriteT(tbl, Db(sub, "oracle_sqlfile/CREATE_TABLE/MAM_ITEM.sql"), "CREATE TABLE MAM_ITEM\n(CO_CD VARCHAR2(10),\nITEM_CD VARCHAR2(20),\nITEM_NM VARCHAR2(100)\n);");
             WriteT(tbl, Db(sub, "oracle_sqlfile/MAKE_COMMENT/MAM_ITEM_comment.sql"), "COMMENT ON TABLE MAM_ITEM IS '品目マスタ';");
-            WriteT(tbl, Db(sub, "oracle_sqlfile/CREATE_R_TABLE/MAM_ITEM_R.sql"), "CREATE TABLE MAM_ITEM_R (HST_ID NUMBER);");
+            WriteT(tbl, Db(sub, "oracle_sqlfile/CREATE_R_TABLE/MAM_ITEM_R.sql"), "CREATE TABLE MAM_ITEM_R\n(HST_ID NUMBER,\nCO_CD VARCHAR2(10),\nITEM_CD VARCHAR2(20),\nITEM_NM VARCHAR2(100)\n);");
             WriteT(tbl, Db(sub, "oracle_sqlfile/CREATE_R_TRIGGER/MAM_ITEM_TR_R.sql"), "CREATE OR REPLACE TRIGGER MAM_ITEM_TR_R BEGIN NULL; END;");
             WriteT(tbl, Db(sub, "oracle_sqlfile/CREATE_K_TRIGGER/MAM_ITEM_TR_K.sql"), "CREATE OR REPLACE TRIGGER MAM_ITEM_TR_K BEGIN NULL; END;");
         }

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MC7_DB_ASST.Tests.Core
 {
-    // make-table-sql / make-exe-batch: 作業フォルダ\Script 下のスクリプト作成
+    // make-table-sql / make-sql-from-dir / make-exe-batch: 作業フォルダ\Script 下のスクリプト作成
     public class ScriptTests : CoreFx
     {
         [Fact]
@@ -23,6 +23,78 @@ namespace MC7_DB_ASST.Tests.Core
             string make = File.ReadAllText(maker.scriptFInfo.FullName, SJIS);
             Assert.Contains("MAM_ITEM.sql", make);
             Assert.Contains("CREATE TABLE MAM_ITEM", File.ReadAllText(maker.GetSQLFileInfo("MAM_ITEM.sql").FullName, SJIS));
+        }
+
+        // 再作成：退避 → 削除 → 作成 → データ戻し（列の指定値、"*" は残りの列を同名で）、戻し用 Restore.sql。
+        // 履歴トリガーの状態は退避表から戻す（backupRTrTyp "1"）。どの表にもない列は画面で警告する
+        [Fact]
+        public void MakeTableSql_ReCreate_BacksUpDropsCreatesAndMovesTheDataBack()
+        {
+            Workspace w = Parse702("MAUA");
+            WaitText(w.GetCommentSQLFileName(w.oEntity.dictTableInfo["MAM_ITEM"]), SJIS);
+            var maker = new AlterTblScript(w, "MAM_ITEM", "", "1");
+            var trans = new List<AlterTblScript.ColDataTransfer> {
+                new AlterTblScript.ColDataTransfer { colNm = "*" },
+                new AlterTblScript.ColDataTransfer { colNm = "ITEM_NM", val = "'-'" },
+                new AlterTblScript.ColDataTransfer { colNm = "NO_SUCH_COL" } };
+
+            List<AlterTabStep> steps = maker.MakeScript(AlterTblScript.MakeScriptTyp.ReCreateTbl, trans, null);
+
+            string[] tables = { "MAM_ITEM", "MAM_ITEM_R" };
+            foreach (var c in new[] { AlterTabStep.Catalog.DataBackup, AlterTabStep.Catalog.Drop, AlterTabStep.Catalog.CreateTable, AlterTabStep.Catalog.TransferData })
+            {
+                Assert.Equal(tables, steps.Where(s => s.catalogId == c).Select(s => s.objNm));
+            }
+            string bk = "BK" + maker.seq + "_MAM_ITEM";
+            string data = File.ReadAllText(maker.GetSQLFileInfo("MAM_ITEM.data.sql").FullName, SJIS);
+            Assert.Contains("CO_CD,\n  ITEM_CD,\n  '-'", data);
+            Assert.Contains("FROM " + bk + ";", data);
+            Assert.Contains("FROM " + bk + "_R;", File.ReadAllText(maker.GetSQLFileInfo("MAM_ITEM_R.data.sql").FullName, SJIS));
+            Assert.Contains("RENAME " + bk + " TO MAM_ITEM;", File.ReadAllText(maker.restoreFInfo.FullName));
+            Assert.Contains(steps, s => s.stepId == AlterTabStep.ExeStep.RTrigger_STS_RECOVERY && s.objNm == "MAM_ITEM_TR_R");
+            Assert.Contains("FROM " + bk + "_TR_STS", File.ReadAllText(maker.scriptFInfo.FullName, SJIS));
+            Assert.Equal(new[] { "NO_SUCH_COL" }, maker.lstNoTransCol);
+        }
+
+        // 変更：ALTER 文の下書きを書き、表は作り直さずに関連オブジェクト（コメント、トリガー）を作り直す。履歴トリガーは有効に戻す（backupRTrTyp "2"）
+        [Fact]
+        public void MakeTableSql_Alter_WritesTheAlterDraftAndRecreatesOnlyTheRelatedObjects()
+        {
+            Workspace w = Parse702("MAUA");
+            WaitText(w.GetCommentSQLFileName(w.oEntity.dictTableInfo["MAM_ITEM"]), SJIS);
+            var maker = new AlterTblScript(w, "MAM_ITEM", "", "2");
+
+            List<AlterTabStep> steps = maker.MakeScript(AlterTblScript.MakeScriptTyp.AlterTbl, new List<AlterTblScript.ColDataTransfer>(), null);
+
+            AlterTabStep alter = steps[0];
+            Assert.Equal(AlterTabStep.Catalog.AlterTable, alter.catalogId);
+            Assert.Contains("-- ALTER TABLE MAM_ITEM ADD", File.ReadAllText(maker.GetSQLFileInfo(alter.scriptNm).FullName, SJIS));
+            Assert.DoesNotContain(steps, s => s.catalogId == AlterTabStep.Catalog.CreateTable || s.catalogId == AlterTabStep.Catalog.DataBackup || s.catalogId == AlterTabStep.Catalog.Drop);
+            Assert.Contains(steps, s => s.stepId == AlterTabStep.ExeStep.Comment && s.objNm == "MAM_ITEM");
+            Assert.Contains(steps, s => s.stepId == AlterTabStep.ExeStep.RTrigger_STS_ENABLE && s.objNm == "MAM_ITEM_TR_R");
+            string make = File.ReadAllText(maker.scriptFInfo.FullName, SJIS);
+            Assert.Contains("@@MAM_ITEM.alter.sql", make);
+            Assert.Contains("ALTER TRIGGER MAM_ITEM_TR_R ENABLE", make);
+        }
+
+        // フォルダの SQL（make.sql を除き名前順に画面が渡す）を順に実行する make.sql。出力の文字コードでないファイル（ここでは BOM 付き UTF-8）は書き直す
+        [Fact]
+        public void MakeSqlFromDir_RunsTheFilesInOrder_InTheOutputEncoding()
+        {
+            Workspace w = NewWorkspace("7.0.2");
+            DirectoryInfo dir = Directory.CreateDirectory(Path.Combine(AlterTblScript.GetScriptSaveDir(w.workFolder).FullName, "dir"));
+            File.WriteAllText(Path.Combine(dir.FullName, "01_a.sql"), "DELETE FROM MAM_ITEM;");
+            File.WriteAllText(Path.Combine(dir.FullName, "02_b.sql"), "COMMENT ON TABLE MAM_ITEM IS '品目';", System.Text.Encoding.UTF8);
+
+            var maker = new AlterTblScript(w, dir);
+            List<AlterTabStep> steps = maker.MakeScript(new List<string> { "01_a.sql", "02_b.sql" });
+
+            Assert.Equal(new[] { "01_a.sql", "02_b.sql" }, steps.Select(s => s.scriptNm));
+            Assert.All(steps, s => Assert.Equal(AlterTabStep.Catalog.ExeSQL, s.catalogId));
+            string make = File.ReadAllText(maker.scriptFInfo.FullName, SJIS);
+            Assert.True(make.IndexOf("@@01_a.sql") < make.IndexOf("@@02_b.sql"));
+            Assert.Contains("COMMIT;", make);
+            Assert.Equal("COMMENT ON TABLE MAM_ITEM IS '品目';", File.ReadAllText(Path.Combine(dir.FullName, "02_b.sql"), SJIS));
         }
 
         [Fact]
