@@ -9,9 +9,42 @@ using Excel = Microsoft.Office.Interop.Excel;
 
 namespace MC7_DB_ASST.Tests.Core
 {
-    // sql-search / panel-search / open-const / open-meta / name-translate
+    // col-search / col-filter / sql-search / panel-search / open-pnl-logic / open-listlogic / open-const / open-meta / name-translate
     public class SearchTests : CoreFx
     {
+        // OnActionBtnSrchColInfo と同じ順：入力名を一般名にし、解析結果を読み直して列を引き、区分を付ける。
+        // フィルタ（OnActionBtnSrchColInfoFilter）は一覧の列名（*_CD 等）とメタ（*.MONEY 等）を AutoFilter で絞る
+        [Fact]
+        public void ColSearch_ListsTheTablesColumnsWithTheirFlags_AndTheNameAndMetaTheFiltersMatch()
+        {
+            WriteSubProj702("MAUA");
+            WriteSubProj702("MAUA", "MAM_ITEM_SUB");
+            Write(Db("MAUA", "param.json"), @"{""tableList"":[{""tableName"":""MAM_ITEM"",""tableType"":""T"",""jpName"":""品目マスタ"",""columnList"":[
+  {""columnName"":""ITEM_CD"",""jpName"":""品目コード"",""primaryKey"":true,""notNull"":true,""meta"":""MA.ITEM_CD""},
+  {""columnName"":""UNIT_PRC"",""jpName"":""単価"",""notNull"":true,""meta"":""MA.MONEY""},
+  {""columnName"":""UPD_CNTR"",""jpName"":""更新カウンタ"",""notNull"":true}]},
+ {""tableName"":""MAM_ITEM_SUB"",""tableType"":""T"",""jpName"":""品目補助マスタ"",""columnList"":[{""columnName"":""UNIT_PRC"",""jpName"":""単価""}]}]}");
+            Parse702().WriteEntity_JSON();
+
+            // 開始処理（Env.CheckParseInfo）が解析済みのサブプロジェクトを読む
+            Workspace w = NewWorkspace("7.0.2");
+            w.CheckSubProjLastWriteTime();
+            string tbl = Workspace.GetGeneralTableNm("MAM_ITEM_R");
+            w.oEntity.ReadTabInfosFromJSON(w);
+            w.ReadTabColumnInfosFromJSON();
+            TableInfo t = w.oEntity.dictTableInfo[tbl];
+            List<TabColumnInfo> cols = w.oEntity.dictColInfo[t.subProjID][tbl];
+            List<TabColumnInfo> mst = w.oEntity.dictColInfo[t.subProjID][w.oEntity.GetMstSubTInfo(t).tbl_nm];
+
+            Assert.Equal(new[] { "ITEM_CD", "UNIT_PRC", "UPD_CNTR" }, cols.Select(c => c.col_nm));
+            Assert.Equal(new[] { "UNIT_PRC" }, cols.Where(c => BELTETO.MelleLio.DB.Tools.compareVal(true, "単価", new[] { c.col_nm, c.cmmt }, new[] { c.col_nm, c.cmmt, c.expl, c.meta })).Select(c => c.col_nm));
+            // 区分：キー項目、補助マスタにもある列、排他制御列（区分なし）
+            Assert.True(cols[0].isKey && !cols[0].nullable);
+            Assert.Equal(new[] { null, "UNIT_PRC", null }, cols.Select(c => MCDBTools.getColInfo(mst, c.col_nm).col_nm));
+            Assert.Equal(new[] { false, false, true }, cols.Select(c => MCDBTools.isExctrlCol(c.col_nm)));
+            Assert.Equal(new[] { "MA.ITEM_CD", "MA.MONEY", null }, cols.Select(c => c.meta));
+        }
+
         [Fact]
         public void SqlSearch_ParsesPickedSqlMcFileAndMatchesTables()
         {
@@ -40,6 +73,54 @@ namespace MC7_DB_ASST.Tests.Core
             Assert.Equal("item_cd", Assert.Single(Assert.Single(srch.lstRsultBlk).lstEle).nm);
             Assert.True(new PanelSpecFInfoSrch(true, null, "品目").Search(info));
             Assert.False(new PanelSpecFInfoSrch(false, "L", "item_cd").Search(info));
+        }
+
+        // onActionBtnOpenExcel2 と同じ順：選択セルの「画面ID.ブロック.エレメント」を分け、実装仕様書を探して開き、エレメントのセルを選ぶ。
+        // ロジックのボタン（btnOpenExcelLogic）は画面IDをロジックIDに読み替えて探す
+        [Fact]
+        public void OpenPanelLogicSpec_FindsTheSpecFileAndSelectsTheElementCell()
+        {
+            Workspace w = NewWorkspace("7.0.2");
+            WritePanelSpec();
+            Xlsx(Path.Combine(w.GetProjSpecFolder("MA"), "MAUA/MAUAL0010_ロジック.xlsx"), "MAUAL0010", 1, 1, "*");
+            string sheetNm, blkNm, eleNm;
+
+            string id = ParseSpecDir.GetPanelOrLogicID("MAUAP0010.HEAD.item_cd", out sheetNm, out blkNm, out eleNm);
+            Assert.Equal(new[] { "MAUAP0010", null, "HEAD", "item_cd" }, new[] { id, sheetNm, blkNm, eleNm });
+            Assert.Equal("MAUAL0010_ロジック.xlsx", ParseSpecDir.GetPanelFile(w, PanelSpecFInfo.GetLogicId(id)).Name);
+            FileInfo fi = ParseSpecDir.GetPanelFile(w, id);
+            Assert.Equal("MAUAP0010_画面.xlsx", fi.Name);
+
+            var app = new Excel.Application();
+            Excel.Workbook book = ExcelTools.GetWorkBook(app, fi.FullName);
+            Assert.True(PanelXlsx.Search(book.ActiveSheet, blkNm, eleNm));
+            Assert.Equal("$D$4", app.ActiveCell.get_Address());
+        }
+
+        // OnActionBtnOpenExcel_LogicList と同じ順：入力からリストロジックIDを取り、定義書を解析し直して一致する定義を探し、
+        // その定義書を開いて定義の行を選ぶ
+        [Fact]
+        public void OpenListLogic_ReparsesFindsTheDefinitionAndSelectsItsRow()
+        {
+            Directory.CreateDirectory(Path.Combine(Folder, "development/MA/tools/database"));
+            Xlsx(Path.Combine(Folder, "development/MA/tools/listLogic/MAUA/MAUAListLogicDef.xlsx"), "Sheet1",
+                1, 1, "項目", 2, 1, "*", 2, 2, "MAL0010", 2, 4, "品目一覧", 2, 6, "3", 2, 7, "mcframe.MAUA.MAL0010",
+                3, 1, "*", 3, 2, "MAL0020", 3, 4, "単位一覧", 3, 6, "3", 3, 7, "mcframe.MAUA.MAL0020");
+            Workspace w = NewWorkspace("7.0.2");
+            const string input = "MA.MAUA.MAL0020";
+
+            string id = ListLogicInfoF.GetListLogicID(input);
+            w.ReadListLogicInfosFromJSON(false);
+            w.xlApp = new Excel.Application();
+            ParseListLogic.Parse(w, ParseCommon.ParseType.TargetFolder);
+            ListLogicInfoF lf = Assert.Single(w.oEntity.dictListLogicFInfo.Values);
+            ListLogicInfo ll = Assert.Single(ListLogicInfoF.Matchs(lf, id, input));
+            Assert.Equal("単位一覧", ll.nm);
+
+            var app = new Excel.Application();
+            Excel.Workbook book = ExcelTools.GetWorkBook(app, ListLogicInfoF.GetListLogicFile(w, lf.fileNm).FullName);
+            Assert.True(ListLogicXlsx.Search(book, ll.id));
+            Assert.Equal("$B$3", app.ActiveCell.get_Address());
         }
 
         [Fact]
