@@ -10,7 +10,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 
 namespace MC7_DB_ASST.Tests.AddIn
 {
-    // 起動（ライセンスと設定）、設定の保存と読込、テーブル検索、テーブル履歴。
+    // 起動（ライセンスと設定）、設定の保存と読込、テーブル検索、テーブル履歴、作業フォルダのクリーン。
     // リボン（WPF の型を持つ）は Mono で読み込めないため、リボンが呼ぶ Env の処理を同じ順に通す。
     public class EnvTests : IDisposable
     {
@@ -126,6 +126,36 @@ namespace MC7_DB_ASST.Tests.AddIn
                 Assert.Equal("MAM_ITEM_TR_R", Text(lr, Env.TBLTINFO_TRI_R));
                 Assert.Equal("-", Text(lr, Env.TBLTINFO_TRI_L));
                 Assert.Equal(table.GetFlgRemark() ?? "", Text(lr, Env.TBLTINFO_REMARK));
+            }
+            finally
+            {
+                core.Dispose();
+            }
+        }
+
+        // OnActionBtnCleanWsDir と同じ順：解析結果（MC7_DB）を消し、解析結果の確認で無しとし（解析結果を読むボタンは無効）、MC7_SRC を消す
+        [Fact]
+        public void CleanWork_DeletesTheParseResults_ThenTheyCountAsAbsent()
+        {
+            var core = new CoreFx();
+            try
+            {
+                Workspace parsed = core.Parse702("MAUA");
+                parsed.WriteEntity_JSON();
+                CoreFx.WaitText(parsed.GetCommentSQLFileName(parsed.oEntity.dictTableInfo["MAM_ITEM"]), CoreFx.SJIS);
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(parsed.GetWorkFolderInfo_MC7SRC_PANEL().FullName).FullName, "MAUAP0010_画面.xlsx.json"), "{}");
+                Assert.True(Env.LoadSetting(fx.WriteSetting(new Setting { confMCVer = "7.0.2", confWsFolder = core.Folder, confWkFolder = core.Work })));
+                Env.w.oParseVer.DBParseVer = ParseVer.DBParseStdVer;
+                Env.CheckParseInfo(true);
+                Assert.True(Env.hasTableInfosJson);
+
+                new DirectoryInfo(Env.w.workFolder_MC7_DB).Delete(true);
+                Env.w.oEntity = new Entity();
+                Env.CheckParseInfo(true);
+                Env.w.GetWorkFolderInfo_MC7SRC().Delete(true);
+
+                Assert.False(Env.hasTableInfosJson);
+                Assert.Equal(new string[0], Directory.GetFileSystemEntries(core.Work));
             }
             finally
             {
