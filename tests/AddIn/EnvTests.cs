@@ -99,18 +99,27 @@ namespace MC7_DB_ASST.Tests.AddIn
             Assert.Equal("p2", s.confPatchSaveFolder);
         }
 
+        /// <summary>
+        /// 小さなプロジェクトを解析して設定で開き、解析の終わりと同じく解析バージョンを記録してから、
+        /// ボタンの開始時（StartExcelProcess）と同じ解析結果の確認を通す。解析結果は使える状態のまま
+        /// </summary>
+        private CoreFx ParsedProject()
+        {
+            var core = new CoreFx();
+            core.Parse702("MAUA").WriteEntity_JSON();
+            Assert.True(Env.LoadSetting(fx.WriteSetting(new Setting { confMCVer = "7.0.2", confWsFolder = core.Folder, confWkFolder = core.Work })));
+            Env.CheckParseInfo(false);
+            Env.CheckParseInfo(true);
+            Assert.True(Env.hasTableInfosJson);
+            return core;
+        }
+
         [Fact]
         public void TableSearch_OutputTableInfoFillsTblTInfoFromParsedProject()
         {
-            var core = new CoreFx();
+            CoreFx core = ParsedProject();
             try
             {
-                core.Parse702("MAUA").WriteEntity_JSON();
-                Assert.True(Env.LoadSetting(fx.WriteSetting(new Setting { confMCVer = "7.0.2", confWsFolder = core.Folder, confWkFolder = core.Work })));
-                // 解析の終わりに解析バージョンを記録し、次の起動でも解析結果を使う
-                Env.CheckParseInfo(false);
-                Env.CheckParseInfo(true);
-                Assert.True(Env.hasTableInfosJson);
 
                 // onActionBtnSrchTblInfo と同じ順：解析結果を読み、一致したテーブルごとに行を足して出力する
                 Workspace w = Env.w;
@@ -183,16 +192,10 @@ namespace MC7_DB_ASST.Tests.AddIn
         [Fact]
         public void ColumnSearch_FillsTblCInfoOnFreshShippedWorkbook()
         {
-            var core = new CoreFx();
+            CoreFx core = ParsedProject();
             try
             {
-                core.Parse702("MAUA").WriteEntity_JSON();
-                Assert.True(Env.LoadSetting(fx.WriteSetting(new Setting { confMCVer = "7.0.2", confWsFolder = core.Folder, confWkFolder = core.Work })));
-
-                // 解析の終わりと同じく解析バージョンを記録し、OnActionBtnSrchColInfo と同じ順：開始時の解析結果確認、
-                // 解析結果の読込、結果テーブルを空けて行数を合わせ、ヒットしたカラムを書く
-                Env.CheckParseInfo(false);
-                Env.CheckParseInfo(true);
+                // OnActionBtnSrchColInfo と同じ順：解析結果を読み、結果テーブルを空けて行数を合わせ、ヒットしたカラムを書く
                 Workspace w = Env.w;
                 w.oEntity.ReadTabInfosFromJSON(w);
                 w.ReadTabColumnInfosFromJSON();
@@ -224,17 +227,13 @@ namespace MC7_DB_ASST.Tests.AddIn
         [Fact]
         public void CleanWork_DeletesTheParseResults_ThenTheyCountAsAbsent()
         {
-            var core = new CoreFx();
+            CoreFx core = ParsedProject();
             try
             {
-                Workspace parsed = core.Parse702("MAUA");
-                parsed.WriteEntity_JSON();
-                CoreFx.WaitText(parsed.GetCommentSQLFileName(parsed.oEntity.dictTableInfo["MAM_ITEM"]), CoreFx.SJIS);
-                File.WriteAllText(Path.Combine(Directory.CreateDirectory(parsed.GetWorkFolderInfo_MC7SRC_PANEL().FullName).FullName, "MAUAP0010_画面.xlsx.json"), "{}");
-                Assert.True(Env.LoadSetting(fx.WriteSetting(new Setting { confMCVer = "7.0.2", confWsFolder = core.Folder, confWkFolder = core.Work })));
-                Env.w.oParseVer.DBParseVer = ParseVer.DBParseStdVer;
-                Env.CheckParseInfo(true);
-                Assert.True(Env.hasTableInfosJson);
+                Workspace w = Env.w;
+                w.oEntity.ReadTabInfosFromJSON(w);
+                CoreFx.WaitText(w.GetCommentSQLFileName(w.oEntity.dictTableInfo["MAM_ITEM"]), CoreFx.SJIS);
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(w.GetWorkFolderInfo_MC7SRC_PANEL().FullName).FullName, "MAUAP0010_画面.xlsx.json"), "{}");
 
                 new DirectoryInfo(Env.w.workFolder_MC7_DB).Delete(true);
                 Env.w.oEntity = new Entity();
