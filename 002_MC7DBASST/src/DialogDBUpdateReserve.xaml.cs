@@ -171,10 +171,11 @@ namespace MC7_DB_ASST
         private void comboBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
 
-            // A trailing comma is added and the text is upper-cased, so each name is matched as
-            // "NAME,". For example, "t1,t2" becomes "T1,T2,", which ticks items "T1" and "T2".
+            // Spaces are removed, a leading and a trailing comma are added and the text is upper-cased,
+            // so each name is matched as ",NAME,". For example, "t1, t2" becomes ",T1,T2,", which ticks
+            // items "T1" and "T2".
             // Item names are compared as given, so only upper-case names can match.
-            string txtBefore = cmb_lst_target.Text + ",";
+            string txtBefore = "," + cmb_lst_target.Text.Replace(" ", "") + ",";
 
             txtBefore = txtBefore.ToUpper();
 
@@ -186,7 +187,7 @@ namespace MC7_DB_ASST
                 if (item.itemValue == "--ALL--")
                 {
                     item_ALL = item;
-                }else if (txtBefore.IndexOf(item.itemValue + ",") > -1)
+                }else if (txtBefore.IndexOf("," + item.itemValue + ",") > -1)
                 {
                     item.ischecked = true;
                 }else{
