@@ -157,9 +157,9 @@ namespace MC7_DB_ASST
                 }
                 else
                 {
-                    // This keeps the entry with the smallest time. On equal times the first one
+                    // This keeps the entry with the largest time. On equal times the first one
                     // read wins.
-                    if (lastHistory.time > history.time)
+                    if (lastHistory.time < history.time)
                     {
                         lastHistory  = history;
                         lastHistToll = newParam.Title;
