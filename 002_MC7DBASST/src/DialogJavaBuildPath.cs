@@ -83,15 +83,15 @@ namespace MC7_DB_ASST
         private void comboBox_TextChanged(object sender, TextChangedEventArgs e)
         {
             var vm = (DialogJavaBuildPathViewModel)this.DataContext;
-            // The trailing comma lets the last entry match like the rest: "A,B" becomes "A,B," so
-            // "B," is found. The input is upper-cased, so only upper-case itemValue entries can be
+            // Spaces are dropped and the surrounding commas let every entry match whole: "A, B"
+            // becomes ",A,B," so ",B," is found. The input is upper-cased, so only upper-case itemValue entries can be
             // checked.
-            string text = this.cmb_lst_target.Text + ",";
+            string text = "," + this.cmb_lst_target.Text.Replace(" ", "") + ",";
             text = text.ToUpper();
 
             foreach (DialogCmbLstTargetItem item in vm.projs)
             {
-                if (text.IndexOf(item.itemValue + ",") > -1)
+                if (text.IndexOf("," + item.itemValue + ",") > -1)
                     item.ischecked = true;
                 else
                     item.ischecked = false;
