@@ -237,7 +237,7 @@ namespace MC7_DB_ASST
             SrchLeaf(true);
         }
 
-        private void SrchLeaf(bool autoExpandFlg)
+        private async void SrchLeaf(bool autoExpandFlg)
         {
             DialogGCGTreeModel viewModel = base.DataContext as DialogGCGTreeModel;
             // Every leaf's template is completed before filtering, because the detailed search
@@ -259,7 +259,7 @@ namespace MC7_DB_ASST
                 {
                     // AI search runs only with a non-empty key. The keyword filter below is still
                     // applied, with a null key, to the default-template groups only.
-                    SrchLeaf_AI(viewModel);
+                    await SrchLeaf_AI(viewModel);
                 }
                 foreach (DialogGCGTreeItem treeItem in viewModel.TreeItems)
                 {

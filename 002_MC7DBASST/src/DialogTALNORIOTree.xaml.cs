@@ -234,7 +234,7 @@ namespace MC7_DB_ASST {
         /// key). Every other root takes its contents from the AI result node. MSG-101 is shown when
         /// no leaf ends up visible.
         /// </summary>
-        private void SrchLeaf(Boolean autoExpandFlg) {
+        private async void SrchLeaf(Boolean autoExpandFlg) {
             DialogTALNORIOTreeModel viewModel = this.DataContext as DialogTALNORIOTreeModel;
             foreach (DialogTALNORIOTreeItem oItem in viewModel.GetAllLeafLst(true)) {//一応データクリアして作り直す
                 CG_Tools.CompleteCodeTemplate(oItem.CodeTmplt);
@@ -246,7 +246,12 @@ namespace MC7_DB_ASST {
             // templates are refreshed then.
             if (viewModel.SrchAiFlg) {
                 if (!string.IsNullOrEmpty(viewModel.SrchKey)) {
-                    SrchLeaf_AI(viewModel);
+                    Mouse.OverrideCursor = Cursors.Wait;
+                    try {
+                        await SrchLeaf_AI(viewModel);
+                    } finally {
+                        Mouse.OverrideCursor = null;
+                    }
                 }
                 //定義情報もチェックを行う
                 foreach (DialogTALNORIOTreeItem oItem in viewModel.TreeItems) {
