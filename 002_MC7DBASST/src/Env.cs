@@ -1398,6 +1398,7 @@ namespace MC7_DB_ASST
             if (fi.Exists)
             {
                 List<History> histories = BELTETO.MelleLio.DB.Tools.LoadJson(fi.FullName, typeof(List<History>));
+                if (histories == null) { histories = new List<History>(); }
                 histories = histories.OrderBy(x => x.time).ToList();
                 foreach (History h in histories)
                 {
@@ -1411,6 +1412,7 @@ namespace MC7_DB_ASST
             if (fi.Exists)
             {
                 List<HistoryModule> modules = BELTETO.MelleLio.DB.Tools.LoadJson(fi.FullName, typeof(List<HistoryModule>));
+                if (modules == null) { modules = new List<HistoryModule>(); }
                 foreach (HistoryModule h in modules.OrderBy(x => x.time))
                 {
                     if (h.time > del_time || Env.lstHistoryModule.Count <= 50)
@@ -1423,6 +1425,7 @@ namespace MC7_DB_ASST
             if (fi.Exists)
             {
                 Env.lstHistoryTALNORIOSrchKey = BELTETO.MelleLio.DB.Tools.LoadJson(fi.FullName, typeof(List<History_GCG_SearchKey_History>));
+                if (Env.lstHistoryTALNORIOSrchKey == null) { Env.lstHistoryTALNORIOSrchKey = new List<History_GCG_SearchKey_History>(); }
                 // The loaded list replaces the current one and is passed through Rotation. Then
                 // the text-box list is rebuilt from the result.
                 History_GCG_SearchKey_History.Rotation(Env.lstHistoryTALNORIOSrchKey);
