@@ -321,6 +321,8 @@ namespace MC7_DB_ASST
                         xlApp.ScreenUpdating = true;
                         // Manual calculation and disabled events keep page-setup writes from
                         // triggering recalculation or workbook macros while each sheet is updated.
+                        Excel.XlCalculation calculation = xlApp.Calculation;
+                        bool enableEvents = xlApp.EnableEvents;
                         xlApp.Calculation = Excel.XlCalculation.xlCalculationManual;
                         xlApp.EnableEvents = false;
                         xlApp.Visible = false;
@@ -339,6 +341,9 @@ namespace MC7_DB_ASST
                         }
 
                         bool displayAlerts = xlApp.DisplayAlerts;
+
+                        xlApp.Calculation = calculation;
+                        xlApp.EnableEvents = enableEvents;
 
                         // Import changes the workbook, so it is saved explicitly before it is
                         // closed.
