@@ -682,6 +682,8 @@ namespace MC7_DB_ASST {
                             foreach (string pkvalStr in tdu.lstPkeyStr) {
                                 List<decimal> lstHstID = tdu.dictPKeyStr[pkvalStr];
                                 string valBeforeIns = null;
+                                lstChangeIns.Clear();
+                                curDiffValCnt = 0;
                                 for (int valCnt4HstID = 0; valCnt4HstID < lstHstID.Count; valCnt4HstID++) {
                                     decimal curHstID = lstHstID[valCnt4HstID];
                                     DataRow dr = tdu.dt.Rows.Find(curHstID);
