@@ -596,11 +596,17 @@ namespace MC7_DB_ASST
                                                 // 指定方法で指定された項目を複写する
                                                 newLine = Tools.CopyAndInsertRow(xlSheet, 0, insTargetRowNo);
                                                 // The other screen's workbook is opened and parsed
-                                                // only once per run. Later definitions reuse it even
-                                                // if they name a different screen ID.
-                                                if (flogicSpecB == null)
+                                                // when the screen changes. Later definitions reuse it
+                                                // while they name the same screen ID.
+                                                FileInfo fScreenB = ParseSpecDir.GetPanelFile(w, screenID);
+                                                if (flogicSpecB == null || flogicSpecB.FullName != fScreenB.FullName)
                                                 {
-                                                    flogicSpecB = ParseSpecDir.GetPanelFile(w, screenID);
+                                                    if (workbookB != null && !alreadyOpened)
+                                                    {
+                                                        ExcelTools.Close(xlApp, workbookB);
+                                                    }
+                                                    alreadyOpened = true;
+                                                    flogicSpecB = fScreenB;
                                                     workbookB = ExcelTools.GetOpenedWorkBook(xlApp, flogicSpecB.FullName, true);
                                                     if (workbookB == null)
                                                     {
