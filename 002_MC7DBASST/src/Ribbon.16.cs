@@ -471,6 +471,7 @@ namespace MC7_DB_ASST
                                 w.warnings = new List<string>();
                                 w.ShowStatusAction = ShowStatusBar;
                             }
+                            string exportTime = DateTime.Now.ToString("yyyyMMddHHmm");
                             foreach (var lEntry in dlgSvnLogExportOptionsViewModel.lstLog)
                             {
                                 w.ShowStatus("[" + lEntry.Revision + "]出力中 ...");
@@ -495,7 +496,7 @@ namespace MC7_DB_ASST
                                     if (dlgSvnLogExportOptionsViewModel.OutputByRevFlg)
                                         dirNm = DateTime.Today.ToString("yyyyMMdd") + "_r" + lEntry.Revision;
                                     else
-                                        dirNm = DateTime.Today.ToString("yyyyMMddHHmm");
+                                        dirNm = exportTime;
                                 }
                                 bool cleanupFlg = true;
                                 if (dlgSvnLogExportOptionsViewModel.OutputByRevFlg)
