@@ -37,10 +37,10 @@ namespace MC7_DB_ASST
             //テーブル/パネル/ロジック/Excelレポート 判定
             if (!GetXlsxXLSFullPath(funNm)) return;
 
-            // The dialog model is shared with the import button, so whichever button runs first
-            // fixes title, Func and DialogMode; later clicks only refresh the file name and search
-            // settings.
-            if (!dlgXlsxPageSetupModel.init)
+            // The dialog model is shared with the import button, so title, Func and DialogMode are
+            // set again whenever the import button set them last; otherwise clicks only refresh the
+            // file name and search settings.
+            if (!dlgXlsxPageSetupModel.init || dlgXlsxPageSetupModel.DialogMode != "EXP")
             {
                 dlgXlsxPageSetupModel.init = true;
                 dlgXlsxPageSetupModel.functionNm = funNm;
@@ -149,7 +149,7 @@ namespace MC7_DB_ASST
 
             if (!GetExcelFullPath(funNm, false, out string fullPath)) return; // Excel（アクティブシートチェックなし）
 
-            if (!dlgXlsxPageSetupModel.init)
+            if (!dlgXlsxPageSetupModel.init || dlgXlsxPageSetupModel.DialogMode != "IMP")
             {
                 dlgXlsxPageSetupModel.init = true;
                 dlgXlsxPageSetupModel.functionNm = funNm;
@@ -186,6 +186,8 @@ namespace MC7_DB_ASST
             Excel.Workbook oResultWorkbook = ExcelTools.GetWorkBook(xlApp, dlgXlsxPageSetupModel.XFNm, true, false);
 
             xlApp.ScreenUpdating = true;
+            var origCalculation = xlApp.Calculation;
+            var origEnableEvents = xlApp.EnableEvents;
             // Both conditions are constant false, so calculation is always manual and events
             // always off while page setup is applied.
             xlApp.Calculation = false ? Excel.XlCalculation.xlCalculationAutomatic : Excel.XlCalculation.xlCalculationManual;
@@ -200,6 +202,9 @@ namespace MC7_DB_ASST
                     tool.SetPageSetup(sheet);
                 }
             }
+
+            xlApp.Calculation = origCalculation;
+            xlApp.EnableEvents = origEnableEvents;
 
             var origDispAlerts = xlApp.DisplayAlerts;
             // Saved through ExcelTools before alerts are disabled; Close(true) then saves again
