@@ -294,6 +294,7 @@ namespace MC7_DB_ASST
                     dbSchemaInfo.warnings = new List<string>();
                     dbSchemaInfo.ShowStatusAction = ShowStatusBar;
                 }
+                string exportTime = DateTime.Now.ToString("yyyyMMddHHmm");
                 foreach (var log in dlgSvnLogExportOptionsViewModel.lstLog)
                 {
                     dbSchemaInfo.ShowStatus("[" + log.Revision + "]" + "出力中 ...");
@@ -321,9 +322,8 @@ namespace MC7_DB_ASST
                     else
                     {
                         // With neither flag every revision goes to one minute-stamped folder, such
-                        // as 202403051430, shared by the whole run unless the minute changes
-                        // midway.
-                        fn = DateTime.Today.ToString("yyyyMMddHHmm");
+                        // as 202403051430, shared by the whole run.
+                        fn = exportTime;
                     }
                     // リビジョン単位出力のときは上書きしない
                     bool bFlg = true;
