@@ -360,7 +360,7 @@ namespace MC7_DB_ASST
             {
                 // dlgProgress is created only after the confirmation steps, so an exception before
                 // that point reaches here with the previous dialog or none.
-                if (dlgProgress.IsActive) { dlgProgress.Close(); }
+                if (dlgProgress != null && dlgProgress.IsActive) { dlgProgress.Close(); }
                 Env.ExceptionProcess(process, e, "ファイルが欠落している場合、dbb.batを実行する際には、すべての出力をチェックしてから実行してください。");
             }
             finally
