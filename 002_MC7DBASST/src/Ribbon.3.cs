@@ -411,7 +411,7 @@ namespace MC7_DB_ASST
 
                         foreach (TabColumnInfo colInfo in tblItem.Value)
                         {
-                            if (string.IsNullOrEmpty(colNm) || BELTETO.MelleLio.DB.Tools.compareVal(blnSearchTableNm, colNm, new string[] { colInfo.col_nm, colInfo.cmmt }, new string[] { colInfo.col_nm, colInfo.cmmt, colInfo.expl, colInfo.meta }, false))
+                            if (string.IsNullOrEmpty(colNm) || BELTETO.MelleLio.DB.Tools.compareVal(blnSearchColNm, colNm, new string[] { colInfo.col_nm, colInfo.cmmt }, new string[] { colInfo.col_nm, colInfo.cmmt, colInfo.expl, colInfo.meta }, false))
                             {
                                 var items = new object[12];
                                 items[0] = intRow + 1;
