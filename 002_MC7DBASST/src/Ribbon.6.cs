@@ -700,7 +700,8 @@ END;";
                     }
 
                     // Dialog entries are formatted as [id]fileNm, so the prefix is removed to get
-                    // the file name. When names repeat, the last match wins.
+                    // the file name. The whole entry picks the matching list logic.
+                    string selectedItem = fileNm;
                     if (fileNm.StartsWith("["))
                     {
                         fileNm = fileNm.Substring(fileNm.IndexOf("]") + 1);
@@ -709,11 +710,13 @@ END;";
                     // 一致するリストロジックを選択
                     for (int i = 0; i < listLogicFs.Count; i++)
                     {
-                        if (string.Equals(listLogicFs[i].fileNm, fileNm, StringComparison.OrdinalIgnoreCase))
+                        if (string.Equals(string.Format("[{0}]{1}", detailListLogics[i].id, listLogicFs[i].fileNm), selectedItem, StringComparison.OrdinalIgnoreCase)
+                            || (!selectedItem.StartsWith("[") && string.Equals(listLogicFs[i].fileNm, fileNm, StringComparison.OrdinalIgnoreCase)))
                         {
                             // 内部情報セット
                             listLogicID = listLogicIDs[i];
                             listLogic = detailListLogics[i];
+                            break;
                         }
                     }
 
