@@ -127,18 +127,21 @@ namespace MC7_DB_ASST
             Tools.InitTab(lstOter, tabLine);
             Excel.Range cellTbl = lstOter.DataBodyRange;
             // Only the top-left lineNum x colWid block is written, so the array shape matches the
-            // range exactly. When lineNum is 0, Cells[0, ...] refers outside the table.
-            cellTbl = cellTbl.Worksheet.Range[cellTbl.Cells[1, 1]
-                , cellTbl.Cells[lineNum, colWid]];
-            // A failed bulk write is logged rather than thrown, so the sheet may stay cleared
-            // without data.
-            try
+            // range exactly. With no entries nothing is written.
+            if (lineNum > 0)
             {
-                cellTbl.Value = otherHist;
-            }
-            catch (Exception e)
-            {
-                Log.WriteLine(e.ToString(), Log.MessageType_ERROR);
+                cellTbl = cellTbl.Worksheet.Range[cellTbl.Cells[1, 1]
+                    , cellTbl.Cells[lineNum, colWid]];
+                // A failed bulk write is logged rather than thrown, so the sheet may stay cleared
+                // without data.
+                try
+                {
+                    cellTbl.Value = otherHist;
+                }
+                catch (Exception e)
+                {
+                    Log.WriteLine(e.ToString(), Log.MessageType_ERROR);
+                }
             }
 
         }
@@ -458,9 +461,12 @@ namespace MC7_DB_ASST
             
             Tools.InitTab(lstHist, tabLine);
             Excel.Range cellTbl = lstHist.DataBodyRange;
-            cellTbl = cellTbl.Worksheet.Range[cellTbl.Cells[1, 1]
-                , cellTbl.Cells[hList.Count, colWid]];
-            cellTbl.Value = his;
+            if (hList.Count > 0)
+            {
+                cellTbl = cellTbl.Worksheet.Range[cellTbl.Cells[1, 1]
+                    , cellTbl.Cells[hList.Count, colWid]];
+                cellTbl.Value = his;
+            }
 
 
             // PanelSearchの最新履歴パネルIDを表示します。
