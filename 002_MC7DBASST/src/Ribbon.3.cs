@@ -310,7 +310,7 @@ namespace MC7_DB_ASST
                 if (blnHistory) { AddHistoryTable(ws, tableNm); }
 
                 var tbl = Tools.GetListObject(xlSheet, "tblCInfo");
-                ((Range)tbl.DataBodyRange).ClearContents();
+                ((Range)tbl.DataBodyRange)?.ClearContents();
                 var intRow = 0;
                 var lstTableInfo = new List<TableInfo>();
                 TableInfo curTableInfo = null;

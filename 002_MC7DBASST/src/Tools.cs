@@ -374,7 +374,9 @@ namespace MC7_DB_ASST
             // the quoted form ('Sheet'!name) are accepted, compared case-insensitively.
             if (wk.Names.Count > 0)     //名前付き参照があるかどうか
             {
-                string nm_Header = (rgn_Header.Name as Excel.Name).Name;
+                string? nm_Header = null;
+                try { nm_Header = (rgn_Header.Name as Excel.Name)?.Name; }
+                catch (System.Runtime.InteropServices.COMException) { }
                 if (String.Equals(nm_Header, nm_wk_src, StringComparison.OrdinalIgnoreCase)
                     || String.Equals(nm_Header, nm_wk_clp, StringComparison.OrdinalIgnoreCase))
                 {
@@ -457,6 +459,7 @@ namespace MC7_DB_ASST
             column = 0;
 
             Excel.Range? rgn = tbl.DataBodyRange;
+            if (rgn == null) return listRow;
             int ctbl_r = rgn.Row;
             int ctbl_c = rgn.Column;
             // The end positions are exclusive. For example, a body starting at row 5 with 3 rows
