@@ -259,6 +259,10 @@ namespace BELTETO.MelleLio.DB
                         {
                             lstColDef = makeObj.ParseColDef(w.GetTableRSQLFileName(ti));
                             str = MakeInsertSQL(ti.tbl_nmR, lstColDef, lstColDataTransfer);
+                            if (str == null)
+                            {
+                                str = MakeInsertSQL(ti.tbl_nmR, lstColDef, new List<ColDataTransfer> { new ColDataTransfer { colNm = "*" } });
+                            }
                             rs.Add(ti.tbl_nmR, str);
                         }
                     }
@@ -500,14 +504,14 @@ namespace BELTETO.MelleLio.DB
             sb.AppendLine("\tstatus VARCHAR2(50);");
             sb.AppendLine("\tCOM_STR VARCHAR(3000);");
             sb.AppendLine("BEGIN");
+            sb.AppendLine("\tCOM_STR:= '" + string.Format("ALTER TRIGGER {0} ENABLE", triggNm) + "';");
+            sb.AppendLine("");
             sb.AppendLine("\tSELECT status");
             sb.AppendLine("\tINTO status");
             sb.AppendLine("\tFROM " + trBackupTblNm);
             // The name is upper-cased for the lookup because USER_TRIGGERS stores it that way, but
             // COM_STR uses the name as given.
             sb.AppendLine("\tWHERE TRIGGER_NAME = '" + triggNm.ToUpper() + "';");
-            sb.AppendLine("");
-            sb.AppendLine("\tCOM_STR:= '" + string.Format("ALTER TRIGGER {0} ENABLE", triggNm) + "';");
             sb.AppendLine("");
             sb.AppendLine("\tIF status = 'ENABLED' THEN");
             sb.AppendLine("\t\texecute immediate COM_STR;");
