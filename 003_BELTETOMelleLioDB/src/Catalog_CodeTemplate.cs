@@ -257,13 +257,13 @@ namespace BELTETO.MelleLio.DB {
 				string strSample = sample.Trim();
 				List<string[]> lstLayouts = new List<string[]>();
 				// Only samples starting with "s" or "r" are parsed. The text is expected to look
-				// like s [[a,b],[c,d]]: the letter and the outer "[" are removed, it is split on
+				// like s [[a,b],[c,d]]: the letter and the outer "[" and "]" are removed, it is split on
 				// "],[", and the first "[" and last "]" are trimmed off. For example, this gives
 				// {a,b} and {c,d}. Malformed text can make Substring throw.
 				if (strSample.StartsWith("s", StringComparison.OrdinalIgnoreCase) || strSample.StartsWith("r", StringComparison.OrdinalIgnoreCase)) {
 					strSample = strSample.Substring(1);
 					strSample = strSample.Trim();
-					strSample = strSample.Substring(1);
+					strSample = strSample.Substring(1, strSample.Length - 2);
 					string[] arrSamples = Regex.Split(strSample, "\\]\\s*,\\s*\\[");
 					for (int j = 0; j < arrSamples.Length; j++) {
 						string s = arrSamples[j].Trim();
@@ -295,8 +295,8 @@ namespace BELTETO.MelleLio.DB {
 		/// <summary>
 		/// Adds referenced templates that are not in eTmplt, taking them from eTmpltAll. Each is
 		/// inserted right after the last entry of its catalog's first run, or at the end if that
-		/// catalog has no entries. A reference is only checked against eTmplt, so two templates
-		/// sharing a reference can insert it twice.
+		/// catalog has no entries. A reference is checked against the result list, so it is
+		/// inserted at most once.
 		/// </summary>
 		public static List<GCodeTemplate> AddRefTemplt(IEnumerable<GCodeTemplate> eTmpltAll, IEnumerable<GCodeTemplate> eTmplt) {
 			List<GCodeTemplate> lstRetTmplt = new List<GCodeTemplate>();
@@ -304,7 +304,7 @@ namespace BELTETO.MelleLio.DB {
 			foreach (GCodeTemplate aGCodeTemplt in eTmplt) {
 				foreach (string ref_id in aGCodeTemplt.lstRefId) {
 					// 参照がリスト中に存在しないかをチェック
-					if (eTmplt.FirstOrDefault(itm => itm.id == ref_id) == null) {
+					if (lstRetTmplt.FirstOrDefault(itm => itm.id == ref_id) == null) {
 						// 未存在の場合は参照先を探す
 						GCodeTemplate refTm = eTmpltAll.FirstOrDefault(itm => itm.id == ref_id);
 						if (refTm != null) {
