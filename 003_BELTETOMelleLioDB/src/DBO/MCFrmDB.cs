@@ -72,11 +72,12 @@ namespace BELTETO.MelleLio.DB.DBO
 		}
 
 		/// <summary>
-		/// Casting to IDisposable, or a using block, calls this empty method, so the connection is
-		/// closed only by calling Dispose on the class type.
+		/// Casting to IDisposable, or a using block, calls this method, which forwards to the
+		/// public Dispose so the connection is closed.
 		/// </summary>
 		void IDisposable.Dispose()
 		{
+			Dispose();
 		}
 
 		public void Dispose()
