@@ -127,8 +127,8 @@ FROM  USER_TAB_COMMENTS TblCmmt";
 				.Select(column => column.ColumnName)
 				.ToArray();
 
-			// Values are joined with commas without quoting, so a value containing a comma or line
-			// break shifts the columns; DBNull is written as an empty field.
+			// Values are joined with commas; a value containing a comma, quote or line break is
+			// enclosed in quotes with inner quotes doubled; DBNull is written as an empty field.
 			sb.AppendLine(string.Join(",", columnNames));
 
 			// データ行を作成
@@ -136,6 +136,7 @@ FROM  USER_TAB_COMMENTS TblCmmt";
 			{
 				string[] fields = row.ItemArray
 					.Select(field => field.ToString())
+					.Select(s => s.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0 ? "\"" + s.Replace("\"", "\"\"") + "\"" : s)
 					.ToArray();
 
 				sb.AppendLine(string.Join(",", fields));

@@ -719,7 +719,7 @@ namespace BELTETO.MelleLio.DB.Models
 
 			foreach (var item in difColDataTransfer)
 			{
-				this.sb_diff.AppendLine(string.Format("{0},{1},{2},{3},{4},{5},{6},{7}", dataRowNum, StringTools.DoubleQuote(pkey,false), item.colNm, GetDBDataTypeStr(item.dbColInfo), item.dbColInfo.nullable, item.dbColInfo.data_default, StringTools.DoubleQuote(dr[item.colNm], ExcelTools.ToString(dr[item.colNm])), StringTools.DoubleQuote_Excel(item.org,item.val, this.displayPriorityFlg)));
+				this.sb_diff.AppendLine(string.Format("{0},{1},{2},{3},{4},{5},{6},{7}", dataRowNum, StringTools.DoubleQuote(pkey,false), item.colNm, GetDBDataTypeStr(item.dbColInfo), item.dbColInfo.nullable, StringTools.DoubleQuote(item.dbColInfo.data_default, false), StringTools.DoubleQuote(dr[item.colNm], ExcelTools.ToString(dr[item.colNm])), StringTools.DoubleQuote_Excel(item.org,item.val, this.displayPriorityFlg)));
 			}
 
 			return existDiffFlg;
