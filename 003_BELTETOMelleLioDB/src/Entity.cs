@@ -199,13 +199,14 @@ namespace BELTETO.MelleLio.DB
                     }
 
                 }
-                else
+                // A view such as ABVV_CD(_MST) keeps its own name as general name, so the reverse
+                // link runs for every new name.
+                var isMst = ret.tbl_nm.EndsWith("_MST", StringComparison.Ordinal);
+                var coVNm = GetCoVnmOfCoVV(isMst ? ret.tbl_nm.Substring(0, ret.tbl_nm.Length - 4) : ret.tbl_nm);
+                if (!String.IsNullOrEmpty(coVNm) && dictTableInfo.ContainsKey(coVNm)
+                    && (!isMst || String.IsNullOrEmpty(dictTableInfo[coVNm].v_nmV)))
                 {
-                    var coViewVNm = GetCoVnmOfCoVV(ret.tbl_nm);
-                    if (!String.IsNullOrEmpty(coViewVNm) && dictTableInfo.ContainsKey(coViewVNm))
-                    {
-                        dictTableInfo[coViewVNm].v_nmV = ret.tbl_nm;
-                    }
+                    dictTableInfo[coVNm].v_nmV = ret.tbl_nm;
                 }
                 // Add throws if the name is already a key, so the creation branch relies on the
                 // ContainsKey check above.
