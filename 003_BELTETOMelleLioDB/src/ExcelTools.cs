@@ -153,16 +153,22 @@ namespace BELTETO.MelleLio.DB
 
             if (list1.StartsWith("="))
             {
-                string sheet = list1.Substring(1, list1.IndexOf("!") - 1);
+                string sheet = list1.Substring(1, list1.IndexOf("!") - 1).Trim('\'').Replace("''", "'");
 
-                object[,] values = GetMatrix(xbook.Worksheets[sheet].Range[list1.Substring(list1.IndexOf("!") + 1)]);
+                Microsoft.Office.Interop.Excel.Range refRgn = xbook.Worksheets[sheet].Range[list1.Substring(list1.IndexOf("!") + 1)];
+                object[,] values = GetMatrix(refRgn);
+                if (values == null)
+                {
+                    values = (object[,])Array.CreateInstance(typeof(object), new int[] { 1, 1 }, new int[] { 1, 1 });
+                    values[1, 1] = refRgn.Value;
+                }
 
                 // Values from Range.Value are 1-based, so this reads column 1 of each row. A
                 // single-cell reference gives a scalar, not an array, and GetMatrix then returns
                 // null.
                 for (int i = 1; i <= values.GetLength(0); i++)
                 {
-                    var a1 = values[i, 1] as string;
+                    var a1 = ToString(values[i, 1]);
                     lstOpt.Add(a1);
                 }
             }
