@@ -83,7 +83,7 @@ namespace BELTETO.MelleLio.DB
             scriptSb.AppendLine("SET /P MFDEVDIR=\"・ mcframeの開発フォルダ:[%MFDEVDIR%]\"");
             scriptSb.AppendLine("REM 実行内容");
             scriptSb.AppendLine("SET EXESQL=A");
-            // EXESQL is prompted for, but the generated per-subproject lines never read it.
+            // EXESQL is prompted for and the generated per-subproject lines pick the SQL file by it.
             scriptSb.AppendLine("SET /P EXESQL=\"・実行内容:[A=ALL][2=テーブルチェック作成][3=プロシージャ、ファンクション、トリガ、ビュー]:\"");
             scriptSb.AppendLine("REM -------------------------");
             scriptSb.AppendLine("");
@@ -160,8 +160,13 @@ namespace BELTETO.MelleLio.DB
 
             batchLine(sb, "@ECHO " + string.Format("----- {0}/{1} -----", projID, subProjID));
             batchLine(sb, "PUSHD %MFDEVDIR%" + sqlDbParamBaseDir);
-            batchLine(sb, string.Format("SQLPLUS %ORA_CONN_STR% @{0}", "make.sql"));
+            batchLine(sb, string.Format("IF NOT \"%EXESQL%\"==\"2\" IF NOT \"%EXESQL%\"==\"3\" SQLPLUS %ORA_CONN_STR% @{0}", "make.sql"));
             // POPD is not logged so the directory stack stays balanced with the PUSHD above.
+            sb.AppendLine("POPD");
+            // make2/make3 lie in the subproject's make folder, and the paths in them are relative to it.
+            batchLine(sb, "PUSHD %MFDEVDIR%" + Path.Combine(w.GetSubProjDBFolder(projID, subProjID), "make").Substring(w.GetMCDevFolder().Length));
+            batchLine(sb, string.Format("IF \"%EXESQL%\"==\"2\" SQLPLUS %ORA_CONN_STR% @make2{0}.sql", subProjID));
+            batchLine(sb, string.Format("IF \"%EXESQL%\"==\"3\" SQLPLUS %ORA_CONN_STR% @make3{0}.sql", subProjID));
             sb.AppendLine("POPD");
 
             return sb.ToString();
