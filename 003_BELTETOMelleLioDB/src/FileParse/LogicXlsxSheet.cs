@@ -29,7 +29,7 @@ namespace BELTETO.MelleLio.DB.FileParse
 
 			// Only sheets whose cell A1 is "*" and whose D1 is "L" are treated as logic sheets.
 			// Any other sheet returns an empty info object, not null.
-			if ((string)matrix[1,1]=="*" && (string)matrix[1,4]=="L")
+			if (matrix.GetLength(1) >= 4 && (matrix[1,1] as string)=="*" && (matrix[1,4] as string)=="L")
 			{
 				LogicSpecEleConfig eleConfig = new LogicSpecEleConfig();
 				// if *s row exists, otherwise fnd default already done , defFndFlg==true
