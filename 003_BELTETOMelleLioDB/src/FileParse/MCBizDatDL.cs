@@ -99,7 +99,7 @@ namespace BELTETO.MelleLio.DB.FileParse
 				}
 				// or if the row number is not continuos
 
-				else if (rownum_prv!=-1 && rownum_prv+1!=rownum_inserted)
+				if (rownum_prv!=-1 && rownum_prv+1!=rownum_inserted)
 				{
 					this.lines.Insert(rownum_prv+1, $"\t\t\t\t\t<!-- {cmmt} ADD END -->");
 					this.SetOffsetNewLineNo(rownum_prv+1);
