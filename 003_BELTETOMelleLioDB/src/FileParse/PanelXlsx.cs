@@ -35,7 +35,7 @@ namespace BELTETO.MelleLio.DB.FileParse
             PanelSpecBlkInfo blk = null;
             PanelSpecBlkInfo target_blk = null;
             // A sheet counts as a panel definition only when A1 is "*" and D1 is "P".
-            if (((string)xlObj[1, 1]) == "*" && ((string)xlObj[1, 4]) == "P")
+            if (xlObj.GetLength(1) >= 4 && (xlObj[1, 1] as string) == "*" && (xlObj[1, 4] as string) == "P")
             {
                 PanelSpecEleConfig conf = new PanelSpecEleConfig();
                 for (int i = 2; i <= xlObj.GetLength(0); i++)
@@ -164,7 +164,7 @@ namespace BELTETO.MelleLio.DB.FileParse
                     PanelSpecFInfo pInfo = new PanelSpecFInfo();
                     pInfo.md5               = md5;
                     pInfo.sheetNm           = currentSheet.Name;
-                    if (((string)xlObj[1, 1]) == "*" && ((string)xlObj[1, 4]) == "P")
+                    if (xlObj.GetLength(1) >= 4 && (xlObj[1, 1] as string) == "*" && (xlObj[1, 4] as string) == "P")
                     {
                         PanelSpecEleConfig conf = new PanelSpecEleConfig();
                         pInfo.conf = conf;
