@@ -256,7 +256,7 @@ namespace BELTETO.MelleLio.DB.FileParse
                         }
                     }
                     oSQLQuery.reflstTabAlias = lstTabAl;
-                    QueryStructureParse(lstEle, oSQLQuery, s00, s0);
+                    QueryStructureParse(lstEle, oSQLQuery, s00, s0 - 1);
                 }
 
             }
