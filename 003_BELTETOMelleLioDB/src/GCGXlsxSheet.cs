@@ -39,8 +39,8 @@ namespace BELTETO.MelleLio.DB
             string[] tmp = crange.Split(':');
             // The used range can start below or right of A1, so the start is forced to $A$1. That
             // keeps matrix indexes equal to sheet row and column numbers. This assumes the address
-            // has a ":" part, and a single-cell used range has none.
-            crange = "$A$1:" + tmp[1];//startAddress as "$A$1"
+            // has a ":" part, or is a single cell that then serves as the end.
+            crange = "$A$1:" + tmp[tmp.Length - 1];//startAddress as "$A$1"
             var cellmatrix = ExcelTools.GetMatrix(xlSheet.Range[crange, Type.Missing]);
             string sxValue = string.Empty;
             string sxSectionName = string.Empty;
