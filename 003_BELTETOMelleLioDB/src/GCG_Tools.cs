@@ -404,7 +404,7 @@ namespace BELTETO.MelleLio.DB
                     temp.spec = GCG_Tools.ReplaceIncludeGlobalVar(contents);
                     temp.tsStr_spec = tsStr;
                 }
-                contents = CG_Tools.ReadCodeTemplate(temp.id, "keyword", out tsStr, temp.tsStr_keyword);
+                contents = GCG_Tools.ReadCodeTemplate(srcGCGType, temp.id, "keyword", out tsStr, temp.tsStr_keyword);
                 if (contents != null)
                 {
                     temp.keyword = contents;
