@@ -110,12 +110,13 @@ namespace BELTETO.MelleLio.DB
                     }
                     else
                     {
-                        // On a name match curBlk stays null. Without an element criterion this
-                        // block is then never added, so a plain name search returns no blocks.
+                        // On a name match the block is cloned with a new empty element list.
                         if (!string.Equals(srchBlkNm, blkIn.nm))
                         {
                             continue;
                         }
+                        curBlk = blkIn.Clone();
+                        curBlk.lstEle = new List<PanelSpecEleInfo>();
                     }
                 }
 
@@ -148,7 +149,7 @@ namespace BELTETO.MelleLio.DB
                 }
                 else
                 {
-                    // With a part-type filter and no element name, one element is kept to
+                    // With a block filter and no element name, one element is kept to
                     // represent the block: the last one when descFlg is set, otherwise the first.
                     if (curBlk != null && blkIn.lstEle.Count > 0)
                     {
@@ -205,6 +206,8 @@ namespace BELTETO.MelleLio.DB
                         {
                             continue;
                         }
+                        curBlk = blkIn.Clone();
+                        curBlk.lstEle = new List<LogicSpecEleInfo>();
                     }
                 }
 
