@@ -434,9 +434,8 @@ namespace BELTETO.MelleLio.DB
                     if (updFlg)
                     {
                         // Update mode copies the deployed JAR into staging and lets jar -u add the
-                        // classes to it; File.Copy throws if a staged file of that name is left
-                        // over.
-                        File.Copy(di_mc_lib_classbinJar.FullName + @"\" + cdi.Name + ".jar", diJar.FullName + @"\" + cdi.Name + ".jar");
+                        // classes to it; a staged file of that name left over is overwritten.
+                        File.Copy(di_mc_lib_classbinJar.FullName + @"\" + cdi.Name + ".jar", diJar.FullName + @"\" + cdi.Name + ".jar", true);
                         // -C switches to the parent of the class folder so entries are stored
                         // under mcframe\<folder>\.
                         psInfo.Arguments = @"-uvf """ + diJar.FullName + @"\" + cdi.Name + @".jar"" -C """ + di_mc_lib_classbin.Parent.FullName + @""" mcframe\" + cdi.Name + @"\";
@@ -447,10 +446,12 @@ namespace BELTETO.MelleLio.DB
                     }
                     //jarファイルを再作成する。
                     Process process = Process.Start(psInfo);
-                    // Stdout is read to the end before stderr; a child that fills the stderr pipe
-                    // first would block both processes.
+                    // Stderr is read in the background while stdout is read, so neither pipe can
+                    // fill and block both processes.
+                    var stdErrTask = process.StandardError.ReadToEndAsync();
                     string output = process.StandardOutput.ReadToEnd();
-                    string stdErrOutput = process.StandardError.ReadToEnd();
+                    string stdErrOutput = stdErrTask.Result;
+                    process.WaitForExit();
                     int exitCode = process.ExitCode;
                     process.Close();
 
