@@ -15,13 +15,13 @@ namespace BELTETO.MelleLio.DB.ParseEngine
         private const string P_SHOW_ERRORS = @"^SHOW\s+ERRORS\s*;";
         private const string P_SPOOL = @"^SPOOL\s+\&\d\s*;";
         private const string P_SPOOLOFF = @"^SPOOL\s+OFF\s*;";
-        private const string P_SET_HEADING = @"^SET\s+HEADING\s+";
-        private const string P_SET_SERVEROUTPUT = @"^SET\s+SERVEROUTPUT\s+";
+        private const string P_SET_HEADING = @"^SET\s+HEADING\s+(?!\s*=)";
+        private const string P_SET_SERVEROUTPUT = @"^SET\s+SERVEROUTPUT\s+(?!\s*=)";
         /// <summary>
         /// Generic SET pattern, listed last. It also covers HEADING and SERVEROUTPUT, so those two
         /// earlier entries only decide which pattern matches first.
         /// </summary>
-        private const string P_SET = @"^SET\s+[A-Za-z0-9_]+\s+";
+        private const string P_SET = @"^SET\s+[A-Za-z0-9_]+\s+(?!\s*=)";
 
         Regex RX_COMMENT = new Regex(P_COMMENT);
         Regex RX_SHOW_ERRORS = new Regex(P_SHOW_ERRORS);
