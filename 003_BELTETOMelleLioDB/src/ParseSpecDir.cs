@@ -46,15 +46,15 @@ namespace BELTETO.MelleLio.DB
             actionId = null;
             blkNm = null;
             eleNm = fullID;
-            if (panelID.IndexOf(".") > 0)
+            if (fullID.IndexOf(".") > 0)
             {
                 string[] a = fullID.Split('.');
-                if (a[0].Length == 2)
+                if (a.Length == 2)
                 {
                     blkNm = a[0];
                     eleNm = a[1];
                 }
-                else if (a[0].Length == 3)
+                else if (a.Length == 3)
                 {
                     blkNm = a[1];
                     eleNm = a[2];
@@ -63,7 +63,7 @@ namespace BELTETO.MelleLio.DB
                     else
                         actionId = a[0];
                 }
-                else if (a[0].Length == 4)
+                else if (a.Length == 4)
                 {
                     panelID = a[0];
                     actionId = a[1];
