@@ -205,8 +205,8 @@ namespace BELTETO.MelleLio.DB.SQLParse
             foreach (Match m in RX_NUMBER.Matches(s))
             {
 
-                // The text between matches keeps type Unknown, not Init, so Parse passes it on
-                // unsplit.
+                // The text between matches keeps type Unknown, the same value as Init, so Parse
+                // passes it on to ParseWord.
                 if (m.Index > p)
                 {
                     Element tmp = new Element();
@@ -1028,10 +1028,9 @@ namespace BELTETO.MelleLio.DB.SQLParse
                         }
                         else
                         {
-                            // The character before is not range-checked; a string carried over
-                            // from the previous call that begins with a quote looks at index -1
-                            // and throws.
-                            if (cs[p - 1] == langCfg.StrEscChar)
+                            // The character before is only checked when one exists; a string
+                            // carried over from the previous call may begin with a quote.
+                            if (p > 0 && cs[p - 1] == langCfg.StrEscChar)
                             {
                                 continue;
                             }
