@@ -260,6 +260,7 @@ namespace BELTETO.MelleLio.DB.SQLParse
                         // This looks two tokens ahead because the token right after UNION is
                         // assumed to be whitespace. The lookahead needs at least two tokens after
                         // UNION.
+                        int unionNo = curNo;
                         if (string.Equals(lstEle[curNo + 2].raw, "all", StringComparison.OrdinalIgnoreCase))
                         {
                             curNo += 2;
@@ -275,6 +276,7 @@ namespace BELTETO.MelleLio.DB.SQLParse
                         if (lstPartEle.Count > 0 && fromSQLPart == null)
                         {
                             bNextLooping = true;
+                            curNo = unionNo;
                         }
                         else
                         {
@@ -419,6 +421,14 @@ namespace BELTETO.MelleLio.DB.SQLParse
                 {
                     // Steps back one token so the keyword that closed the item is handled again
                     // with an empty buffer.
+                    if (curSQLPart != null && curSQLPart.pTyp == PartType.Select && lstPartEle.Count > 0)
+                    {
+                        SQLPartCol oPartCol = SQLPartCol.CreateSQLPartCol(lstPartEle);
+                        if (oPartCol != null)
+                        {
+                            curSQLPart.colL.Add(oPartCol);
+                        }
+                    }
                     curNo--;
                     lstPartEle = new List<Phase.Element>();
                 }
