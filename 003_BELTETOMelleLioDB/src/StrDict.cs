@@ -93,7 +93,7 @@ namespace BELTETO.MelleLio.DB
             for (int i = 0; i <= m; i++)
             {
                 distance[i, 0] = i;
-                editPath[i, 0] = new List<CharEditPath>();
+                editPath[i, 0] = i > 0 ? new List<CharEditPath>(editPath[i - 1, 0]) : new List<CharEditPath>();
                 if (i > 0)
                 {
                     CharEditPath cep = new CharEditPath(i, 0, CharEditType.Delete);
@@ -104,7 +104,7 @@ namespace BELTETO.MelleLio.DB
             for (int j = 0; j <= n; j++)
             {
                 distance[0, j] = j;
-                editPath[0, j] = new List<CharEditPath>();
+                editPath[0, j] = j > 0 ? new List<CharEditPath>(editPath[0, j - 1]) : new List<CharEditPath>();
                 if (j > 0)
                 {
                     CharEditPath cep = new CharEditPath(0, j, CharEditType.Insert);
