@@ -336,13 +336,13 @@ namespace BELTETO.MelleLio.DB
         {
             var projID = logicId.Substring(0, 2);
             var subProjId = logicId.Substring(0, 4);
-            return Path.Combine(folder, @"development\" + projID + @"\src\mcframe\server" + subProjId + @"\" + logicId);
+            return Path.Combine(folder, @"development\" + projID + @"\src\mcframe\server\" + subProjId + @"\" + logicId);
         }
         public string GetPanelSrcFolder(string logicId)
         {
             var projID = logicId.Substring(0, 2);
             var subProjId = logicId.Substring(0, 4);
-            return Path.Combine(folder, @"development\" + projID + @"\src\mcframe\client" + subProjId + @"\" + logicId);
+            return Path.Combine(folder, @"development\" + projID + @"\src\mcframe\client\" + subProjId + @"\" + logicId);
         }
         public string GetProjSpecFolder(string projID)
         {
@@ -1484,8 +1484,8 @@ namespace BELTETO.MelleLio.DB
                         {
                             srchUsrId = lst[0].hst_user_id;
 
-                            srchSrvReqNo = hst_Table_dbo.GetDataTableByHistID(lst[0].table_name, lst[0].hst_id, null, null, false, null, null, null ,null)
-                                .Rows[0]["upd_srv_req_no"] as string;
+                            var firstHstDataT = hst_Table_dbo.GetDataTableByHistID(lst[0].table_name, lst[0].hst_id, null, null, false, null, null, null ,null);
+                            srchSrvReqNo = firstHstDataT.Columns.Contains("upd_srv_req_no") ? firstHstDataT.Rows[0]["upd_srv_req_no"] as string : null;
 
                             // Headers are read from just before the first hit, in ascending order,
                             // to find the action or execution that owns it.
