@@ -187,6 +187,17 @@ namespace MC7_DB_ASST.Tests.AddIn
                 var sh = x.Worksheet("MAM_ITEM");
                 Assert.Equal(new[] { "item_cd", "", "item_nm", "品目コード", "", "品目名" }, new[] { 1, 2 }.SelectMany(row => new[] { 1, 2, 3 }.Select(col => sh.Cell(row, col).GetString())));
             }
+
+            // シート単位の名前はあっても A1 に名前の無いシート（利用者のブック）は対象のシートでない
+            string other = Path.Combine(fx.root, "other.xlsx");
+            using (var xl = new ClosedXML.Excel.XLWorkbook())
+            {
+                xl.AddWorksheet("Data").DefinedNames.Add("area", xl.Worksheet("Data").Range("B2"));
+                xl.SaveAs(other);
+            }
+            Excel.Workbook otherBook = fx.book.Application.Workbooks.Open(other);
+            Assert.False(Tools.IsNamedSheet(otherBook.Worksheets["Data"], "Data"));
+            otherBook.Close(false);
         }
 
         [Fact]
@@ -216,6 +227,10 @@ namespace MC7_DB_ASST.Tests.AddIn
                 Assert.Equal(cols.Count + 2, tbl.ListRows.Count);
                 Assert.Equal(cols[0].col_nm, Tools.GetTabCellText(tbl.ListRows[1], 6));
                 Assert.Equal("MAM_ITEM", Tools.GetTabCellText(tbl.ListRows[cols.Count], 2));
+
+                // 行の無い表では現在行は無し（リボンのボタンの有効判定が落ちない）
+                Tools.InitTab(tbl, 0);
+                Assert.Null(Tools.GetCurListRow(tbl));
             }
             finally
             {
@@ -258,6 +273,7 @@ namespace MC7_DB_ASST.Tests.AddIn
         public void AddTabHist_HistorySavedAndReadBack_KeepingRecentAndOldest51()
         {
             string file = Env.historyFileFNm;
+            string srchKeyFile = Path.Combine(Log.LogPath, "history_talnorio_search_key2.json");
             try
             {
                 Env.lstHistory.Clear();
@@ -278,11 +294,21 @@ namespace MC7_DB_ASST.Tests.AddIn
                 Assert.Equal("MAM_ITEM", back.tbl_nm);
                 Assert.Equal("MAUA", back.subProjID);
                 Assert.Equal("品目コード", back.dictCol["ITEM_CD"]);
+
+                // 空の履歴ファイル（TALNORIO の検索キー履歴も）は空の一覧として読む
+                Directory.CreateDirectory(Log.LogPath);
+                File.WriteAllText(file, "");
+                File.WriteAllText(srchKeyFile, "");
+                Env.lstHistory.Clear();
+                Env.LoadHistoryAll();
+                Assert.Empty(Env.lstHistory);
+                Assert.Empty(Env.lstHistoryTALNORIOSrchKey);
             }
             finally
             {
                 Env.lstHistory.Clear();
                 File.Delete(file);
+                File.Delete(srchKeyFile);
             }
         }
     }

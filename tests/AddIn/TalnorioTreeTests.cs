@@ -108,6 +108,25 @@ namespace MC7_DB_ASST.Tests.AddIn
             Assert.Equal(new[] { "dictSrchParam", "SelectedObjectTitle", "dictSrchParam" }, changed);
         }
 
+        // GCG の画面を開くと、仕様の履歴のうち最後に使った仕様を選んでおく
+        [Fact]
+        public void GcgInitLstObject_PreselectsTheMostRecentlyUsedSpec()
+        {
+            List<DialogGCGTreeModel_SpecHistory> hist = Env.GetLstHistoryGCGSpec("TST");
+            try
+            {
+                hist.Add(new DialogGCGTreeModel_SpecHistory { FileNm = "a.xlsx", SheetNm = "Old", time = DateTime.Now.AddDays(-2) });
+                hist.Add(new DialogGCGTreeModel_SpecHistory { FileNm = "a.xlsx", SheetNm = "New", time = DateTime.Now.AddHours(-1) });
+                var model = new DialogGCGTreeModel { srcGCGType = "TST" };
+                model.InitLstObject();
+                Assert.Equal(new GCG_Xls_Rpt.SrchParam { excelFullFileNm = "a.xlsx", selectedSheetNm = "New" }.Title, model.SelectedObjectTitle);
+            }
+            finally
+            {
+                hist.Clear();
+            }
+        }
+
         [Fact]
         public void SpecRefPasteTargets_AreUniqueByKeyAndOnlyCheckedOnesAreTaken()
         {
