@@ -124,6 +124,33 @@ namespace MC7_DB_ASST.Tests.Core
             Assert.Equal("item_nm", Assert.Single(Assert.Single(byType.lstLogicRsltBlk).lstEle).nm);
             Assert.Equal(2, l.lstBlk[0].lstEle.Count);
             Assert.False(new LogicSpecFInfoSrch("HEAD", "unit_cd", false).SearchLogic(l));
+            // ブロック名だけでも、そのブロックが見つかる
+            var byBlk = new LogicSpecFInfoSrch("LIST", null, false);
+            Assert.True(byBlk.SearchLogic(l));
+            Assert.Equal("LIST", Assert.Single(byBlk.lstLogicRsltBlk).nm);
+        }
+
+        // 表と V ビュー（解析で表を登録する順は定義の並び）：表の後に V ビューを登録しても表に結び付く
+        [Fact]
+        public void TableEntity_LinksTheVViewRegisteredAfterItsTable()
+        {
+            foreach (string vView in new[] { "MAVV_ITEM_MST", "MAVV_ITEM" })
+            {
+                var e = new Entity();
+                e.GetTableInfo("MAV_ITEM", true);
+                e.GetTableInfo(vView, true);
+                Assert.Equal(vView, e.dictTableInfo["MAV_ITEM"].v_nmV);
+            }
+        }
+
+        // 配置参考の貼付けで MCBizDatDL に足した行は、続いた行ごとに START と END のコメントで囲む
+        [Fact]
+        public void MCBizDatDL_WrapsEachRunOfInsertedLinesInStartAndEnd()
+        {
+            var d = new MCBizDatDL { lines = Enumerable.Range(0, 12).Select(i => "l" + i).ToList(),
+                newLineNos = new List<int> { 5, 6, 9 }, matchLineNos = new List<int>(), tagBeginRownums = new List<int>() };
+            d.InsertCmmt("R");
+            Assert.Equal("S,l5,l6,E,l7,l8,S,l9,E,l10", string.Join(",", d.lines.Skip(5).Take(10).Select(x => x.Contains("R ADD START") ? "S" : x.Contains("R ADD END") ? "E" : x)));
         }
     }
 }

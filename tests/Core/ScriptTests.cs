@@ -52,8 +52,17 @@ namespace MC7_DB_ASST.Tests.Core
             Assert.Contains("FROM " + bk + "_R;", File.ReadAllText(maker.GetSQLFileInfo("MAM_ITEM_R.data.sql").FullName, SJIS));
             Assert.Contains("RENAME " + bk + " TO MAM_ITEM;", File.ReadAllText(maker.restoreFInfo.FullName));
             Assert.Contains(steps, s => s.stepId == AlterTabStep.ExeStep.RTrigger_STS_RECOVERY && s.objNm == "MAM_ITEM_TR_R");
-            Assert.Contains("FROM " + bk + "_TR_STS", File.ReadAllText(maker.scriptFInfo.FullName, SJIS));
+            string make = File.ReadAllText(maker.scriptFInfo.FullName, SJIS);
+            Assert.Contains("FROM " + bk + "_TR_STS", make);
+            // 退避表に状態の行が無い（NO_DATA_FOUND）ときも有効化の文がある
+            Assert.InRange(make.IndexOf("COM_STR:="), 0, make.IndexOf("INTO status"));
             Assert.Equal(new[] { "NO_SUCH_COL" }, maker.lstNoTransCol);
+
+            // 指定の列が履歴表に無くても、履歴表のデータは同名の列で戻す
+            File.WriteAllText(w.GetTableRSQLFileName(w.oEntity.dictTableInfo["MAM_ITEM"]), "CREATE TABLE MAM_ITEM_R\n(HST_ID NUMBER,\nCO_CD VARCHAR2(10),\nITEM_CD VARCHAR2(20)\n);", SJIS);
+            maker = new AlterTblScript(w, "MAM_ITEM", "", "1");
+            maker.MakeScript(AlterTblScript.MakeScriptTyp.ReCreateTbl, new List<AlterTblScript.ColDataTransfer> { new AlterTblScript.ColDataTransfer { colNm = "ITEM_NM", val = "'-'" } }, null);
+            Assert.Contains("FROM " + bk + "_R;", File.ReadAllText(maker.GetSQLFileInfo("MAM_ITEM_R.data.sql").FullName, SJIS));
         }
 
         // 変更：ALTER 文の下書きを書き、表は作り直さずに関連オブジェクト（コメント、トリガー）を作り直す。履歴トリガーは有効に戻す（backupRTrTyp "2"）
@@ -113,6 +122,11 @@ namespace MC7_DB_ASST.Tests.Core
             Assert.Contains("SET ORA_CONN_STR=user/pwd@db", bat);
             Assert.Contains("----- MA/MAUA -----", bat);
             Assert.DoesNotContain("MAUB", bat);
+            // 実行内容 2/3 はサブプロジェクトの make フォルダの make2/make3<サブ>.sql だけ、それ以外は make.sql
+            Assert.Contains("IF NOT \"%EXESQL%\"==\"2\" IF NOT \"%EXESQL%\"==\"3\" SQLPLUS %ORA_CONN_STR% @make.sql", bat);
+            int makeDir = bat.IndexOf("PUSHD %MFDEVDIR%", bat.IndexOf("@make.sql"));
+            Assert.EndsWith("make", bat.Substring(makeDir, bat.IndexOf(" >>", makeDir) - makeDir));
+            Assert.True(makeDir < bat.IndexOf("IF \"%EXESQL%\"==\"2\" SQLPLUS %ORA_CONN_STR% @make2MAUA.sql") && makeDir < bat.IndexOf("IF \"%EXESQL%\"==\"3\" SQLPLUS %ORA_CONN_STR% @make3MAUA.sql"));
         }
     }
 }

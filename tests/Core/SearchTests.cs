@@ -60,6 +60,9 @@ namespace MC7_DB_ASST.Tests.Core
             // カラムで検索すると、そのカラムを選択する SQL 文が見つかる
             Assert.True(new SQLQuerySrch(false, null, null, "ITEM_CD", null, false, false).Exec(q));
             Assert.False(new SQLQuerySrch(false, null, null, "UNIT_CD", null, false, false).Exec(q));
+            // UNION ALL の ALL は FROM の表にならない
+            q = new SQLQueryParse(null, new[] { "SELECT a, b FROM t1 UNION ALL SELECT c FROM t2" }, true, null, null, null).oSQLQuery;
+            Assert.Equal(new[] { "t1", "t2" }, q.partL.Where(p => p.pTyp == PartType.From).SelectMany(p => p.fromL).Select(f => f.nm));
         }
 
         [Fact]
@@ -114,6 +117,12 @@ namespace MC7_DB_ASST.Tests.Core
             Excel.Workbook book = ExcelTools.GetWorkBook(app, fi.FullName);
             Assert.True(PanelXlsx.Search(book.ActiveSheet, blkNm, eleNm));
             Assert.Equal("$D$4", app.ActiveCell.get_Address());
+
+            // ソースフォルダを開くボタン：画面は client、ロジックは server の下のサブプロジェクトのフォルダ
+            Directory.CreateDirectory(Path.Combine(Folder, "development/MA/src/mcframe/client/MAUA/MAUAP0010"));
+            Directory.CreateDirectory(Path.Combine(Folder, "development/MA/src/mcframe/server/MAUA/MAUAL0010"));
+            Assert.True(Directory.Exists(w.GetPanelSrcFolder(id)));
+            Assert.True(Directory.Exists(w.GetLogicSrcFolder(PanelSpecFInfo.GetLogicId(id))));
         }
 
         // OnActionBtnOpenExcel_LogicList と同じ順：入力からリストロジックIDを取り、定義書を解析し直して一致する定義を探し、
@@ -158,6 +167,12 @@ namespace MC7_DB_ASST.Tests.Core
             Assert.True(rp.SearchPanel(px.pInfo));
             PanelSpecBlkInfo blk = Assert.Single(rp.lstPanelRsltBlk);
             Assert.Equal(new object[] { "HEAD", "item_nm", 5 }, new object[] { blk.nm, Assert.Single(blk.lstEle).nm, blk.lstEle[0].rowNo });
+
+            // 複写元の指定：「ブロック.エレメント」は同じ画面のエレメント、「画面ID.ブロック.エレメント」は別の画面
+            string act, refBlk, refEle;
+            Assert.Equal("", ParseSpecDir.GetPanelOrLogicIDReverse("HEAD.item_cd", out act, out refBlk, out refEle));
+            Assert.Equal(4, PanelSpecFInfo.GetEleInfoByName(px.pInfo, refBlk, refEle)?.rowNo);
+            Assert.Equal(new[] { "MAUAP0010", "HEAD", "item_cd" }, new[] { ParseSpecDir.GetPanelOrLogicIDReverse("MAUAP0010.HEAD.item_cd", out act, out refBlk, out refEle), refBlk, refEle });
 
             // 部品区分だけ（"R"）で位置の指定がなければ、ブロックの最後のエレメント
             srpst.srchEleNm = "R";
