@@ -151,6 +151,7 @@ namespace MC7_DB_ASST.Tests.CodeGen
                 T("glL1", "L", "@Model.lInfo.logicID.@Model.lInfo.opeID sheets=@Model.lstSheetNm.Count", key1_val: "Srch", ref_ids: "glT1"),
                 T("glL2", "L", "batch only", key2: "B"),
                 T("glL3", "L", "update", key1_val: "Upd"),
+                T("glL4", "L", "same reference", key1_val: "Srch", ref_ids: "glT1"),
                 T("glT1", "T", "@(Model == null ? \"no model\" : \"model\")", title: "共通・T・glT1"));
             var lInfo = new LogicSpecSheetInfo { logicID = "MSBCL0010", opeID = "Srch01", opeBody = "MSBCL0010_LCLSrch" };
 
@@ -159,7 +160,8 @@ namespace MC7_DB_ASST.Tests.CodeGen
             List<CodeTemplate> lst = cg.Srch(lInfo, new List<string> { "S1", "S2" }, true);
             RunJob(() => cg.CodeGen());
 
-            Assert.Equal(new[] { "glL1", "glT1" }, lst.Select(t => t.id));
+            // 二つのテンプレートが参照する glT1 は一度だけ入る
+            Assert.Equal(new[] { "glL1", "glL4", "glT1" }, lst.Select(t => t.id));
             string html = Generated("MSBCL0010_Srch01.html");
             Assert.Contains("MSBCL0010.Srch01 sheets=2", html);
             Assert.Contains(">■共通・T・glT1</h2>", html);
@@ -286,12 +288,14 @@ namespace MC7_DB_ASST.Tests.CodeGen
             {
                 var t1 = T("gfA", "F1", "code");
                 t1[".spec"] = "//__Include(\"global_variables.cs\")__ spec";
+                t1[".keyword"] = "kw";
                 WriteTemplates(di, t1, new Dictionary<string, string> { { "id", "gfB" }, { ".spec", "no code" } });
                 File.WriteAllText(Path.Combine(di.FullName, "global_variables.cs"), "int g;");
                 List<GCodeTemplate> lst = GCG_Tools.ReadCodeTemplatesFromJSON(type);
 
                 Assert.True(GCG_Tools.CompleteCodeTemplate(type, lst[0]));
                 Assert.Equal("int g; spec", lst[0].spec);
+                Assert.Equal("kw", lst[0].keyword);
                 Assert.False(GCG_Tools.CompleteCodeTemplate(type, lst[1]));
                 Assert.Null(lst[1].spec);
             }
