@@ -77,6 +77,12 @@ namespace MC7_DB_ASST.Tests.Db
             Assert.Empty(w.CheckUserTriggers(T));
             Sql($"INSERT INTO {T} (ID, CD, NM) VALUES (1, 'A', 'a')", $"UPDATE {T} SET NM = 'b'");
             Assert.Equal(1, conn.ExecuteScalar<int>($"SELECT UPD_CNTR FROM {T}"));
+
+            // 行頭が「SET 列 =」の UPDATE の続きは SQL*Plus のコマンドではない
+            var upd = new FileInfo(Path.Combine(tmp, "upd.sql"));
+            File.WriteAllText(upd.FullName, $"UPDATE {T}\nSET NM = 'c'\nWHERE ID = 1;\n");
+            Assert.Equal(string.Empty, w.ExceDDLSQLFileNE(upd));
+            Assert.Equal("c", conn.ExecuteScalar<string>($"SELECT NM FROM {T}"));
         }
 
         /// <summary>操作 ACT1 (行 1,A の更新と行 2,B の追加) の前に、行 1,A を追加した操作 ACT0 がある</summary>
@@ -217,6 +223,12 @@ namespace MC7_DB_ASST.Tests.Db
                 Assert.Equal(3, w.ExceSQLFileEx(db, fi, true, null, csv));
             }
             Assert.Equal(new[] { "ID", "3" }, File.ReadAllLines(csv.FullName));
+
+            // 値にカンマや引用符があれば引用符で囲み、中の引用符は重ねる
+            Sql($"UPDATE {T} SET NM = 'x,\"y\"' WHERE ID = 3");
+            File.WriteAllText(fi.FullName, $"SELECT NM FROM {T} WHERE ID = 3;\n");
+            using (var db = new MCFrmDB(User, Pwd, Server, SetCoCdSQL)) w.ExceSQLFileEx(db, fi, true, null, csv);
+            Assert.Equal(new[] { "NM", "\"x,\"\"y\"\"\"" }, File.ReadAllLines(csv.FullName));
         }
     }
 }
