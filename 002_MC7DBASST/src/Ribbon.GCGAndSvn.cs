@@ -608,7 +608,7 @@ namespace MC7_DB_ASST
         /// <summary>
         /// Fills the SQL*Plus dialog model from configuration and resets the encoding to empty.
         /// </summary>
-        private void cr()
+        private void FillDialogOpenSQLPlusModel()
         {
             dialogOpenSQLPlusModel.DBServer = Env.confDBServer;
             dialogOpenSQLPlusModel.DBUserNm = Env.confDBUserNm;
@@ -624,7 +624,7 @@ namespace MC7_DB_ASST
         /// positions and block numbers keep counting through nested calls instead of restarting per
         /// level.
         /// </summary>
-        private void cs(ListObject tbl, List<PanelSpecBlkInfo> lstBlk, PanelSpecBlkInfo pBlk, PanelSpecBlkInfo gpBlk, List<PanelSpecBlkInfo> lstBlk_Display, ref int lineCnt, ref int blkCnt
+        private void WritePanelBlkRows(ListObject tbl, List<PanelSpecBlkInfo> lstBlk, PanelSpecBlkInfo pBlk, PanelSpecBlkInfo gpBlk, List<PanelSpecBlkInfo> lstBlk_Display, ref int lineCnt, ref int blkCnt
         )
         {
             foreach (PanelSpecBlkInfo blk in lstBlk_Display)
@@ -704,7 +704,7 @@ namespace MC7_DB_ASST
                     }
                     // The current block becomes the parent and the old parent becomes the
                     // grandparent, so the TAB checks above look back exactly two levels.
-                    cs(tbl, lstBlk, blk, pBlk, lstBlk_Child, ref lineCnt, ref blkCnt);
+                    WritePanelBlkRows(tbl, lstBlk, blk, pBlk, lstBlk_Child, ref lineCnt, ref blkCnt);
                 }
             }
         }

@@ -306,7 +306,7 @@ namespace MC7_DB_ASST
                         int colorIdx = 0;
                         // colorIdx is passed by ref so the colouring carries on across the
                         // recursive calls.
-                        cs(tbl, info.lstBlk, null, null, lstBlk, ref ln, ref colorIdx);
+                        WritePanelBlkRows(tbl, info.lstBlk, null, null, lstBlk, ref ln, ref colorIdx);
                     }
                     else if (lstTyp.StartsWith("3") && (lstJson.Count == 1) && !string.IsNullOrEmpty(srchKey))
                     {
