@@ -120,18 +120,17 @@ namespace BELTETO.MelleLio.DB
                     }
                 }
 
-                // Matching uses srchEleNmOrg as one whole string, not the split names, so a comma
-                // list only matches a varNm or m_out holding that exact text.
+                // Each comma-split name is matched, as in SearchLogic, against varNm or m_out.
                 if (!string.IsNullOrEmpty(srchEleNmOrg))
                 {
                     foreach (var eleIn in blkIn.lstEle)
                     {
                         bool bMatch = false;
-                        if (string.Equals(srchEleNmOrg, eleIn.varNm))
+                        if (Array.IndexOf(srchEleNms, eleIn.varNm) >= 0)
                         {
                             bMatch = true;
                         }
-                        else if (eleIn.has_m_out(srchEleNmOrg))
+                        else if (Array.Exists(srchEleNms, eleIn.has_m_out))
                         {
                             bMatch = true;
                             lstListLogicParams.Add(eleIn);

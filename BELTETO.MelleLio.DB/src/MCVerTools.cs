@@ -11,7 +11,7 @@ namespace BELTETO.MelleLio.DB
         {
 
             if (!string.IsNullOrEmpty(MCVer)
-                && MCVer.StartsWith(BELTETO.MelleLio.DB.MCVerTools.MC702))
+                && GetVerNum(MCVer, true) >= GetVerNum(BELTETO.MelleLio.DB.MCVerTools.MC702))
             {
                 return true;
             }

@@ -618,6 +618,10 @@ namespace MC7_DB_ASST
                         // Count - i. For example, with 5 entries, index 4 is row 1.
                         r = lstHist.ListRows[hList.Count - hList.IndexOf(h2)];
                         r.Range[6] = h.time;
+                        // 操作履歴リストの末尾へ移し、最新としてシートの先頭に表示し直す
+                        hList.Remove(h2);
+                        hList.Add(h2);
+                        DisplayHistory(w);
 
                         break;
                     }

@@ -672,13 +672,12 @@ namespace MC7_DB_ASST
                     object[,] values2 = ExcelTools.GetMatrixVisible(rang);
 
                     // When GetMatrixVisible returns null, each visible cell is converted one by
-                    // one. Here cell.Value is used directly, so an empty visible cell reaches
-                    // ToString on null.
+                    // one. An empty visible cell stays empty.
                     if (values2 == null)
                     {
                         foreach (Excel.Range cell in rang.SpecialCells(Microsoft.Office.Interop.Excel.XlCellType.xlCellTypeVisible))
                         {
-                            cell.Value = convertSpell(control, cell.Value.ToString());
+                            cell.Value = convertSpell(control, cell.Value?.ToString());
                         }
                     }
                     else
@@ -775,7 +774,7 @@ namespace MC7_DB_ASST
                     }
                     else
                     {
-                        System.Drawing.Imaging.ImageFormat fmt = new System.Drawing.Imaging.ImageFormat(Guid.Parse("{B73C6BB9-2807-D311-9D7B-0000F81EF32E}"));
+                        System.Drawing.Imaging.ImageFormat fmt = new System.Drawing.Imaging.ImageFormat(Guid.Parse("{B96B3CB7-0728-11D3-9D7B-0000F81EF32E}"));
                         cimg.Save(sfDlg.FileName, fmt);
                     }
 

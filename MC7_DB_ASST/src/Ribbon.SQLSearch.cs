@@ -307,10 +307,9 @@ namespace MC7_DB_ASST
                             }
 
                         }
-                        else
+                        else if (merged.Count > 0)
                         {
-                            // This assumes the parse step above added at least one result. An
-                            // empty merged list throws here.
+                            // A file with no SQL gives no result, and nothing is checked.
                             if (srch.Exec(merged[0].sQuery))
                             {
                                 merged[0].lstMatchedSQLPartCol = srch.lstMatchedSQLPartCol;

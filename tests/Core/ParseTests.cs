@@ -48,6 +48,9 @@ namespace MC7_DB_ASST.Tests.Core
                 "EXECUTE IMMEDIATE 'COMMENT ON COLUMN MAM_ITEM.ITEM_CD IS ''品目コード //MA.ITEM_CD//''';"));
             Write(Db("MAUA", "make/DEFW/makeHistoryTriggerEnable.sql"), "ALTER TRIGGER MAM_ITEM_TR_R ENABLE;");
             Workspace w = NewWorkspace("7.0.0");
+            // 7.0.2 より前の版だけが make スクリプトを読み、7.0.2 以降（7.1 なども）は 7.0.2 の構成で解析する
+            Assert.False(w.IsMC702AndAfter());
+            Assert.True(NewWorkspace("7.1").IsMC702AndAfter());
 
             Assert.Equal(2, ParseMCWsDir.Parse(w, ParseMCWsDir.ParseType.CheckModule));
             Assert.Empty(w.oEntity.dictTableInfo);

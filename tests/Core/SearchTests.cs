@@ -63,6 +63,20 @@ namespace MC7_DB_ASST.Tests.Core
             // UNION ALL の ALL は FROM の表にならない
             q = new SQLQueryParse(null, new[] { "SELECT a, b FROM t1 UNION ALL SELECT c FROM t2" }, true, null, null, null).oSQLQuery;
             Assert.Equal(new[] { "t1", "t2" }, q.partL.Where(p => p.pTyp == PartType.From).SelectMany(p => p.fromL).Select(f => f.nm));
+            // コメントアウトした行の後の列は別名にならず、スキーマ付きの表名は「.」ごと一つの名前
+            q = new SQLQueryParse(null, new[] { "SELECT a,", " -- b,", " -- c,", " d FROM dbo.t1, dbo.t2 x" }, true, null, null, null).oSQLQuery;
+            Assert.Equal(new string[] { null, null }, q.partL.Where(p => p.pTyp == PartType.Select).SelectMany(p => p.colL).Select(c => c.a));
+            Assert.Equal(new[] { "dbo.t1/", "dbo.t2/x" }, q.partL.Where(p => p.pTyp == PartType.From).SelectMany(p => p.fromL).Select(f => f.nm + "/" + f.a));
+            // Query_MC の from にコメントだけがあれば、その表は読まない
+            merged.Clear();
+            new QueryMcFile(w).Parse(null, new FileInfo(Write("development/MA/src/mcframe/MAUA/Query_MC.java", string.Join("\n",
+                "public class Query_MC {",
+                "    public static MCQueryPlan getItem(MCQuery q) {",
+                "        MAM_ITEM_R a = MAM_ITEM_R.create(q);",
+                "        return q.select(a.ITEM_CD).from(/* a */ /* b */).createQueryPlan();",
+                "    }",
+                "}"))), ParseCommon.ParseType.ANALYSIS, merged);
+            Assert.Empty(Assert.Single(merged).sQuery.partL.Single(p => p.pTyp == PartType.From).fromL);
         }
 
         [Fact]
@@ -167,6 +181,10 @@ namespace MC7_DB_ASST.Tests.Core
             Assert.True(rp.SearchPanel(px.pInfo));
             PanelSpecBlkInfo blk = Assert.Single(rp.lstPanelRsltBlk);
             Assert.Equal(new object[] { "HEAD", "item_nm", 5 }, new object[] { blk.nm, Assert.Single(blk.lstEle).nm, blk.lstEle[0].rowNo });
+            // エレメント名のカンマ区切りは、ロジックの検索と同じく名前ごとに探す
+            rp = new LogicSpecFInfoSrch(null, "item_cd,item_nm", false);
+            Assert.True(rp.SearchPanel(px.pInfo));
+            Assert.Equal(new[] { "item_cd", "item_nm" }, Assert.Single(rp.lstPanelRsltBlk).lstEle.Select(e => e.nm));
 
             // 複写元の指定：「ブロック.エレメント」は同じ画面のエレメント、「画面ID.ブロック.エレメント」は別の画面
             string act, refBlk, refEle;

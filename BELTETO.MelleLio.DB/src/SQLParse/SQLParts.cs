@@ -26,7 +26,7 @@ namespace BELTETO.MelleLio.DB.SQLParse
 
         /// <summary>
         /// Builds an entry by looking up an existing alias. It returns null for empty input, input
-        /// made only of comments, or an alias not in lstTabAlias.
+        /// made only of comments and blanks, or an alias not in lstTabAlias.
         /// </summary>
         public static SQLPartFrom CreateSQLPartFromForQuery(List<TabAliasInfo> lstTabAlias, List<Phase.Element> lstEleOrg)
         {
@@ -42,12 +42,11 @@ namespace BELTETO.MelleLio.DB.SQLParse
             oSQLPartFrom.l = lstEleOrg[lstEleOrg.Count - 1].lno - lstEleOrg[0].lno;
 
             Phase.RemoveCmmt(lstEleOrg);
+            Phase.RemoveEmpty(lstEleOrg);
             if (lstEleOrg.Count == 0)
             {
                 return null;
             }
-
-            Phase.RemoveEmpty(lstEleOrg);
 
             string strAlias = null;
 
@@ -101,7 +100,8 @@ namespace BELTETO.MelleLio.DB.SQLParse
 
             Phase.RemoveCmmt(lstEle);
             Phase.RemoveEmpty(lstEle);
-            Phase.RemoveNotWord(lstEle);
+            // 「.」は修飾名の区切りとして残す
+            lstEle.RemoveAll(e => e.tType != TokenType.Word && e.raw != ".");
 
 
             oSQLPartFrom.nm = "";
@@ -111,15 +111,16 @@ namespace BELTETO.MelleLio.DB.SQLParse
             }
             else
             {
-                // All words except the last are joined to form the name, and the last word becomes
-                // the alias. For example, after non-words are removed, "dbo", "T1" and "a" give nm
-                // "dboT1" and alias "a".
-                for (int j = 0; j < lstEle.Count - 1; j++)
+                // The words before the last, with their dots, form the name, and the last word
+                // becomes the alias unless a dot stands before it. For example, "dbo", ".", "T1"
+                // and "a" give nm "dbo.T1" and alias "a"; "dbo", ".", "T1" give nm "dbo.T1".
+                int nmCnt = lstEle.Count > 1 && lstEle[lstEle.Count - 2].raw == "." ? lstEle.Count : lstEle.Count - 1;
+                for (int j = 0; j < nmCnt; j++)
                 {
                     Phase.Element ele = lstEle[j];
                     oSQLPartFrom.nm += ele.raw;
                 }
-                if (lstEle.Count > 1 && lstEle[lstEle.Count - 1].tType == TokenType.Word)
+                if (lstEle.Count > 1 && nmCnt < lstEle.Count && lstEle[lstEle.Count - 1].tType == TokenType.Word)
                 {
                     oSQLPartFrom.a = lstEle[lstEle.Count - 1].raw;
                 }
@@ -316,6 +317,8 @@ namespace BELTETO.MelleLio.DB.SQLParse
 
             Phase.RemoveCmmt(lstEle);
             Phase.RemoveEndEmpty(lstEle);
+            // 先頭の空白を除き、別名の判定で空白だけが前に残る語を別名にしない
+            Phase.RemoveBeginEmpty(lstEle);
             if (lstEle.Count == 0)
             {
                 return null;
@@ -343,9 +346,8 @@ namespace BELTETO.MelleLio.DB.SQLParse
             // Walks the tokens once. Each branch advances i past the tokens it consumes, so
             // qualified names and function names are not counted twice.
             int i = -1;
-            // The do-while reads lstEle[0] without a check. The count was already shown to be
-            // non-zero before blanks were removed, which assumes at least one non-blank token
-            // remains.
+            // The do-while reads lstEle[0] without a check. Leading and trailing blanks were
+            // removed before the count check, so at least one non-blank token remains.
             do
             {
                 i++;
